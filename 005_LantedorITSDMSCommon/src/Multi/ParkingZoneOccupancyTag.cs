@@ -1,0 +1,78 @@
+using System;
+using Common.Logging;
+using Lantedor.ITS.DMS.Common.Contracts;
+
+namespace Lantedor.ITS.DMS.Common.Multi
+{
+    /// <summary>
+    /// Shows a parking zone's current vehicle occupancy as a bare number.
+    /// </summary>
+    public class ParkingZoneOccupancyTag : CustomTag
+    {
+        #region Fields
+
+        private static readonly ILog Logger = LogManager.GetLogger(typeof(ParkingZoneOccupancyTag));
+
+        private readonly IParkingZoneManager m_parkingZoneManager;
+
+        #endregion Fields
+
+        #region Properties
+
+        public override string TagName { get; } = "pzocc";
+
+        #endregion Properties
+
+        #region Constructors
+
+        public ParkingZoneOccupancyTag(IParkingZoneManager parkingZoneManager)
+        {
+            m_parkingZoneManager = parkingZoneManager;
+        }
+
+        #endregion Constructors
+
+        #region Public Methods
+
+        /// <summary>
+        /// Tag form is exactly "pzocc:guid". A missing or extra part, or a bad GUID, returns false.
+        /// </summary>
+        public override bool Parse(string tag, out string result)
+        {
+            if (string.IsNullOrWhiteSpace(tag))
+            {
+                throw new InvalidOperationException("tag must not be null or empty");
+            }
+
+            result = string.Empty;
+
+            var parts = tag.Split(':');
+            if (parts.Length != 2)
+            {
+                Logger.Error($@"Unable to parse Parking Zone ID from tag: {tag}");
+                return false;
+            }
+
+            if (!Guid.TryParse(parts[1], out var guid))
+            {
+                Logger.Error($@"Invalid Parking Zone ID: {parts[1]}");
+                return false;
+            }
+
+            // Check parking zone manager to make certain lot is configured
+            var pzone = m_parkingZoneManager?.GetParkingZone(guid);
+
+            if (pzone == null)
+            {
+                Logger.Error($@"Unrecognized parking zone ID: {guid}");
+                return false;
+            }
+
+            result = $@"{pzone.VehicleOccupancy}";
+
+            return true;
+        }
+
+        #endregion Public Methods
+    }
+}

@@ -1,0 +1,17 @@
+using DapperExtensions.Mapper;
+using Lantedor.ITS.DMS.Persistence.Models;
+
+namespace Lantedor.ITS.DMS.Persistence.Mapper
+{
+    /// <summary>
+    /// Tags is ignored before AutoMap so that AutoMap does not map it as a column.
+    /// </summary>
+    public sealed class DmsSignLibraryMsgMapper : ClassMapper<DmsSignLibraryMsg>
+    {
+        public DmsSignLibraryMsgMapper()
+        {
+            Map(x => x.Tags).Ignore();
+            AutoMap();
+        }
+    }
+}
