@@ -108,7 +108,7 @@ namespace SetupHelperCommon
                 var servicesSplit = servicesToStop.Split(';');
                 foreach (string serviceSplitted in servicesSplit)
                 {
-                    if (IsServiceRunningSuite(pObject, serviceSplitted))
+                    if (ServiceOperations.IsServiceRunning(pObject, serviceSplitted))
                     {
                         ServiceController[] serviceController1 = new ServiceController[] {new ServiceController(serviceSplitted)};
                         if (serviceController1[0].CanStop)
@@ -129,7 +129,7 @@ namespace SetupHelperCommon
                             // The service is disabled before it is stopped so that it cannot be
                             // restarted in between. A failure here is only logged, and the stop
                             // still goes ahead.
-                            if (!SuiteEvents.RunProcess($@"{System.Environment.GetFolderPath(System.Environment.SpecialFolder.System)}\sc.exe", $"config {serviceSplitted} start= disabled", out exceptionMessage))
+                            if (!Functions.RunProcess($@"{System.Environment.GetFolderPath(System.Environment.SpecialFolder.System)}\sc.exe", $"config {serviceSplitted} start= disabled", out exceptionMessage))
                             {
                                 pObject.LogInfo(exceptionMessage);
                             }

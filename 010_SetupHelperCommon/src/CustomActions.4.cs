@@ -332,7 +332,7 @@ namespace SetupHelperCommon
             ISuiteExtension extensionFromDispatch = GetExtensionFromDispatch(pDispatch);
             extensionFromDispatch.LogInfo("deleteSqlServerCuExtractedInstallerDirectory: DEBUG-> Started");
             try {
-                string sqlServerCuExtractedInstallerFolderName = extensionFromDispatch["SQL_EXPRESS_CU_INSTALLER_FOLDER_NAME"];
+                string sqlServerCuExtractedInstallerFolderName = extensionFromDispatch.get_Property("SQL_EXPRESS_CU_INSTALLER_FOLDER_NAME");
                 if (!string.IsNullOrWhiteSpace(sqlServerCuExtractedInstallerFolderName)) {
                     // The folder name is taken relative to the root of the system drive, for
                     // example "C:\" joined with the property value; a rooted value passed to
@@ -354,7 +354,7 @@ namespace SetupHelperCommon
             ISuiteExtension extensionFromDispatch = GetExtensionFromDispatch(pDispatch);
             extensionFromDispatch.LogInfo("deleteSqlServerExtractedInstallerDirectory: DEBUG-> Started");
             try {
-                string sqlServerExtractedInstallerFolderName = extensionFromDispatch["SQL_EXPRESS_INSTALLER_FOLDER_NAME"];
+                string sqlServerExtractedInstallerFolderName = extensionFromDispatch.get_Property("SQL_EXPRESS_INSTALLER_FOLDER_NAME");
                 if (!string.IsNullOrWhiteSpace(sqlServerExtractedInstallerFolderName)) {
                     // Same path rule as the CU folder: the property value is combined with the
                     // system drive root.

@@ -661,7 +661,7 @@ namespace SetupHelperCommon
 
             if (errorInInstall)
             {
-                MessageBox(session, "SERVICE_INSTALL_ISSUE_MSG", InstallMessage.Warning);
+                DeferredCustomActions.MessageBox(session, "SERVICE_INSTALL_ISSUE_MSG", InstallMessage.Warning);
             }
 
             // Service install problems only show a warning, so the install never fails here.
@@ -751,7 +751,7 @@ namespace SetupHelperCommon
 
                     string serviceInstallIssueMsg = lang == Language.English ? EN_Resource.serviceInstallIssueMsg : FR_Resource.serviceInstallIssueMsg;
 
-                    DisplayWarningMessage(session, serviceInstallIssueMsg);
+                    Functions.DisplayWarningMessage(session, serviceInstallIssueMsg);
                 }
             }
 

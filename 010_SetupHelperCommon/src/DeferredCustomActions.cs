@@ -482,7 +482,7 @@ namespace SetupHelperCommon
         /// Shows msg through the installer's message mechanism so it respects the UI level and is
         /// logged.
         /// </summary>
-        private static void MessageBox(Session session, string msg, InstallMessage type)
+        internal static void MessageBox(Session session, string msg, InstallMessage type)
         {
             Record record = new Record();
             record.FormatString = msg;

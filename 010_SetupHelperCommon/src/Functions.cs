@@ -16,7 +16,7 @@ namespace SetupHelperCommon
         /// Returns true only when the process exits within the wait with exit code 0; every other
         /// outcome, including a failure to start, returns false with the reason in message.
         /// </summary>
-        private static bool RunProcess(string fileName, string argument, out string message)
+        internal static bool RunProcess(string fileName, string argument, out string message)
         {
             bool result = false;
             // Prepare a ProcessStartInfo object
@@ -99,7 +99,7 @@ namespace SetupHelperCommon
         /// ORing MB_ICONWARNING into the message type asks the installer UI to show the warning
         /// icon; the record formats as just its single field.
         /// </summary>
-        private static void DisplayWarningMessage(Session session, string message)
+        internal static void DisplayWarningMessage(Session session, string message)
         {
             Record record = new Record(1);
             record.FormatString = "[1]";

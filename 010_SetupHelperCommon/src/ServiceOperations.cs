@@ -12,7 +12,7 @@ namespace SetupHelperCommon
         /// Errors in enumeration are logged and reported as not running, so callers treat an
         /// unreadable service as stopped.
         /// </summary>
-        private static bool IsServiceRunning(object pObject, string serviceName)
+        internal static bool IsServiceRunning(object pObject, string serviceName)
         {
             bool isServiceRunning = false;
 
