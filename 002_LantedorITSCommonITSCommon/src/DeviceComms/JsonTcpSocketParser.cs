@@ -1,12 +1,16 @@
 namespace Lantedor.ITS.Common.ITSCommon.DeviceComms
 {
     using System;
+    using System.Collections.Concurrent;
     using System.Net;
     using System.Text;
     using Lantedor.Sdk.Diagnostics.Logging.Core;
     public class JsonTcpSocketParser : TcpSocketParser
     {
         private Logger _logger = Logger.CreateClassLogger(typeof(JsonTcpSocketParser));
+
+        // Bytes of an object still open at the end of a read, by connection, put before the next read.
+        private readonly ConcurrentDictionary<string, byte[]> _openObjects = new ConcurrentDictionary<string, byte[]>();
 
         public JsonTcpSocketParser(int port) : base(port) { }
 
@@ -18,12 +22,21 @@ namespace Lantedor.ITS.Common.ITSCommon.DeviceComms
 
         /// <summary>
         /// Splits a received buffer into top-level JSON objects by brace counting. Braces inside
-        /// string values are counted too.
+        /// string values are counted too. An object still open at the end of the buffer waits for the
+        /// connection's next read.
         /// </summary>
         protected override void DataReceived(byte[] buffer, int dataLength, string remoteHost)
         {
             // Clamps the reported length so the scan never reads past the buffer.
             dataLength = Math.Min(buffer.Length, dataLength);
+            if (_openObjects.TryRemove(remoteHost, out var openObject))
+            {
+                var joined = new byte[openObject.Length + dataLength];
+                Array.Copy(openObject, joined, openObject.Length);
+                Array.Copy(buffer, 0, joined, openObject.Length, dataLength);
+                buffer = joined;
+                dataLength = joined.Length;
+            }
             var beginCount = 0;
             var endCount = 0;
             var beginPos = -1;
@@ -73,6 +86,17 @@ namespace Lantedor.ITS.Common.ITSCommon.DeviceComms
                         endCount = 0;
                     }
                 }
+            }
+
+            // Keep an object left open for the next read, and check only what comes before it
+            if (beginPos >= 0)
+            {
+                var rest = new byte[dataLength - beginPos];
+                Array.Copy(buffer, beginPos, rest, 0, rest.Length);
+                _openObjects[remoteHost] = rest;
+                if (beginPos == 0)
+                    return;
+                dataLength = beginPos;
             }
 
             // If we didn't find any Json packets, there must be something wrong

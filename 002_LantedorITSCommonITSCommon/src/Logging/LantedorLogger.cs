@@ -1,8 +1,8 @@
 namespace Lantedor.ITS.Common.ITSCommon.Logging
 {
     using System;
-    using Common.Logging;
-    using Common.Logging.Factory;
+    using global::Common.Logging;
+    using global::Common.Logging.Factory;
     using Lantedor.ITS.Common.ITSCommon.Logging.Wrappers;
 
     /// <summary>

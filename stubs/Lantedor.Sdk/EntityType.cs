@@ -1,0 +1,10 @@
+// Stand-in for the platform SDK (Lantedor.Sdk): the kinds of entity the suite names.
+namespace Lantedor.Sdk
+{
+    public enum EntityType
+    {
+        None,
+        SystemConfiguration,
+        CustomEvent
+    }
+}
