@@ -1,0 +1,11 @@
+namespace DMSComms
+{
+    /// <summary>
+    /// Message memory types used in an activation code, with their NTCIP 1203 values.
+    /// </summary>
+    public enum DMSMessageMemoryType
+    {
+        Volatile = 4,
+        Blank = 7
+    }
+}
