@@ -11,7 +11,7 @@ namespace DMSComms
     /// &lt;Font&gt;
     ///   &lt;Info FontIndex="1" MultiNumber="1" FontName="Sample 5x7" FontHeight="7" FontCharSpacing="1" FontLineSpacing="2" /&gt;
     ///   &lt;Characters&gt;
-    ///     &lt;FontChar Number="65" Width="5" Bitmap="74 63 1F C6 20" /&gt;
+    ///     &lt;FontChar Number="65" Width="5" Bitmap="74 63 F8 C6 20" /&gt;
     ///   &lt;/Characters&gt;
     /// &lt;/Font&gt;
     /// </code>

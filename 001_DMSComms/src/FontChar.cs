@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 namespace DMSComms
 {
     /// <summary>
-    /// One glyph. Bitmap holds the glyph's bytes as space-separated hex pairs ("74 63 1F C6 20"),
+    /// One glyph. Bitmap holds the glyph's bytes as space-separated hex pairs ("74 63 F8 C6 20"),
     /// the way the sign reports them: the rows of Width bits run one after the other, most
     /// significant bit first, with no padding between rows.
     /// </summary>
