@@ -77,7 +77,7 @@ namespace DMSComms.MULTI
         /// resolves against this one font.
         /// </summary>
         public ImageCreatingMultiParseListener(int heightPixels, int widthPixels,
-            Font font, MultiParams multiParams, bool beaconsSupported, bool beaconsEnabled,  
+            Font font, MultiParams multiParams, bool beaconsSupported = false, bool beaconsEnabled = false,
             float desiredAspectRatio = 1.6f,
             System.Drawing.Color? beaconRGBColor = null, System.Drawing.Color? frameColor = null)
         {

@@ -297,12 +297,12 @@ namespace Lantedor.ITS.DMS.Client.Components
         /// <summary>
         /// Is this a 24 bit color display ?
         /// </summary>
-        public bool Is24BitColor => m_dms.Config.ColorScheme == DmsGraphicType.Color24;
+        public bool Is24BitColor => m_dms.Config.ColorScheme == DmsGraphicType.color24bit;
 
         /// <summary>
         /// Is this a Classic color display ?
         /// </summary>
-        public bool IsClassicColor => m_dms.Config.ColorScheme == DmsGraphicType.ClassicColor;
+        public bool IsClassicColor => m_dms.Config.ColorScheme == DmsGraphicType.colorClassic;
 
         /// <summary>
         /// Is this a color display ?
@@ -1015,7 +1015,7 @@ namespace Lantedor.ITS.DMS.Client.Components
             UpdateLayout();
             // The properties already hold these values, so the Checked handlers usually see no
             // change and skip UpdatePreview. A value that maps to another button's value (Invalid
-            // to Left, or Invalid or TopLeft to Top) does change the property, and the preview is
+            // to Left, or Invalid or Default to Top) does change the property, and the preview is
             // then rebuilt before the text fields below exist.
             SetupRadioButtons();
             InitializeTextEntryFields(m_dmsControlService, dms, configuration ,pages);
@@ -1237,7 +1237,7 @@ namespace Lantedor.ITS.DMS.Client.Components
             {
                 case MultiPageJustification.Top:
                 case MultiPageJustification.Invalid:
-                case MultiPageJustification.TopLeft:
+                case MultiPageJustification.Default:
                     return TopAlignmentRadio;
                 case MultiPageJustification.Middle:
                     return MiddleAlignmentRadio;
@@ -1380,8 +1380,8 @@ namespace Lantedor.ITS.DMS.Client.Components
             var multiColorTag = string.Empty;
             // Colour tags are emitted only for colour signs; monochrome signs get none. 24-bit
             // signs get R,G,B, and classic signs get a simple colour number from ToSimpleColor.
-            if (m_dms.Config.ColorScheme == DmsGraphicType.Color24) { multiColorTag = $"[{MultiConstants.TAG_COLOR_FOREGROUND}{m_messageColor.R},{m_messageColor.G},{m_messageColor.B}]"; }
-            else if (m_dms.Config.ColorScheme == DmsGraphicType.ClassicColor)
+            if (m_dms.Config.ColorScheme == DmsGraphicType.color24bit) { multiColorTag = $"[{MultiConstants.TAG_COLOR_FOREGROUND}{m_messageColor.R},{m_messageColor.G},{m_messageColor.B}]"; }
+            else if (m_dms.Config.ColorScheme == DmsGraphicType.colorClassic)
             {
                 var dmsColor = DMSColorUtils.FromRGBColor(m_messageColor.R, m_messageColor.G, m_messageColor.B);
                 multiColorTag = $"[{MultiConstants.TAG_COLOR_FOREGROUND}{DMSColorUtils.ToSimpleColor(dmsColor, 2)}]";
@@ -1389,8 +1389,8 @@ namespace Lantedor.ITS.DMS.Client.Components
 
             // Background color tag based on the color scheme of the DMS
             var multiBackgroundTag = string.Empty;
-            if (m_dms.Config.ColorScheme == DmsGraphicType.Color24) { multiBackgroundTag = $"[{MultiConstants.TAG_COLOR_BACKGROUND}{m_backgroundColor.R},{m_backgroundColor.G},{m_backgroundColor.B}]"; }
-            else if (m_dms.Config.ColorScheme == DmsGraphicType.ClassicColor)
+            if (m_dms.Config.ColorScheme == DmsGraphicType.color24bit) { multiBackgroundTag = $"[{MultiConstants.TAG_COLOR_BACKGROUND}{m_backgroundColor.R},{m_backgroundColor.G},{m_backgroundColor.B}]"; }
+            else if (m_dms.Config.ColorScheme == DmsGraphicType.colorClassic)
             {
                 var dmsColor = DMSColorUtils.FromRGBColor(m_backgroundColor.R, m_backgroundColor.G, m_backgroundColor.B);
                 multiBackgroundTag = $"[{MultiConstants.TAG_COLOR_BACKGROUND}{DMSColorUtils.ToSimpleColor(dmsColor, 0)}]";
@@ -1466,7 +1466,7 @@ namespace Lantedor.ITS.DMS.Client.Components
             if (!textLines.Any()) { return string.Empty; }
 
             // IPS only has one font, so use "sc" tags instead
-            var hasSingleFont = m_dms.Config.SignType != SignType.Full && !m_dms.Config.UseFontCharSpacing;
+            var hasSingleFont = m_dms.Config.SignType != SignType.FullMatrix && !m_dms.Config.UseFontCharSpacing;
 
             // The sc wrapping applies when SignType is not Full and font char spacing is off,
             // using Config.InterCharSpacing.

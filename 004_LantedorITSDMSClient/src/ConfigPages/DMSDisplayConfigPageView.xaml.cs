@@ -175,14 +175,14 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
                     displayConfigPage.SignType = displayInfo.SignType;
 
                     // Full-matrix signs take their pixel size directly, with 1-pixel gaps.
-                    if (displayInfo.SignType == DMSComms.SignType.Full)
+                    if (displayInfo.SignType == DMSComms.SignType.FullMatrix)
                     {
                         SignHeightPixels.Value = displayInfo.SignHeightPixels;
                         SignWidthPixels.Value = displayInfo.SignWidthPixels;
                         SignInterCharSpacing.Value = 1;
                         SignInterLineSpacing.Value = 1;
                     }
-                    else if (displayInfo.SignType == DMSComms.SignType.Line)
+                    else if (displayInfo.SignType == DMSComms.SignType.LineMatrix)
                     {
                         var exactMatch = false;
                         DMSComms.Font fontToUse = null;
@@ -252,7 +252,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
                             }
                         }
                     }
-                    else if (displayInfo.SignType == DMSComms.SignType.Char)
+                    else if (displayInfo.SignType == DMSComms.SignType.CharMatrix)
                     {
                         // Character cells in each direction, using integer division. A character
                         // height or width of zero throws and is logged.
@@ -370,9 +370,9 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
             switch (shapeName)
             {
                 case "Rectangle":
-                    return DMSComms.Graphics.GraphicPage.PixelShape.Rectangle;
+                    return DMSComms.Graphics.GraphicPage.PixelShape.rectangle;
                 case "Ellipse":
-                    return DMSComms.Graphics.GraphicPage.PixelShape.Ellipse;
+                    return DMSComms.Graphics.GraphicPage.PixelShape.circular;
                 default:
                     throw new ArgumentOutOfRangeException("shapeName");
             }

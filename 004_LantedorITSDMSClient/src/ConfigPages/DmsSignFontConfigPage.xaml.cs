@@ -39,7 +39,7 @@ public partial class DmsSignFontConfigPageView
     {
         InitializeComponent();
         m_service = IoC.GetInstance<IDMSControlService>();
-        var multiParams = new MultiParams { FGColor = DmsColor.Amber, InterCharSpacing = 1, InterLineSpacing = 1, Justification = MultiJustification.CenterJustify };
+        var multiParams = new MultiParams { FGColor = DmsColor.Amber, InterCharSpacing = 1, InterLineSpacing = 1, Justification = MultiJustification.Center };
         // If DataContext is not a DmsSignFontConfigPage when the view is constructed, no preview
         // is built at all.
         var context = DataContext as DmsSignFontConfigPage;
@@ -132,7 +132,7 @@ public partial class DmsSignFontConfigPageView
             character = font.Characters[33];
         }
 
-        var multiParams = new MultiParams { FGColor = DmsColor.Amber, InterCharSpacing = 1, InterLineSpacing = 1, Justification = MultiJustification.CenterJustify };
+        var multiParams = new MultiParams { FGColor = DmsColor.Amber, InterCharSpacing = 1, InterLineSpacing = 1, Justification = MultiJustification.Center };
         var parser = new MultiParser();
         // The canvas size comes from the font. Height fits three text lines and four line gaps,
         // and width is eight widths of the sample character. For example, height 7 with line

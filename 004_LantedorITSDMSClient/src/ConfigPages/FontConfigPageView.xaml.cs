@@ -33,7 +33,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
                 FGColor = (DMSColor)0xffff,
                 InterCharSpacing = 1,
                 InterLineSpacing = 1,
-                Justification = MultiJustification.End,
+                Justification = MultiJustification.Right,
             };
 
             // DataContext is still unset right after InitializeComponent when built through the
@@ -264,7 +264,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
                 FGColor = (DMSColor)0xffff,
                 InterCharSpacing = 1,
                 InterLineSpacing = 1,
-                Justification = MultiJustification.End,
+                Justification = MultiJustification.Right,
             };
 
             var p = new MultiParser();

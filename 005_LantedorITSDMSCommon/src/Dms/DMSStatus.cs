@@ -34,7 +34,7 @@ namespace Lantedor.ITS.DMS.Common.Dms
             }
         }
 
-        public BrightnessStatus CurrentBrightnessStatus { get; set; } = new BrightnessStatus { Mode = BrightnessMode.Ambient };
+        public BrightnessStatus CurrentBrightnessStatus { get; set; } = new BrightnessStatus { Mode = BrightnessMode.photocell };
         public HWStatus HwStatus { get; set; } = new HWStatus();
         public DmsMsgData MsgData { get; set; } = new DmsMsgData();
         public DateTime LastMsgUpdateTime { get; set; } = DateTime.MinValue;

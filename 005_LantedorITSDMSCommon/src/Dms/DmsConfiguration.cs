@@ -69,7 +69,7 @@ namespace Lantedor.ITS.DMS.Common.Dms
         /// </summary>
         public int UseMessageIndex { get; set; } = 23;
         public bool SupportsGraphics { get; set; } = true;
-        public DmsGraphicType ColorScheme { get; set; } = DmsGraphicType.AmberColorBlackBackground;
+        public DmsGraphicType ColorScheme { get; set; } = DmsGraphicType.monochome1bit;
         public DMSColor DefaultBackgroundColor { get; set; }
         public DMSColor DefaultFontColor { get; set; } = DMSColor.Amber;
         /// <summary>

@@ -54,13 +54,13 @@ namespace Lantedor.ITS.DMS.Common.Multi
         public void ForegroundColor(DMSColor color, string tag)
         {
             // Take out multi for boards that don't support color
-            if (_config.ColorScheme == DmsGraphicType.ColorGraphic || _config.ColorScheme == DmsGraphicType.Color3ColorGraphic)
+            if (_config.ColorScheme == DmsGraphicType.color24bit || _config.ColorScheme == DmsGraphicType.colorClassic)
                 _multi += tag;
         }
 
         public void Graphic(int graphicNumber, string tag, int row = 1, int col = 1)
         {
-            if (_config.SignType == SignType.GraphicMatrix)
+            if (_config.SignType == SignType.FullMatrix)
                 _multi += tag;
         }
 
@@ -76,7 +76,7 @@ namespace Lantedor.ITS.DMS.Common.Multi
 
         public void LineJustification(MultiJustification justify, string tag)
         {
-            if (_config.SignType == SignType.GraphicMatrix || _config.SignType == SignType.TwoLine)
+            if (_config.SignType == SignType.FullMatrix || _config.SignType == SignType.LineMatrix)
                 _multi += tag;
         }
 
@@ -89,7 +89,7 @@ namespace Lantedor.ITS.DMS.Common.Multi
             // Note: the old ste ignored a laser message's new line "n" tag, concatenating lines separated by newline tag, without any space in between
 
 
-            if (_config.SignType == SignType.GraphicMatrix)
+            if (_config.SignType == SignType.FullMatrix)
             {
                 // use original new line multi value ignoring its pixel value
                 _multi += tag;  
@@ -107,13 +107,13 @@ namespace Lantedor.ITS.DMS.Common.Multi
         public void PageBackgroundColor(DMSColor color, string tag)
         {
             // Take out multi for boards that don't support color
-            if (_config.ColorScheme == DmsGraphicType.ColorGraphic || _config.ColorScheme == DmsGraphicType.Color3ColorGraphic)
+            if (_config.ColorScheme == DmsGraphicType.color24bit || _config.ColorScheme == DmsGraphicType.colorClassic)
                 _multi += tag;
         }
 
         public void PageJustification(MultiPageJustification justify, string tag)
         {
-            if (_config.SignType == SignType.GraphicMatrix)
+            if (_config.SignType == SignType.FullMatrix)
                 _multi += tag;
         }
 

@@ -42,7 +42,7 @@ public partial class SetBrightnessDialog : Window, INotifyPropertyChanged
 
         // Set after InitializeComponent so the change notification refreshes the ComboBox and
         // level visibility. With no status, the dialog opens in Photocell mode.
-        SelectedBrightnessModeName = m_status?.CurrentBrightnessStatus?.Mode.ToString() ?? BrightnessMode.Photocell.ToString();
+        SelectedBrightnessModeName = m_status?.CurrentBrightnessStatus?.Mode.ToString() ?? BrightnessMode.photocell.ToString();
 
         // Default 1 matches the NumericUpDown Minimum.
         SelectedBrightnessLevel = m_status?.CurrentBrightnessStatus?.Level ?? 1;
@@ -60,7 +60,7 @@ public partial class SetBrightnessDialog : Window, INotifyPropertyChanged
         {
             // These out values mean nothing unless true is returned; -1 is below the level minimum
             // of 1.
-            mode = BrightnessMode.Automatic;
+            mode = BrightnessMode.photocell;
             level = -1;
             return false;
         }
@@ -79,7 +79,7 @@ public partial class SetBrightnessDialog : Window, INotifyPropertyChanged
         // unparsable text, reads as "photocell".
         get => Enum.TryParse(m_selectedBrightnessMode, true, out BrightnessMode mode) switch
         {
-            true when mode is BrightnessMode.Manual or BrightnessMode.ManualLuxLevel or BrightnessMode.ManualIndexed => "manualIndexed",
+            true when mode is BrightnessMode.manual or BrightnessMode.manualDirect or BrightnessMode.manualIndexed => "manualIndexed",
 
             _ => "photocell"
         };
@@ -99,10 +99,10 @@ public partial class SetBrightnessDialog : Window, INotifyPropertyChanged
     }
 
     /// <summary>
-    /// The getter only yields those two names, so this returns ManualIndexed or Photocell.
+    /// The getter only yields those two names, so this returns manualIndexed or photocell.
     /// </summary>
     public BrightnessMode SelectedBrightnessMode => !Enum.TryParse(SelectedBrightnessModeName, true, out BrightnessMode mode)
-        ? BrightnessMode.Automatic
+        ? BrightnessMode.photocell
         : mode;
 
     public int SelectedBrightnessLevel
@@ -128,14 +128,14 @@ public partial class SetBrightnessDialog : Window, INotifyPropertyChanged
     /// Reads the raw field rather than the normalized name, so only Manual or ManualIndexed, in any
     /// case, shows the level.
     /// </summary>
-    public bool ShowBrightnessLevel => string.Compare(m_selectedBrightnessMode, BrightnessMode.Manual.ToString(), StringComparison.InvariantCultureIgnoreCase) == 0 || string.Compare(m_selectedBrightnessMode, BrightnessMode.ManualIndexed.ToString(), StringComparison.InvariantCultureIgnoreCase) == 0;
+    public bool ShowBrightnessLevel => string.Compare(m_selectedBrightnessMode, BrightnessMode.manual.ToString(), StringComparison.InvariantCultureIgnoreCase) == 0 || string.Compare(m_selectedBrightnessMode, BrightnessMode.manualIndexed.ToString(), StringComparison.InvariantCultureIgnoreCase) == 0;
 
     private void OnOkButtonClick(object sender, RoutedEventArgs e) => DialogResult = true;
 
     private void LoadBrightnessModeList()
     {
-        ModeList.Add(new BrightnessModeListItem { ModeName = BrightnessMode.Manual.ToString(), DisplayName = "Manual" });
-        ModeList.Add(new BrightnessModeListItem { ModeName = BrightnessMode.Photocell.ToString(), DisplayName = "Photocell" });
+        ModeList.Add(new BrightnessModeListItem { ModeName = BrightnessMode.manual.ToString(), DisplayName = "Manual" });
+        ModeList.Add(new BrightnessModeListItem { ModeName = BrightnessMode.photocell.ToString(), DisplayName = "Photocell" });
     }
 
     private void LoadStatus()

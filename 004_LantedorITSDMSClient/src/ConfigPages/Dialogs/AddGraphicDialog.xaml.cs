@@ -59,7 +59,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages.Dialogs
         /// </summary>
         private int _maxGraphicNumber = 255;
         private int _maxGraphicSizeBytes = 256 * 1024;
-        private DmsGraphicType _colorScheme = DmsGraphicType.Color24Bit;
+        private DmsGraphicType _colorScheme = DmsGraphicType.color24bit;
 
         private readonly ObservableCollection<ClassicColorListItem> _classicColorList = new ObservableCollection<ClassicColorListItem>();
 
@@ -182,9 +182,9 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages.Dialogs
             }
         }
 
-        public bool Is24BitColor => _colorScheme == DmsGraphicType.Color24Bit;
+        public bool Is24BitColor => _colorScheme == DmsGraphicType.color24bit;
 
-        public bool IsClassicColor => _colorScheme == DmsGraphicType.ColorClassic;
+        public bool IsClassicColor => _colorScheme == DmsGraphicType.colorClassic;
 
         public bool IsColor => Is24BitColor || IsClassicColor;
 
