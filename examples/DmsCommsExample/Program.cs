@@ -10,7 +10,7 @@ namespace DmsCommsExample
     /// <summary>
     /// Renders a MULTI message with a sign font to one PNG per page, then prints the message's
     /// MULTI stats and its plain text.
-    /// Arguments: MULTI [output folder] [font file] [width] [height].
+    /// Arguments: MULTI [output folder] [sign width] [sign height] [font file].
     /// </summary>
     public static class Program
     {
@@ -18,15 +18,15 @@ namespace DmsCommsExample
         {
             if (args.Length < 1)
             {
-                Console.WriteLine("usage: DmsCommsExample MULTI [outDir] [fontFile] [widthPixels] [heightPixels]");
+                Console.WriteLine("usage: DmsCommsExample MULTI [outDir] [widthPixels] [heightPixels] [fontFile]");
                 return 1;
             }
 
             var multi = args[0];
             var outDir = args.Length > 1 ? args[1] : "pages";
-            var fontFile = args.Length > 2 ? args[2] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fonts", "Sample5x7.xml");
-            var width = args.Length > 3 ? int.Parse(args[3]) : 60;
-            var height = args.Length > 4 ? int.Parse(args[4]) : 16;
+            var width = args.Length > 2 ? int.Parse(args[2]) : 60;
+            var height = args.Length > 3 ? int.Parse(args[3]) : 16;
+            var fontFile = args.Length > 4 ? args[4] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fonts", "Sample5x7.xml");
 
             var font = Font.ReadFromFile(fontFile);
             var multiParams = new MultiParams { FGColor = DMSColor.Amber, BGColor = DMSColor.Black, InterCharSpacing = 1, InterLineSpacing = 2 };
