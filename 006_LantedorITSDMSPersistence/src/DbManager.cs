@@ -1,6 +1,6 @@
 using Common.Logging;
 using Lantedor.ITS.Common.ITSCommon.Persistence.Contracts;
-using Lantedor.ITS.Common.ITSCommon.Serialization;
+using ITSCommon.Serialization;
 using Lantedor.ITS.DMS.Common.Communication;
 using Lantedor.ITS.DMS.Common.CustomEvents.Payloads;
 using Lantedor.ITS.DMS.Common.Dms;

@@ -22,6 +22,8 @@ namespace Lantedor.Sdk
 
         public ActionManager ActionManager { get; }
 
+        public LicenseManager LicenseManager { get; } = new LicenseManager();
+
         public event EventHandler<EventReceivedEventArgs> EventReceived;
 
         public Entity GetEntity(Guid entityGuid)

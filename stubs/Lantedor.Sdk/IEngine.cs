@@ -11,6 +11,8 @@ namespace Lantedor.Sdk
     {
         ActionManager ActionManager { get; }
 
+        LicenseManager LicenseManager { get; }
+
         /// <summary>
         /// Raised for every event the platform delivers, including those a plug-in raises itself.
         /// </summary>

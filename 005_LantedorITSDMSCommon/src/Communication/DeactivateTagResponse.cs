@@ -1,5 +1,4 @@
 using ITSCommon.Communication.Base;
-using ITSCommon.Communication.Validation.Contracts;
 using ITSCommon.Serialization;
 
 namespace Lantedor.ITS.DMS.Common.Communication

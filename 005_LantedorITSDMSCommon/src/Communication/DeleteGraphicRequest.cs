@@ -1,7 +1,5 @@
 using System;
 using ITSCommon.Communication.Base;
-using ITSCommon.Communication.Validation.Contracts;
-using ITSCommon.Communication.Validation.Rules;
 using ITSCommon.Serialization;
 
 namespace Lantedor.ITS.DMS.Common.Communication

@@ -1,6 +1,5 @@
 using DMSComms;
 using ITSCommon.Communication.Base;
-using ITSCommon.Communication.Validation.Contracts;
 using ITSCommon.Serialization;
 
 namespace Lantedor.ITS.DMS.Common.Communication

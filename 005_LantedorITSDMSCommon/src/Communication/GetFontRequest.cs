@@ -1,6 +1,4 @@
 using ITSCommon.Communication.Base;
-using ITSCommon.Communication.Validation.Contracts;
-using ITSCommon.Communication.Validation.Rules;
 using ITSCommon.Serialization;
 using System;
 

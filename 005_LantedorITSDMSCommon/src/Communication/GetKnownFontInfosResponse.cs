@@ -1,7 +1,5 @@
 using System;
 using ITSCommon.Communication.Base;
-using ITSCommon.Communication.Validation.Contracts;
-using ITSCommon.Communication.Validation.Rules;
 using ITSCommon.Serialization;
 using System.Collections.Generic;
 using Lantedor.ITS.DMS.Common.Dms;

@@ -1,6 +1,5 @@
 using Lantedor.ITS.DMS.Common.Dms;
 using ITSCommon.Communication.Base;
-using ITSCommon.Communication.Validation.Contracts;
 using ITSCommon.Serialization;
 using System.Collections.Generic;
 

@@ -1,8 +1,6 @@
 using System;
 using DMSComms;
 using ITSCommon.Communication.Base;
-using ITSCommon.Communication.Validation.Contracts;
-using ITSCommon.Communication.Validation.Rules;
 using ITSCommon.Serialization;
 
 namespace Lantedor.ITS.DMS.Common.Communication

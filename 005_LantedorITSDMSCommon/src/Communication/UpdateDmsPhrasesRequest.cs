@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Lantedor.ITS.DMS.Common.Dms;
 using ITSCommon.Communication.Base;
-using ITSCommon.Communication.Validation.Contracts;
 using ITSCommon.Serialization;
 
 namespace Lantedor.ITS.DMS.Common.Communication

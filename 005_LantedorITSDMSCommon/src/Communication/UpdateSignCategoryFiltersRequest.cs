@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Lantedor.ITS.DMS.Common.Dms;
 using ITSCommon.Communication.Base;
-using ITSCommon.Communication.Validation.Contracts;
-using ITSCommon.Communication.Validation.Rules;
 using ITSCommon.Serialization;
 using Newtonsoft.Json.Linq;
 

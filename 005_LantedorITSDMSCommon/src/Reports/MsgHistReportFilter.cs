@@ -1,6 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
-using Lantedor.ITS.Common.ITSCommon.Serialization;
+using ITSCommon.Serialization;
 using Lantedor.ITS.Common.ITSCommon.Util;
 
 namespace Lantedor.ITS.DMS.Common.Reports

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using Common.Logging;
 using Lantedor.ITS.Common.DMSComms.MULTI;
-using Lantedor.ITS.Common.ITSCommon.Serialization;
+using ITSCommon.Serialization;
 using Lantedor.ITS.Common.ITSCommon.Util;
 using Lantedor.ITS.DMS.Common.Reports;
 using Lantedor.ITS.DMS.Persistence.Contracts;

@@ -1,0 +1,7 @@
+namespace ITSCommon.Serialization
+{
+    public enum SerializerType
+    {
+        JsonSerializer
+    }
+}
