@@ -16,6 +16,11 @@ namespace DmsCommsExample
     {
         public static int Main(string[] args)
         {
+            if (args.Length > 0 && args[0] == "michat")
+            {
+                return MichatExample.Run(args);
+            }
+
             if (args.Length < 1)
             {
                 Console.WriteLine("usage: DmsCommsExample MULTI [outDir] [widthPixels] [heightPixels] [fontFile]");
