@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Media.Imaging;
 using Lantedor.ITS.DMS.Client.Components.Dialogs;
 using Lantedor.ITS.DMS.Client.Contracts;
@@ -13,14 +14,15 @@ namespace Lantedor.ITS.DMS.Client.Components
     public class CopyDmsConfigurationMenuItem : DMSMenuItem
     {
         /// <summary>
-        /// The sign modes passed to the base class for this action.
+        /// The sign modes passed to the base class for this action: copying a configuration does
+        /// not talk to the sign, so every mode.
         /// </summary>
         private static readonly List<DMSMode> AllowedModes = new List<DMSMode>
         {
-            DMSMode.Default,
-            DMSMode.Blank,
-            DMSMode.Reset,
-            DMSMode.TestPattern
+            DMSMode.Offline,
+            DMSMode.Online,
+            DMSMode.Maintenance,
+            DMSMode.Passive
         };
 
         private static readonly Logger Logger = Logger.CreateClassLogger(typeof(CopyDmsConfigurationMenuItem));
@@ -54,7 +56,7 @@ namespace Lantedor.ITS.DMS.Client.Components
             }
 
             Logger.TraceDebug("User wants to copy a DMS.");
-            var dmsList = service.GetAllSigns();
+            var dmsList = service.GetAllSigns()?.ToList();
             // With no signs there is nothing to copy from or to, so no dialog is shown.
             if (dmsList == null || dmsList.Count < 1)
             {

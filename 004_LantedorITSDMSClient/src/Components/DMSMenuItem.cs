@@ -19,9 +19,9 @@ namespace Lantedor.ITS.DMS.Client.Components
         public static readonly Guid Identifier = new Guid("{17d687b6-3428-46e5-b5b3-95b7b65fb781}");
 
         /// <summary>
-        /// Reset is offered only in Normal or Blank mode, not in Fault mode, unlike poll.
+        /// Reset is offered only online or in maintenance, not in passive mode, unlike poll.
         /// </summary>
-        private static readonly List<DMSMode> AllowedModes = new List<DMSMode>{DMSMode.Normal, DMSMode.Blank};
+        private static readonly List<DMSMode> AllowedModes = new List<DMSMode>{DMSMode.Online, DMSMode.Maintenance};
 
         public ResetSignMenu() 
             : base(Identifier, AllowedModes)
@@ -57,9 +57,9 @@ namespace Lantedor.ITS.DMS.Client.Components
         public static readonly Guid Identifier = new Guid("{b4c5b421-bbf3-4c3b-803c-283d71a3db95}");
 
         /// <summary>
-        /// Poll is also offered in Fault mode, so a faulted sign can still be queried.
+        /// Poll is also offered in passive mode, so a passive sign can still be queried.
         /// </summary>
-        private static readonly List<DMSMode> AllowedModes = new List<DMSMode> {DMSMode.Normal, DMSMode.Blank, DMSMode.Fault};
+        private static readonly List<DMSMode> AllowedModes = new List<DMSMode> {DMSMode.Online, DMSMode.Maintenance, DMSMode.Passive};
 
         public PollSignMenu()
             : base(Identifier, AllowedModes)

@@ -34,7 +34,6 @@ using DMSComms;
 using DMSComms.Contracts;
 using DMSComms.Graphics;
 using DMSComms.MULTI;
-using DMSComms.MULTI.Contracts;
 
 namespace Lantedor.ITS.DMS.Client.Components
 {

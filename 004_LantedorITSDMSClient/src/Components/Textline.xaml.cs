@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Lantedor.ITS.DMS.Client.Annotations;
-using Lantedor.ITS.DMS.DMSComms;
+using DMSComms;
 using Lantedor.Plugins.CommonEx.Extensions;
 
 namespace Lantedor.ITS.DMS.Client.Components

@@ -1,9 +1,9 @@
 using Lantedor.ITS.DMS.Client.Multi;
 using System.Reflection;
 using ITSCommon.Client.Contracts;
-using ITSCommon.Client.Helpers;
 using LightInject;
 using Lantedor.ITS.DMS.Client.Contracts;
+using Lantedor.ITS.DMS.Client.Helpers;
 using Lantedor.ITS.DMS.Client.Services;
 using Lantedor.ITS.DMS.Common.Contracts;
 using Lantedor.ITS.DMS.Common.Managers;
@@ -66,8 +66,7 @@ namespace Lantedor.ITS.DMS.Client.Composition
             // Every CustomTag type in the common assembly is registered with one instance per
             // container. These instances are what the tag listeners receive as their tag sequence.
             _container.RegisterAssembly(typeof(Common.Dms.DMSInfo).Assembly, () => new PerContainerLifetime(), CustomTag.FilterCustomTags);
-            _container.RegisterSingleton<IRequestHelper, RequestHelper>();
-            _container.RegisterSingleton<IReportQueryHelper, ReportQueryHelper>();
+            _container.RegisterSingleton<IRequestHelper, RequestSender>();
             _container.RegisterSingleton<IDMSControlService, DMSControlService>();
 
             _container.RegisterSingleton<IParkingZoneManager, ParkingZoneManager>();
@@ -77,7 +76,9 @@ namespace Lantedor.ITS.DMS.Client.Composition
             // This is transient, so each resolve gets a fresh listener with its own accumulated
             // state.
             _container.Register<MultiParseListener, DisplayCustomTagReplacementListener>();
-            _container.RegisterSingleton<ITagConfiguratorManager, TagConfiguratorManager>();
+            // TagConfiguratorManager comes with the tag configurators, out of the compile for now
+            // (README).
+            // _container.RegisterSingleton<ITagConfiguratorManager, TagConfiguratorManager>();
             _container.RegisterSingleton<ISimpleTextManager, SimpleTextManager>();
 
             _container.RegisterSingleton<IInstrumentedAreaManager, InstrumentedAreaManager>();

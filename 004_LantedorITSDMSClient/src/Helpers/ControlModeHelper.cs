@@ -16,11 +16,11 @@ namespace Lantedor.ITS.DMS.Client.Helpers
         {
             switch (mode)
             {
-                case ControlMode.cmDirect:
+                case ControlMode.Direct:
                     return Resources.STE_LABEL_CTRL_MODE_DIRECT;
-                case ControlMode.cmExternal:
+                case ControlMode.External:
                     return Resources.STE_LABEL_CTRL_MODE_EXTERNAL;
-                case ControlMode.cmExternalRest:
+                case ControlMode.ExternalRest:
                     return Resources.STE_LABEL_CTRL_MODE_EXTERNAL_REST;
                 // Any mode not listed here throws, so adding a control mode requires adding its
                 // display string here too.

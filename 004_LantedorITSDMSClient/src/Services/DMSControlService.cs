@@ -1058,7 +1058,7 @@ namespace Lantedor.ITS.DMS.Client.Services
         public IEnumerable<Phrase> GetBlackListedPhrases(Guid pluginGuid)
         {
             // Send request
-            var request = ITSCommon.Communication.Base.RequestBase<GetDmsPhrasesRequestData, GetDmsPhrasesRequest>.Create(new GetDmsPhrasesRequestData { Type = DmsPhraseType.BlackList });
+            var request = ITSCommon.Communication.Base.RequestBase<GetDmsPhrasesRequestData, GetDmsPhrasesRequest>.Create(new GetDmsPhrasesRequestData { Type = DmsPhraseType.BLACK_LIST });
             var response = m_requestHelper.SendRequestSync<GetDmsPhrasesRequest, GetDmsPhrasesResponse>(pluginGuid, request, defaultTimeOutMilliSeconds);
 
             // Evaluate response
@@ -1081,7 +1081,7 @@ namespace Lantedor.ITS.DMS.Client.Services
             // Send request
             var request =
                 ITSCommon.Communication.Base.RequestBase<UpdateDmsPhrasesRequestData, UpdateDmsPhrasesRequest>.Create(new UpdateDmsPhrasesRequestData
-                { Phrases = updatePhrases.ToList(), DeletePhrases = deletePhrases?.ToList(), Type = DmsPhraseType.BlackList });
+                { Phrases = updatePhrases.ToList(), DeletePhrases = deletePhrases?.ToList(), Type = DmsPhraseType.BLACK_LIST });
             var response = m_requestHelper.SendRequestSync<UpdateDmsPhrasesRequest, UpdateDmsPhrasesResponse>(pluginGuid, request, defaultTimeOutMilliSeconds);
 
             // Evaluate response

@@ -8,7 +8,7 @@ using Lantedor.ITS.DMS.Common.Dms;
 using Lantedor.Sdk;
 using Lantedor.Sdk.Entities;
 using ITSCommon.Serialization;
-using static Lantedor.ITS.Common.DMSComms.DMSComms;
+using DMSComms;
 
 namespace Lantedor.ITS.DMS.Client.Components.Dialogs;
 
