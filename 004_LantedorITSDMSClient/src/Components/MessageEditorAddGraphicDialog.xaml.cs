@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using DMSComms.Graphics;
 using Lantedor.ITS.DMS.Client.Annotations;
-using Lantedor.ITS.DMS.Client.Properties;
 using Lantedor.ITS.DMS.Common.Dms;
 
 namespace Lantedor.ITS.DMS.Client.Components
@@ -53,8 +52,8 @@ namespace Lantedor.ITS.DMS.Client.Components
             m_selectedGraphic = Graphics.FirstOrDefault();
             DataContext = this;
             InitializeComponent();
-            Title = Resources.STE_TITLE_ADD_GRAPHIC_TO_MESSAGE;
-            GraphicLabel.Text = Resources.STE_LABEL_GRAPHIC_NUMBER;
+            Title = Properties.Resources.STE_TITLE_ADD_GRAPHIC_TO_MESSAGE;
+            GraphicLabel.Text = Properties.Resources.STE_LABEL_GRAPHIC_NUMBER;
         }
 
         public IList<DMSGraphics> Graphics { get; }

@@ -1705,7 +1705,7 @@ namespace Lantedor.ITS.DMS.Client.Services
                 if (!(e is Role role)) continue;
                 // Only generic plugin roles whose SubType equals the DMS plugin identifier are
                 // counted. Other roles on the same server are ignored.
-                if (role.Type != RoleType.GenericPlugin || role.SubType != Common.Constants.PluginIdentifier) continue;
+                if (role.Type != RoleType.Plugin || role.SubType != Common.Constants.PluginIdentifier) continue;
                 pluginList.Add(e.Guid);
             }
             return pluginList;

@@ -83,7 +83,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages.Dialogs
 
         private static void ExecuteDownloadFontFile(Guid signId, IDMSControlService service, int fontIndex, Logger logger)
         {
-            var fbd = new FolderBrowserDialog { Description = Resources.STE_MESSAGE_SELECT_FOLDER_WHERE_TO_SAVE_FONT };
+            var fbd = new FolderBrowserDialog { Description = Properties.Resources.STE_MESSAGE_SELECT_FOLDER_WHERE_TO_SAVE_FONT };
             // Stays empty when the folder browser is cancelled, and the service is still called
             // with it.
             var folder = string.Empty;
@@ -112,15 +112,15 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages.Dialogs
             if (errorMsg != string.Empty)
             {
 
-                EmoMessageBox.Show(Resources.STE_TITLE_ERROR, Resources.STE_MESSAGE_OPERATION_FAILED + " " + errorMsg,
-                    Resources.STE_BUTTON_OK ?? "", null, null, "", Image.ScenarioFailed, Input.None,
+                EmoMessageBox.Show(Properties.Resources.STE_TITLE_ERROR, Properties.Resources.STE_MESSAGE_OPERATION_FAILED + " " + errorMsg,
+                    Properties.Resources.STE_BUTTON_OK ?? "", null, null, "", Image.ScenarioFailed, Input.None,
                     TimeSpan.FromSeconds(30));
                 logger.TraceError(errorMsg);
             }
             else
             {
-                EmoMessageBox.Show(Resources.STE_TITLE_SUCCESS,
-                    Resources.STE_MESSAGE_OPERATION_SUCCEEDED + " " + errorMsg, Resources.STE_BUTTON_OK ?? "", null, null,
+                EmoMessageBox.Show(Properties.Resources.STE_TITLE_SUCCESS,
+                    Properties.Resources.STE_MESSAGE_OPERATION_SUCCEEDED + " " + errorMsg, Properties.Resources.STE_BUTTON_OK ?? "", null, null,
                     "", Image.ScenarioSuccessful, Input.None, TimeSpan.FromSeconds(30));
             }
         }

@@ -25,7 +25,6 @@ namespace Lantedor.Sdk.Workspace.Components.TileView
 
         public virtual int Priority => 0;
 
-        [Obsolete("Builders are told apart by their type.")]
         public abstract Guid UniqueId { get; }
 
         public abstract TileView CreateView();
