@@ -16,6 +16,12 @@ namespace Lantedor.ITS.DMS.Common
         public const string DmsPixelTestsCompletedEventName = "Dms pixel tests completed event";
 
         public static readonly Guid PluginIdentifier = new Guid("CAE7431B-0B5D-4E8A-A9C0-868D0431545F");
+
+        /// <summary>
+        /// The role sub-type of travel-time plug-ins, the roles asked for routes; it must match the
+        /// sub-type the travel-time plug-in registers.
+        /// </summary>
+        public static readonly Guid TravelTimePluginIdentifier = new Guid("BA25F6BD-9AF9-46D8-98BA-9C001FA28AC7");
         public static readonly Guid DmsEntityTypeIdentifier = new Guid("F95B8604-87B0-4032-82DF-1A850292CC44");
         public static readonly Guid FindPluginQueryGuid = new Guid("DDBC6CFA-FB73-4AFC-96AF-71512972F94C");
         public static readonly string SimulationIPAddress = "0.0.0.0";

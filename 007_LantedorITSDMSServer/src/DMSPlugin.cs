@@ -19,7 +19,7 @@ using Lantedor.ITS.DMS.Common.Communication;
 using Lantedor.ITS.DMS.Common.Contracts;
 using Lantedor.ITS.DMS.Common.CustomEvents;
 using Lantedor.ITS.DMS.Common.Dms;
-using Lantedor.ITS.DMS.Common.SimpleText;
+using static Lantedor.ITS.DMS.Common.SimpleText;
 using Lantedor.ITS.DMS.Persistence;
 using Lantedor.ITS.DMS.Persistence.Contracts;
 using Lantedor.ITS.DMS.Server.Composition;

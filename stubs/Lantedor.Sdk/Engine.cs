@@ -1,34 +1,122 @@
 // Stand-in for the platform SDK (Lantedor.Sdk): an in-memory engine in place of the platform's.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
 using Lantedor.Sdk.Entities;
 
 namespace Lantedor.Sdk
 {
     /// <summary>
-    /// Holds the entities in memory and delivers raised events to EventReceived at once, on the
-    /// raising thread. It starts with the system configuration entity, as the platform always has one.
+    /// Holds the entities in memory and delivers raised events to their subscribers at once, on
+    /// the raising thread. It starts with the system configuration entity, as the platform always
+    /// has one. The host adds the other entities (roles, parking zones, custom entities) with
+    /// AddEntity; changing an entity's properties raises EntitiesInvalidated for it.
     /// </summary>
     public class Engine : IEngine
     {
         private readonly ConcurrentDictionary<Guid, Entity> m_entities = new ConcurrentDictionary<Guid, Entity>();
+        private readonly object m_updateLock = new object();
 
         public Engine()
         {
             ActionManager = new ActionManager(this);
-            var system = new SystemConfiguration();
-            m_entities[system.Guid] = system;
+            ReportManager = new ReportManager(this);
+            TransactionManager = new TransactionManager();
+            AddEntity(new SystemConfiguration());
         }
 
         public ActionManager ActionManager { get; }
 
         public LicenseManager LicenseManager { get; } = new LicenseManager();
 
+        public ReportManager ReportManager { get; }
+
+        public RequestManager RequestManager { get; } = new RequestManager();
+
+        public TransactionManager TransactionManager { get; }
+
         public event EventHandler<EventReceivedEventArgs> EventReceived;
+
+        public event EventHandler<EntitiesAddedEventArgs> EntitiesAdded;
+
+        public event EventHandler<EntitiesInvalidatedEventArgs> EntitiesInvalidated;
+
+        public event EventHandler<EntitiesRemovedEventArgs> EntitiesRemoved;
 
         public Entity GetEntity(Guid entityGuid)
         {
             return m_entities.TryGetValue(entityGuid, out var entity) ? entity : null;
+        }
+
+        public IList<Entity> GetEntities(EntityType entityType)
+        {
+            return m_entities.Values.Where(e => e.EntityType == entityType).ToList();
+        }
+
+        /// <summary>
+        /// Alarms are the kind of entity a plug-in creates here; the host adds the others itself.
+        /// </summary>
+        public Entity CreateEntity(string name, EntityType entityType)
+        {
+            if (entityType != EntityType.Alarm)
+                throw new NotSupportedException($"Entities of type {entityType} are added by the host.");
+
+            var alarm = new Alarm(name);
+            AddEntity(alarm);
+            return alarm;
+        }
+
+        /// <summary>
+        /// Runs the update at once on the calling thread; updates from several threads run one at
+        /// a time.
+        /// </summary>
+        public void QueueUpdate(Action update)
+        {
+            lock (m_updateLock)
+            {
+                update();
+            }
+        }
+
+        /// <summary>
+        /// The host's side: adds an entity to the system and raises EntitiesAdded.
+        /// </summary>
+        public void AddEntity(Entity entity)
+        {
+            if (!m_entities.TryAdd(entity.Guid, entity))
+                throw new InvalidOperationException($"An entity with guid {entity.Guid} already exists.");
+
+            entity.Engine = this;
+            TransactionManager.Record(() => m_entities.TryRemove(entity.Guid, out _),
+                () => EntitiesAdded?.Invoke(this, new EntitiesAddedEventArgs(new[] { new EntityUpdateInfo(entity) })));
+        }
+
+        /// <summary>
+        /// The host's side: takes an entity out of the system and raises EntitiesRemoved.
+        /// </summary>
+        public bool RemoveEntity(Guid entityGuid)
+        {
+            if (!m_entities.TryRemove(entityGuid, out var entity))
+                return false;
+
+            TransactionManager.Record(() => m_entities.TryAdd(entity.Guid, entity),
+                () => EntitiesRemoved?.Invoke(this, new EntitiesRemovedEventArgs(new[] { new EntityUpdateInfo(entity) })));
+            return true;
+        }
+
+        internal IEnumerable<Entity> GetAllEntities()
+        {
+            return m_entities.Values;
+        }
+
+        /// <summary>
+        /// Called by an entity whose property changed; undo puts the old value back on rollback.
+        /// </summary>
+        internal void OnEntityChanged(Entity entity, Action undo)
+        {
+            TransactionManager.Record(undo,
+                () => EntitiesInvalidated?.Invoke(this, new EntitiesInvalidatedEventArgs(new[] { new EntityUpdateInfo(entity) })));
         }
 
         internal void OnEventReceived(EventReceivedEventArgs args)

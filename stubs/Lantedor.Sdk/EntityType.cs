@@ -5,6 +5,10 @@ namespace Lantedor.Sdk
     {
         None,
         SystemConfiguration,
-        CustomEvent
+        CustomEvent,
+        Role,
+        ParkingZone,
+        CustomEntity,
+        Alarm
     }
 }

@@ -10,7 +10,7 @@ namespace Lantedor.ITS.DMS.Common.Contracts
     /// </summary>
     public interface ISimpleTextManager
     {
-        IReadOnlyDictionary<Guid, SimpleText.SimpleText> CurrentSimpleTextValues { get; set; }
+        IReadOnlyDictionary<Guid, SimpleText> CurrentSimpleTextValues { get; set; }
 
         void UpdateConfiguration(PluginConfiguration pluginConfiguration);
 

@@ -43,7 +43,7 @@ namespace Lantedor.ITS.DMS.Common.CustomEvents
 
 			// The event is built for the entity so the platform ties it to that sign.
 			Lantedor.Sdk.Events.CustomEventInstance instance = (CustomEventInstance) m_engine.ActionManager.BuildEvent(
-				Lantedor.Sdk.EventType.CustomEventInstance,
+				Lantedor.Sdk.EventType.CustomEvent,
 				entityGuid);
 
 			// The custom event id is the integer value of the enum, which must match the id

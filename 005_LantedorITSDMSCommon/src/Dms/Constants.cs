@@ -39,7 +39,8 @@ namespace Lantedor.ITS.DMS.Common.Dms
     {
         Ntcip,
         Michat,
-        DakDf2052
+        DakDf2052,
+        Unspecified
     }
 
     /// <summary>

@@ -406,7 +406,7 @@ namespace Lantedor.ITS.DMS.Common.Managers
 		private void FetchParkingZones()
 		{
 			m_logger.TraceDebug("Starting query for parking zones.");
-			if (!(m_engine.ReportManager.CreateReportQuery(ReportType.Configuration) is EntityConfigurationQuery entityConfigurationQuery))
+			if (!(m_engine.ReportManager.CreateReportQuery(ReportType.EntityConfiguration) is EntityConfigurationQuery entityConfigurationQuery))
 			{
 				m_logger.TraceError("Unable to create query.");
 				return;

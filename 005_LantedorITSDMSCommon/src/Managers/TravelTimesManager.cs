@@ -7,7 +7,7 @@ using System.Text;
 using System.Threading;
 using Lantedor.ITS.Common.ITSCommon;
 using Lantedor.ITS.Common.TravelTimeEngine;
-using Lantedor.ITS.Common.TravelTimeEngine.Public.RequestModels.GetTtEntities;
+using static Lantedor.ITS.Common.TravelTimeEngine.Public.RequestModels.GetTtEntities;
 using Lantedor.ITS.DMS.Common.Contracts;
 using Lantedor.Sdk;
 using Lantedor.Sdk.Entities;
@@ -84,7 +84,7 @@ namespace Lantedor.ITS.DMS.Common.Managers
 		{
 			try
 			{
-				if (!(m_engine.ReportManager.CreateReportQuery(ReportType.Configuration) is EntityConfigurationQuery entityConfigurationQuery))
+				if (!(m_engine.ReportManager.CreateReportQuery(ReportType.EntityConfiguration) is EntityConfigurationQuery entityConfigurationQuery))
 				{
 					Logger.Error("Could not create entity configuration query");
 					return;

@@ -13,8 +13,9 @@ namespace Lantedor.Sdk.Entities
 
         public SystemConfiguration() : base(SystemConfigurationGuid, EntityType.SystemConfiguration)
         {
+            CustomEventService = new CustomEventService(this);
         }
 
-        public CustomEventService CustomEventService { get; } = new CustomEventService();
+        public CustomEventService CustomEventService { get; }
     }
 }

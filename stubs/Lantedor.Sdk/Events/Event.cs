@@ -28,6 +28,11 @@ namespace Lantedor.Sdk.Events
 
         public CustomEventId Id { get; set; }
 
+        /// <summary>
+        /// Groups instances of one kind of event.
+        /// </summary>
+        public Guid GroupId { get; set; }
+
         public string Message { get; set; }
     }
 }

@@ -90,7 +90,7 @@ namespace Lantedor.ITS.DMS.Common.Parking.FreeFlow
                                 // For example, capacity 100 with allocations 40 and 70 gives -10,
                                 // which is clamped to 0, so the unassigned row never shows
                                 // negative capacity.
-                                var unassignedCapacity = Math.Max(0, (lotOccupancy.Capacity - totalUsage));
+                                var unassignedCapacity = Convert.ToInt32(Math.Max(0, (lotOccupancy.Capacity - totalUsage)));
                                 // With no empty-id entry the unassigned row still gets a localized
                                 // label and zero usage.
                                 if (string.IsNullOrEmpty(unassignedPermitName))

@@ -12,6 +12,20 @@ namespace Lantedor.Sdk.Entities.CustomEvents
     {
         private readonly object m_lock = new object();
         private readonly List<CustomEvent> m_events = new List<CustomEvent>();
+        private readonly Entity m_owner;
+
+        internal CustomEventService(Entity owner)
+        {
+            m_owner = owner;
+        }
+
+        public bool Contains(int id)
+        {
+            lock (m_lock)
+            {
+                return m_events.Any(e => e.Id == id);
+            }
+        }
 
         public CustomEventBuilder CreateCustomEventBuilder()
         {
@@ -32,7 +46,7 @@ namespace Lantedor.Sdk.Entities.CustomEvents
 
         /// <summary>
         /// An event built without an id gets the next free one. Fails when the id or the name is
-        /// already taken.
+        /// already taken. A rollback of the engine's open transaction takes it out again.
         /// </summary>
         public AddCustomEventResult Add(CustomEvent customEvent)
         {
@@ -47,8 +61,16 @@ namespace Lantedor.Sdk.Entities.CustomEvents
                 if (customEvent.Id == 0)
                     customEvent.Id = m_events.Count == 0 ? 1 : m_events.Max(e => e.Id) + 1;
                 m_events.Add(customEvent);
-                return new AddCustomEventResult(true, customEvent.Id);
             }
+
+            m_owner.Engine?.TransactionManager.Record(() =>
+            {
+                lock (m_lock)
+                {
+                    m_events.Remove(customEvent);
+                }
+            }, () => { });
+            return new AddCustomEventResult(true, customEvent.Id);
         }
     }
 
@@ -66,8 +88,17 @@ namespace Lantedor.Sdk.Entities.CustomEvents
 
     public class CustomEventBuilder
     {
+        private int m_id;
         private string m_name;
         private EntityType m_entityType;
+
+        /// <summary>
+        /// Without an id the service gives the event the next free one.
+        /// </summary>
+        public void SetId(int id)
+        {
+            m_id = id;
+        }
 
         public void SetName(string name)
         {
@@ -81,7 +112,7 @@ namespace Lantedor.Sdk.Entities.CustomEvents
 
         public CustomEvent Build()
         {
-            return new CustomEvent { Name = m_name, EntityType = m_entityType };
+            return new CustomEvent { Id = m_id, Name = m_name, EntityType = m_entityType };
         }
     }
 

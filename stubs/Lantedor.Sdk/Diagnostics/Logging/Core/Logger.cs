@@ -36,6 +36,8 @@ namespace Lantedor.Sdk.Diagnostics.Logging.Core
         public void TraceWarning(Exception exception, string message) => Write("Warning", message, exception);
         public void TraceError(string message) => Write("Error", message, null);
         public void TraceError(Exception exception, string message) => Write("Error", message, exception);
+        public void TraceError(Exception exception) => Write("Error", exception.Message, exception);
+        public void TraceError(string message, Exception exception) => Write("Error", message, exception);
         public void TraceFatal(string message) => Write("Fatal", message, null);
         public void TraceFatal(Exception exception, string message) => Write("Fatal", message, exception);
 

@@ -1,0 +1,22 @@
+// Stand-in for the platform SDK (Lantedor.Sdk): a role, such as the one a plug-in runs in.
+using System;
+
+namespace Lantedor.Sdk.Entities
+{
+    public class Role : Entity
+    {
+        /// <summary>
+        /// subType tells plug-in roles apart: each plug-in has its own.
+        /// </summary>
+        public Role(string name, RoleType type, Guid subType) : base(Guid.NewGuid(), EntityType.Role)
+        {
+            Name = name;
+            Type = type;
+            SubType = subType;
+        }
+
+        public RoleType Type { get; }
+
+        public Guid SubType { get; }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the platform SDK (Lantedor.Sdk): the kinds of role.
+namespace Lantedor.Sdk
+{
+    public enum RoleType
+    {
+        None,
+        Plugin
+    }
+}

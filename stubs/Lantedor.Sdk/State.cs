@@ -1,0 +1,8 @@
+// Stand-in for the platform SDK (Lantedor.Sdk): the running state of an entity.
+namespace Lantedor.Sdk
+{
+    public enum State
+    {
+        RunningDefault
+    }
+}
