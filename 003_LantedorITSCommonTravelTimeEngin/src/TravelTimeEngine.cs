@@ -365,7 +365,7 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
 
                     // A static token is appended as-is. Any authentication method other than these
                     // two leaves the URL without token or signature.
-                    case AuthenticationMethod.StaticToken:
+                    case AuthenticationMethod.Token:
                         check += "&token=" + m_token;
                         break;
                     case AuthenticationMethod.SharedSecret:

@@ -1,4 +1,3 @@
-using Lantedor.ITS.Common.TravelTimeEngine.TtEntities;
 using Lantedor.Sdk;
 using System;
 

@@ -5,7 +5,6 @@ using System.Net;
 using Common.Logging;
 using Lantedor.Sdk;
 using Lantedor.Sdk.Entities;
-using Lantedor.Sdk.Enumerations;
 using Newtonsoft.Json;
 
 namespace Lantedor.ITS.Common.TravelTimeEngine.DetectionSubmission
