@@ -86,7 +86,7 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
         public float LengthMiles => GetLengthMiles();
 
         /// <summary>
-        /// Same conversion factor as Route: 1000 gives 6.21371, and non-positive values give 0.
+        /// Same conversion factor as Route: 1000 gives 0.621371, and non-positive values give 0.
         /// </summary>
         public float GetLengthMiles()
         {
@@ -94,7 +94,7 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
 
             if (LinkLength > 0)
             {
-                miles = LinkLength * 0.00621371f;
+                miles = LinkLength * 0.000621371f;
             }
 
             return miles;

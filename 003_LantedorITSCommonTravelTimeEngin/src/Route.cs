@@ -121,7 +121,7 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
         #region Public Methods
 
         /// <summary>
-        /// RouteLength is multiplied by 0.00621371, e.g. 1000 gives 6.21371. Zero or negative
+        /// RouteLength (meters) is multiplied by 0.000621371, e.g. 1000 gives 0.621371. Zero or negative
         /// lengths give 0.
         /// </summary>
         public float GetLengthMiles()
@@ -130,7 +130,7 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
 
             if (RouteLength > 0)
             {
-                miles = RouteLength * 0.00621371f;
+                miles = RouteLength * 0.000621371f;
             }
 
             return miles;

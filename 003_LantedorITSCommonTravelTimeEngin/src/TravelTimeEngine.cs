@@ -929,6 +929,9 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
 
                 StreamReader reader = new StreamReader(dataStream);
                 string responseFromServer = reader.ReadToEnd();
+                // Cleanup the streams and the response, which frees the connection for the next request.
+                reader.Close();
+                response.Close();
 
                 m_logger.Debug(responseFromServer);
 
@@ -1013,6 +1016,9 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
                 {
                     StreamReader reader = new StreamReader(dataStream);
                     string responseFromServer = reader.ReadToEnd();
+                    // Cleanup the streams and the response, which frees the connection for the next request.
+                    reader.Close();
+                    response.Close();
                     m_logger.Debug(responseFromServer);
 
                     //Deserialize to json i use here
@@ -1055,26 +1061,29 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
                                             {
                                                 state = link.Status.Any.TravelTimeState;
                                                 relativeState = link.Status.Any.RelativeTTState;
-                                                // "normal" maps to NORMAL, "slow" to TIER_1 and
-                                                // "very_slow" to TIER_2, compared
-                                                // case-insensitively. Any other value keeps the
-                                                // previous TravelTimeState.
-                                                string linkState = stat.Any.LinkState.ToLowerInvariant();
-                                                if (linkState.Equals("normal"))
-                                                {
-                                                    state = TravelTimeState.NORMAL;
-                                                }
-                                                else if (linkState.Equals("slow"))
-                                                {
-                                                    state = TravelTimeState.TIER_1;
-                                                }
-                                                else if (linkState.Equals("very_slow"))
-                                                {
-                                                    state = TravelTimeState.TIER_2;
-                                                }
-                                                stat.Any.TravelTimeState = state;
                                             }
                                         }
+                                    }
+                                    if (stat.Any != null)
+                                    {
+                                        // "normal" maps to NORMAL, "slow" to TIER_1 and
+                                        // "very_slow" to TIER_2, compared
+                                        // case-insensitively. Any other value keeps the
+                                        // previous TravelTimeState.
+                                        string linkState = stat.Any.LinkState.ToLowerInvariant();
+                                        if (linkState.Equals("normal"))
+                                        {
+                                            state = TravelTimeState.NORMAL;
+                                        }
+                                        else if (linkState.Equals("slow"))
+                                        {
+                                            state = TravelTimeState.TIER_1;
+                                        }
+                                        else if (linkState.Equals("very_slow"))
+                                        {
+                                            state = TravelTimeState.TIER_2;
+                                        }
+                                        stat.Any.TravelTimeState = state;
                                     }
                                     // The incoming status replaces the old one. The carried-over
                                     // relative state and the mapped state are then written onto
@@ -1124,6 +1133,9 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
                 }
                 StreamReader reader = new StreamReader(dataStream);
                 string responseFromServer = reader.ReadToEnd();
+                // Cleanup the streams and the response, which frees the connection for the next request.
+                reader.Close();
+                response.Close();
 
                 m_logger.Debug(responseFromServer);
 
