@@ -5,6 +5,7 @@ namespace DMSComms
     /// </summary>
     public enum DMSMessageMemoryType
     {
+        Changeable = 3,
         Volatile = 4,
         Blank = 7
     }

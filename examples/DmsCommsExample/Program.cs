@@ -10,15 +10,22 @@ namespace DmsCommsExample
     /// <summary>
     /// Renders a MULTI message with a sign font to one PNG per page, then prints the message's
     /// MULTI stats and its plain text.
-    /// Arguments: MULTI [output folder] [sign width] [sign height] [font file].
+    /// Arguments: MULTI [output folder] [sign width] [sign height] [font file]; or "ntcip" and a
+    /// sign's address, port and a MULTI message to set on it (see NtcipExample).
     /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
+            if (args.Length > 0 && args[0] == "ntcip")
+            {
+                return NtcipExample.Run(args);
+            }
+
             if (args.Length < 1)
             {
                 Console.WriteLine("usage: DmsCommsExample MULTI [outDir] [widthPixels] [heightPixels] [fontFile]");
+                Console.WriteLine("       DmsCommsExample ntcip ADDRESS PORT MULTI [community] [snmpVersion]");
                 return 1;
             }
 

@@ -218,10 +218,7 @@ namespace DMSComms.NTCIP
             else if (displayInfo.ColorScheme == DmsGraphicType.colorClassic)
             {
                 var val = (byte)DMSColorUtils.ToSimpleColor(color, 0);
-                // This formats the literal text "0:X" and does not use val. The same holds for the
-                // monochrome branch.
-                var valString = string.Format("0:X", val);
-                var fgVar = new Variable(new ObjectIdentifier(OIDConstants.dmsForegroundColor24Bit), new OctetString(valString));
+                var fgVar = new Variable(new ObjectIdentifier(OIDConstants.dmsForegroundColor24Bit), new OctetString(new[] { val }));
                 SetVariable(fgVar);
             }
             else if (displayInfo.ColorScheme == DmsGraphicType.monochome1bit || displayInfo.ColorScheme == DmsGraphicType.monochrom8bit)
@@ -232,8 +229,7 @@ namespace DMSComms.NTCIP
                     val = 0;
                 }
 
-                var valString = string.Format("0:X", val);
-                var fgVar = new Variable(new ObjectIdentifier(OIDConstants.dmsForegroundColor24Bit), new OctetString(valString));
+                var fgVar = new Variable(new ObjectIdentifier(OIDConstants.dmsForegroundColor24Bit), new OctetString(new[] { val }));
                 SetVariable(fgVar);
             }
         }
@@ -609,7 +605,7 @@ namespace DMSComms.NTCIP
 
             var falureRowValues = GetPixelFailureRows();
             // Failures are read only when the table has rows and the test row count is positive.
-            // Each one is read from row group 2.
+            // Each one is read from the pixel test rows (detection type 1).
             if (falureRowValues[0] > 0)
             {
                 if (falureRowValues[1] > 0)
@@ -619,9 +615,9 @@ namespace DMSComms.NTCIP
                         var fail = new PixelFailure();
                         var failureOIDs = new string[]
                         {
-                            OIDConstants.pixelFailureXLocation + ".2." + i.ToString(),
-                            OIDConstants.pixelFailureYLocation + ".2." + i.ToString(),
-                            OIDConstants.pixelFailureStatus + ".2." + i.ToString()
+                            OIDConstants.pixelFailureXLocation + ".1." + i.ToString(),
+                            OIDConstants.pixelFailureYLocation + ".1." + i.ToString(),
+                            OIDConstants.pixelFailureStatus + ".1." + i.ToString()
                         };
 
                         try
@@ -907,7 +903,7 @@ namespace DMSComms.NTCIP
                                     var r = Convert.ToByte(colorBytes[0], 16);
                                     var g = Convert.ToByte(colorBytes[1], 16);
                                     var b = Convert.ToByte(colorBytes[2], 16);
-                                    transparentColor = DMSColorUtils.FromRGBColor(b, g, r);
+                                    transparentColor = DMSColorUtils.FromRGBColor(r, g, b);
                                 }
                             }
                         }
@@ -967,7 +963,7 @@ namespace DMSComms.NTCIP
                 }
 
                 //calculate the blocks to read
-                var blocksToRead = graphic.Height * graphic.Width * pixelBytes / blockSize + 1;
+                var blocksToRead = (graphic.Height * graphic.Width * pixelBytes + blockSize - 1) / blockSize;
                 var data = "";
                 for (var i = 1; i < blocksToRead + 1; i++)
                 {
@@ -1018,7 +1014,7 @@ namespace DMSComms.NTCIP
                         var g = Convert.ToByte(bytes[j + 1], 16);
                         var b = Convert.ToByte(bytes[j + 2], 16);
 
-                        graphic.Pixmap[height][width] = DMSColorUtils.FromRGBColor(b, g, r);
+                        graphic.Pixmap[height][width] = DMSColorUtils.FromRGBColor(r, g, b);
                     }
                 }
             }
@@ -2038,10 +2034,9 @@ namespace DMSComms.NTCIP
                 }
                 catch (Exception ex)
                 {
-                    // Non-DMS exceptions are wrapped here but not rethrown, so such failures are
-                    // swallowed.
                     var rootCause = new DMSCommsException("Error configuring font character: " + ex.Message);
                     rootCause.RootCause = ex;
+                    throw rootCause;
                 }
             }
         }
@@ -2479,7 +2474,7 @@ namespace DMSComms.NTCIP
 
                     var ipBytes = msg.OwnerIP.GetAddressBytes();
                     var duration = (ushort)msg.DurationMins;
-                    byte msgType = (byte)DMSMessageMemoryType.Volatile;
+                    byte msgType = (byte)DMSMessageMemoryType.Changeable;
                     var msgNumber = (ushort)this.UseMsgIndex;
 
                     // A blank activation always names message number 1 with memory type Blank and
