@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using DMSComms;
+using DMSComms.MULTI;
 using DMSComms.NTCIP;
 
 namespace DmsCommsExample
@@ -41,7 +42,7 @@ namespace DmsCommsExample
                 var current = sign.GetCurrentMessage();
                 Console.WriteLine("Current message: " + current.Multi + " (owner " + current.Owner + ", priority " + current.Priority
                     + ", " + (current.DurationMins == ushort.MaxValue ? "no end" : current.DurationMins + " min left") + ")");
-                Console.WriteLine("Plain text: " + DMSComms.MULTI.MultiUtils.MultiToPlainText(current.Multi));
+                Console.WriteLine("Plain text: " + MultiUtils.MultiToPlainText(current.Multi));
 
                 var info = sign.GetDisplayInfo();
                 Console.WriteLine("Sign: " + info.SignType + " " + info.SignWidthPixels + "x" + info.SignHeightPixels + ", " + info.ColorScheme
