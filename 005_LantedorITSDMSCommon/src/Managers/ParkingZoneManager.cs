@@ -295,8 +295,9 @@ namespace Lantedor.ITS.DMS.Common.Managers
 
 		public ParkingPermitModel GetParkingPermit(Guid parkingPermit)
 		{
-			// Throws KeyNotFoundException for an id that is not cached.
-			return m_permits[parkingPermit];
+			// Returns null when the permit is not cached.
+			m_permits.TryGetValue(parkingPermit, out var value);
+			return value;
 		}
 
 		public IEnumerable<ParkingPermitModel> GetParkingPermits()
