@@ -3,7 +3,6 @@ namespace Lantedor.Sdk
 {
     public enum RoleType
     {
-        None,
         Plugin
     }
 }
