@@ -295,8 +295,9 @@ namespace Lantedor.ITS.DMS.Common.Managers
 
 		public ParkingPermitModel GetParkingPermit(Guid parkingPermit)
 		{
-			// Throws KeyNotFoundException for an id that is not cached.
-			return m_permits[parkingPermit];
+			// Returns null when the permit is not cached.
+			m_permits.TryGetValue(parkingPermit, out var value);
+			return value;
 		}
 
 		public IEnumerable<ParkingPermitModel> GetParkingPermits()
@@ -406,7 +407,7 @@ namespace Lantedor.ITS.DMS.Common.Managers
 		private void FetchParkingZones()
 		{
 			m_logger.TraceDebug("Starting query for parking zones.");
-			if (!(m_engine.ReportManager.CreateReportQuery(ReportType.Configuration) is EntityConfigurationQuery entityConfigurationQuery))
+			if (!(m_engine.ReportManager.CreateReportQuery(ReportType.EntityConfiguration) is EntityConfigurationQuery entityConfigurationQuery))
 			{
 				m_logger.TraceError("Unable to create query.");
 				return;
