@@ -23,6 +23,11 @@ namespace Lantedor.ITS.DMS.Common
         /// </summary>
         public static readonly Guid TravelTimePluginIdentifier = new Guid("BA25F6BD-9AF9-46D8-98BA-9C001FA28AC7");
         public static readonly Guid DmsEntityTypeIdentifier = new Guid("F95B8604-87B0-4032-82DF-1A850292CC44");
+
+        /// <summary>
+        /// The platform's kind of entity the signs are (custom entities of DmsEntityTypeIdentifier).
+        /// </summary>
+        public const Lantedor.Sdk.EntityType DmsInfoEntityType = Lantedor.Sdk.EntityType.CustomEntity;
         public static readonly Guid FindPluginQueryGuid = new Guid("DDBC6CFA-FB73-4AFC-96AF-71512972F94C");
         public static readonly string SimulationIPAddress = "0.0.0.0";
 

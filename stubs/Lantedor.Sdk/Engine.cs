@@ -36,6 +36,13 @@ namespace Lantedor.Sdk
 
         public TransactionManager TransactionManager { get; }
 
+        public SecurityManager SecurityManager { get; } = new SecurityManager();
+
+        /// <summary>
+        /// Set by the host; null when no user is logged on.
+        /// </summary>
+        public User LoggedUser { get; set; }
+
         public event EventHandler<EventReceivedEventArgs> EventReceived;
 
         public event EventHandler<EntitiesAddedEventArgs> EntitiesAdded;
@@ -77,6 +84,21 @@ namespace Lantedor.Sdk
             {
                 update();
             }
+        }
+
+        /// <summary>
+        /// QueueUpdate already runs the update before it returns.
+        /// </summary>
+        public void QueueUpdateAndWait(Action update)
+        {
+            QueueUpdate(update);
+        }
+
+        /// <summary>
+        /// The stand-in filters no event, so there is nothing to clear.
+        /// </summary>
+        public void ClearEventFilter()
+        {
         }
 
         /// <summary>

@@ -9,6 +9,10 @@ namespace Lantedor.Sdk
         Role,
         ParkingZone,
         CustomEntity,
-        Alarm
+        Alarm,
+        User,
+        Server,
+        Area,
+        Schedule
     }
 }

@@ -21,6 +21,13 @@ namespace Lantedor.Sdk
 
         TransactionManager TransactionManager { get; }
 
+        SecurityManager SecurityManager { get; }
+
+        /// <summary>
+        /// The user the client is logged on as.
+        /// </summary>
+        User LoggedUser { get; }
+
         /// <summary>
         /// Raised for every event the platform delivers, including those a plug-in raises itself.
         /// </summary>
@@ -50,5 +57,15 @@ namespace Lantedor.Sdk
         /// Runs a change to entities on the engine, in the order the changes were queued.
         /// </summary>
         void QueueUpdate(Action update);
+
+        /// <summary>
+        /// QueueUpdate, returning once the update has run.
+        /// </summary>
+        void QueueUpdateAndWait(Action update);
+
+        /// <summary>
+        /// Lets every event through to this client again.
+        /// </summary>
+        void ClearEventFilter();
     }
 }

@@ -51,6 +51,15 @@ namespace Lantedor.Sdk
         }
 
         /// <summary>
+        /// The sender's timeout travels with the request; the stand-in does not cut a request
+        /// short, the sender's own wait bounds it.
+        /// </summary>
+        public IAsyncResult BeginSendRequest(Guid recipient, object request, TimeSpan timeout, AsyncCallback callback, object state)
+        {
+            return BeginSendRequest(recipient, request, callback, state);
+        }
+
+        /// <summary>
         /// Waits for the response; throws what the send or the handler threw.
         /// </summary>
         public TResponse EndSendRequest<TResponse>(IAsyncResult asyncResult)

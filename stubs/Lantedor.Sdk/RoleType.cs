@@ -3,6 +3,9 @@ namespace Lantedor.Sdk
 {
     public enum RoleType
     {
-        Plugin
+        Plugin,
+        Sharing,
+        Client,
+        IntelligentConnector
     }
 }

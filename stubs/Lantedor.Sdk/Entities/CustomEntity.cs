@@ -33,5 +33,23 @@ namespace Lantedor.Sdk.Entities
             get => GetValue<string>(nameof(Xml));
             set => SetValue(nameof(Xml), value);
         }
+
+        /// <summary>
+        /// The type of the role that owns the entity (a sharing role's entities come from another
+        /// system).
+        /// </summary>
+        public RoleType OwnerRoleType
+        {
+            get => GetValue<RoleType>(nameof(OwnerRoleType));
+            set => SetValue(nameof(OwnerRoleType), value);
+        }
+
+        /// <summary>
+        /// The entity's icon, large or small, for the desktop; the stand-in has no images.
+        /// </summary>
+        public System.Windows.Media.ImageSource GetIcon(bool large)
+        {
+            return null;
+        }
     }
 }

@@ -18,5 +18,14 @@ namespace Lantedor.Sdk.Entities
         public RoleType Type { get; }
 
         public Guid SubType { get; }
+
+        /// <summary>
+        /// The server the role runs on.
+        /// </summary>
+        public Guid CurrentServer
+        {
+            get => GetValue<Guid>(nameof(CurrentServer));
+            set => SetValue(nameof(CurrentServer), value);
+        }
     }
 }

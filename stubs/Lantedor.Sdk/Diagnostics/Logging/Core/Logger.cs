@@ -22,6 +22,11 @@ namespace Lantedor.Sdk.Diagnostics.Logging.Core
             return new Logger(type.FullName);
         }
 
+        public static Logger CreateInstanceLogger(object instance)
+        {
+            return CreateClassLogger(instance.GetType());
+        }
+
         public bool IsDebugEnabled => true;
         public bool IsErrorEnabled => true;
         public bool IsFatalEnabled => true;
@@ -34,12 +39,20 @@ namespace Lantedor.Sdk.Diagnostics.Logging.Core
         public void TraceInformation(Exception exception, string message) => Write("Information", message, exception);
         public void TraceWarning(string message) => Write("Warning", message, null);
         public void TraceWarning(Exception exception, string message) => Write("Warning", message, exception);
+        public void TraceWarning(Exception exception) => Write("Warning", exception.Message, exception);
         public void TraceError(string message) => Write("Error", message, null);
         public void TraceError(Exception exception, string message) => Write("Error", message, exception);
         public void TraceError(Exception exception) => Write("Error", exception.Message, exception);
         public void TraceError(string message, Exception exception) => Write("Error", message, exception);
         public void TraceFatal(string message) => Write("Fatal", message, null);
         public void TraceFatal(Exception exception, string message) => Write("Fatal", message, exception);
+
+        /// <summary>
+        /// The console needs no closing.
+        /// </summary>
+        public void Dispose()
+        {
+        }
 
         private void Write(string level, string message, Exception exception)
         {
