@@ -42,6 +42,7 @@ namespace Lantedor.ITS.DMS.Client
             Register(new PollSignMenu());
             Register(new CopyDmsConfigurationMenuItem());
             Register(new CreateDmsMenu());
+            // The edit-message menu joins once the message editor is in the compile (README).
 
             // Tiles
             Register(new DMSTileViewBuilder());
