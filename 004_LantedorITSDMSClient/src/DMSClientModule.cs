@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Lantedor.ITS.DMS.Client.Components;
 using Lantedor.ITS.DMS.Client.Components.TileViewBuilders;
 using Lantedor.ITS.DMS.Client.Composition;
+using Lantedor.ITS.DMS.Client.ConfigPages;
 using Lantedor.ITS.DMS.Client.ContentBuilders;
 using Lantedor.ITS.DMS.Client.Reports;
 using Lantedor.ITS.DMS.Client.TileWidgets;
@@ -48,6 +49,18 @@ namespace Lantedor.ITS.DMS.Client
             Register(new DMSTileViewBuilder());
             Register(new DMSTileWidgetBuilder());
             Register(new DMSContentBuilder());
+
+            // Configuration pages: of a sign
+            Register(new DMSPropertiesConfigPage());
+            Register(new DMSLocationConfigPage());
+            Register(new DMSDisplayConfigPage());
+            Register(new DmsSignFontConfigPage());
+            Register(new DmsSchedulesConfigPage());
+            Register(new DmsPixelTestConfigPage());
+            // and of the plug-in role
+            Register(new PluginPropertiesConfigPage());
+            Register(new FontConfigPage());
+            Register(new BlackListConfigPage());
 
             // Reports
             RegisterPage(new DmsMessageHistoryReportDescriptor());

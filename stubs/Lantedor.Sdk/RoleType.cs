@@ -6,6 +6,8 @@ namespace Lantedor.Sdk
         Plugin,
         Sharing,
         Client,
-        IntelligentConnector
+        IntelligentConnector,
+        LocalHost,
+        AccessManager
     }
 }

@@ -48,7 +48,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
 		{
 			get
 			{
-				return (EntityType)CvaPluginEntityType.Role;
+				return EntityType.Role;
 			}
 		}
 
@@ -91,7 +91,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
 				// The page is shown only for role instances that belong to this plugin. The id is
 				// stored whatever the outcome and is used for all service calls.
 				IsVisible = (role != null)
-				            && (role.Type == CvaPluginRoleType.Instance)
+				            && (role.Type == RoleType.Plugin)
 				            && (role.SubType == Constants.PluginIdentifier);
 				m_pluginGuid = value;  
 			}

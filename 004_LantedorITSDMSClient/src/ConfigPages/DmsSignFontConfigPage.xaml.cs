@@ -69,7 +69,7 @@ public partial class DmsSignFontConfigPageView
                     // failed font is never cached, so a later selection asks the sign again.
                     if (error != string.Empty || font == null)
                     {
-                        EmoMessageBox.Show(Resources.STE_TITLE_ERROR, Resources.STE_MESSAGE_OPERATION_FAILED + " " + error, Resources.STE_BUTTON_OK ?? string.Empty,
+                        EmoMessageBox.Show(Properties.Resources.STE_TITLE_ERROR, Properties.Resources.STE_MESSAGE_OPERATION_FAILED + " " + error, Properties.Resources.STE_BUTTON_OK ?? string.Empty,
                             null, null, string.Empty, Lantedor.Plugins.CommonEx.WPF.Image.Error, Lantedor.Plugins.CommonEx.WPF.Input.Ok, TimeSpan.FromSeconds(30));
 
                         m_logger.TraceError(error);
@@ -205,7 +205,7 @@ public partial class DmsSignFontConfigPageView
 
                 if (error != string.Empty || font == null)
                 {
-                    EmoMessageBox.Show(Resources.STE_TITLE_ERROR, Resources.STE_MESSAGE_OPERATION_FAILED + " " + error, Resources.STE_BUTTON_OK ?? string.Empty, null,
+                    EmoMessageBox.Show(Properties.Resources.STE_TITLE_ERROR, Properties.Resources.STE_MESSAGE_OPERATION_FAILED + " " + error, Properties.Resources.STE_BUTTON_OK ?? string.Empty, null,
                         null, string.Empty, Lantedor.Plugins.CommonEx.WPF.Image.Error, Lantedor.Plugins.CommonEx.WPF.Input.Ok, TimeSpan.FromSeconds(30));
 
                     m_logger.TraceError(error);

@@ -8,6 +8,7 @@ using Lantedor.ITS.DMS.Client.Composition;
 using Lantedor.ITS.DMS.Client.Contracts;
 using Lantedor.ITS.DMS.Client.Properties;
 using Lantedor.ITS.DMS.Common;
+using Lantedor.ITS.DMS.Common.Dms;
 using Lantedor.Sdk;
 using Lantedor.Sdk.Diagnostics.Logging.Core;
 using Lantedor.Sdk.Entities;
@@ -25,7 +26,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
 
         private static readonly Logger m_logger = Logger.CreateClassLogger(typeof(FontConfigPage));
         private Guid m_pluginGuid;
-        private Dictionary<Guid, Dms.FontInfo> m_fonts;
+        private Dictionary<Guid, FontInfo> m_fonts;
         private Guid m_defaultFontGuid = Guid.Empty;
         private readonly IDMSControlService m_service;
 
@@ -44,7 +45,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
 
         public Guid PluginGuid => m_pluginGuid;
 
-        public Dictionary<Guid, Dms.FontInfo> Fonts
+        public Dictionary<Guid, FontInfo> Fonts
         {
             get => m_fonts;
             private set
@@ -113,7 +114,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
                 if (Fonts != null)
                 {
                     result.AddRange(Fonts
-                        .Where(entry => entry.Value.Status != Dms.InfoStatus.Deleted)
+                        .Where(entry => entry.Value.Status != InfoStatus.ToDelete)
                         .Select(entry => new ListBoxItem
                         {
                             Content = entry.Value.Name,
@@ -182,7 +183,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
         /// Called by the view after it edits the dictionary in place; reassigning Fonts marks the
         /// page dirty even when the same instance is passed back.
         /// </summary>
-        public void UpdateFonts(Dictionary<Guid, Dms.FontInfo> newDictionary)
+        public void UpdateFonts(Dictionary<Guid, FontInfo> newDictionary)
         {
             Fonts = newDictionary;
             FontLibraryList = FontLibraryList;

@@ -9,6 +9,7 @@ using DMSComms.MULTI;
 using Lantedor.ITS.DMS.Client.Composition;
 using Lantedor.ITS.DMS.Client.Contracts;
 using Lantedor.ITS.DMS.Common;
+using Lantedor.ITS.DMS.Common.Dms;
 using Lantedor.Sdk.Diagnostics.Logging.Core;
 using Lantedor.Sdk.Workspace;
 using Image = System.Windows.Controls.Image;
@@ -130,11 +131,11 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
 
                     dictionary.Add(
                         guid,
-                        new Dms.FontInfo
+                        new FontInfo
                         {
                             Guid = guid,
                             Name = dialog.SafeFileNames[i],
-                            Status = Dms.InfoStatus.New,
+                            Status = InfoStatus.ToAdd,
                             Url = dialog.FileNames[i]
                         });
                 }
@@ -170,18 +171,18 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
                 // Deleted so Save can remove them; fonts in use are kept and listed for the user.
                 switch (selectedFontInfo.Status)
                 {
-                    case Dms.InfoStatus.New:
+                    case InfoStatus.ToAdd:
                         dictionary.Remove(selectedItemGuid);
                         break;
-                    case Dms.InfoStatus.Managed:
-                        selectedFontInfo.Status = Dms.InfoStatus.Deleted;
+                    case InfoStatus.Saved:
+                        selectedFontInfo.Status = InfoStatus.ToDelete;
                         break;
-                    case Dms.InfoStatus.InUse:
+                    case InfoStatus.NoDelete:
                         deletedItems += selectedFontInfo.Name + "\n";
                         shouldShowDeletedItems = true;
                         break;
                     default:
-                        m_logger.TraceWarning($"{nameof(DeleteSelected)}: unmanaged {nameof(Dms.FontInfo.Status)} {selectedFontInfo.Status}");
+                        m_logger.TraceWarning($"{nameof(DeleteSelected)}: unmanaged {nameof(FontInfo.Status)} {selectedFontInfo.Status}");
                         break;
                 }
             }

@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using System.Windows.Threading;
 using Lantedor.ITS.DMS.Common.DataSources;
 using Lantedor.Sdk.Diagnostics.Logging.Core;
-using Lantedor.Sdk.Workspace.Events;
 using Lantedor.ITS.DMS.Client.Properties;
 
 namespace Lantedor.ITS.DMS.Client.ConfigPages
@@ -52,7 +51,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
                 {
                     // Only SingleLine gets the localized plain-text label; every other format
                     // shows the fixed text "MULTI".
-                    return Value == ExternalControlMessageTextFormat.SingleLine ? Resources.STE_LABEL_PLAIN_TEXT : "MULTI";
+                    return Value == ExternalControlMessageTextFormat.PlainText ? Resources.STE_LABEL_PLAIN_TEXT : "MULTI";
                 }
             }
             public ExternalControlMessageTextFormat Value { get; set; }
@@ -106,11 +105,11 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
         {
             new ExternalControlMessageTextFormatListItem()
             {
-                Value = ExternalControlMessageTextFormat.SingleLine
+                Value = ExternalControlMessageTextFormat.PlainText
             },
             new ExternalControlMessageTextFormatListItem()
             {
-                Value = ExternalControlMessageTextFormat.MultiLine
+                Value = ExternalControlMessageTextFormat.Multi
             },
         };
 
@@ -581,7 +580,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
                 Role role = Workspace.Sdk.GetEntity(value) as Role;
                 if (role != null)
                 {
-                    if (role.Type == RoleType.PluginRole && role.SubType == Common.Constants.PluginIdentifier)
+                    if (role.Type == RoleType.Plugin && role.SubType == Common.Constants.PluginIdentifier)
                     {
                         IsVisible = true;
                         _pluginGuid = value;
@@ -647,7 +646,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
             {
                 // A failure here is logged at debug level only and does not stop the setter from
                 // marking the page dirty.
-                _logger.TraceDebug("Rest endpoint config not updated", e);
+                _logger.TraceDebug(e, "Rest endpoint config not updated");
             }
         }
     }

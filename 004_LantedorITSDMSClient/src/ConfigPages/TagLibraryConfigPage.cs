@@ -71,7 +71,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
             {
                 var role = Workspace.Sdk.GetEntity(value) as Role;
                 // Visible only for a plugin role whose subtype matches this plugin.
-                IsVisible = role != null && role.Type == RoleType.PluginRole && role.SubType == Common.Constants.PluginIdentifier;
+                IsVisible = role != null && role.Type == RoleType.Plugin && role.SubType == Common.Constants.PluginIdentifier;
                 m_pluginGuid = value;
             }
         }

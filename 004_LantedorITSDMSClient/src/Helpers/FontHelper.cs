@@ -22,7 +22,7 @@ namespace Lantedor.ITS.DMS.Client.Helpers
         {
             // Signs without font support return an empty list instead of querying the service.
             return dms.Config.SupportsFont
-                ? service.GetAllFontsForSign(dms.Id, false, out _, dms.Config.FontQueryTimeoutSeconds)
+                ? service.GetAllFontsForSign(dms.Id, false, out _, dms.Config.FontQueryTimeoutSeconds * 1000)
                 : new List<FontEntry>();
         }
     }

@@ -20,6 +20,15 @@ namespace Lantedor.Sdk.Entities
         public Guid SubType { get; }
 
         /// <summary>
+        /// The configuration of the plug-in running in the role, as text the plug-in chooses.
+        /// </summary>
+        public string SpecificConfiguration
+        {
+            get => GetValue<string>(nameof(SpecificConfiguration));
+            set => SetValue(nameof(SpecificConfiguration), value);
+        }
+
+        /// <summary>
         /// The server the role runs on.
         /// </summary>
         public Guid CurrentServer

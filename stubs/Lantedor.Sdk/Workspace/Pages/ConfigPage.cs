@@ -7,7 +7,8 @@ namespace Lantedor.Sdk.Workspace.Pages
 {
     /// <summary>
     /// The configuration tool shows the page for an entity of EntityType: it sets Entity, calls
-    /// Refresh to read it and Save when the user saves.
+    /// Refresh to read it and Save when the user saves (a page that edits nothing keeps the empty
+    /// Save).
     /// </summary>
     public abstract class ConfigPage : ConfigurationPage.Base.Page
     {
@@ -21,6 +22,8 @@ namespace Lantedor.Sdk.Workspace.Pages
 
         protected abstract void Refresh();
 
-        protected abstract void Save();
+        protected virtual void Save()
+        {
+        }
     }
 }
