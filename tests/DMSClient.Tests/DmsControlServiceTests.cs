@@ -119,5 +119,25 @@ namespace DMSClient.Tests
             Assert.False(result.Success);
             Assert.Equal("Cannot find plugin role for DMS", result.ErrorMessage);
         }
+
+        [Fact]
+        public void The_fonts_offered_for_a_sign_wait_its_font_query_timeout_in_seconds()
+        {
+            var role = AddPluginRole("DMS");
+            var sign = AddSign(role);
+            m_engine.RequestManager.AddRequestHandler<GetFontListForSignRequest, GetFontListForSignResponse>(role.Guid, request =>
+            {
+                Thread.Sleep(200);
+                return GetFontListForSignResponse.CreateSuccess(new GetFontListForSignResponseData
+                {
+                    Fonts = new List<FontEntry> { new FontEntry { FontIndex = 1, FontName = "Small" } }
+                });
+            });
+            var dms = new DMSInfo(sign.Guid, "DMS-1") { Config = new DMSConfiguration { PluginGuid = role.Guid, FontQueryTimeoutSeconds = 5 } };
+
+            var fonts = FontHelper.GetAvailableFonts(dms, CreateService());
+
+            Assert.Equal(new[] { "Small" }, fonts.Select(f => f.FontName));
+        }
     }
 }
