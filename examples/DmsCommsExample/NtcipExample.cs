@@ -9,7 +9,9 @@ namespace DmsCommsExample
     /// <summary>
     /// Sets a MULTI message on an NTCIP sign, then prints what the sign reports as its current
     /// message and its status.
-    /// Arguments: ntcip ADDRESS PORT MULTI [community] [SNMP version 1 or 2].
+    /// Arguments: ntcip ADDRESS PORT MULTI [community] [SNMP version 1, 2 or 3]; for version 3 then the user, the
+    /// authentication protocol (MD5, SHA, SHA256) and password, the privacy protocol (DES, AES, AES192, AES256) and
+    /// password.
     /// </summary>
     public static class NtcipExample
     {
@@ -17,7 +19,7 @@ namespace DmsCommsExample
         {
             if (args.Length < 4)
             {
-                Console.WriteLine("usage: DmsCommsExample ntcip ADDRESS PORT MULTI [community] [snmpVersion]");
+                Console.WriteLine("usage: DmsCommsExample ntcip ADDRESS PORT MULTI [community] [snmpVersion] [user authProtocol authPassword privProtocol privPassword]");
                 return 1;
             }
 
@@ -32,7 +34,11 @@ namespace DmsCommsExample
                 config.SnmpVersion = int.Parse(args[5]);
             }
 
-            var sign = new NtcipDmsComms(config.IpAddress, config.Port, config.Community, config.SnmpVersion) { UseMsgIndex = config.UseMsgIndex };
+            var v3 = args.Skip(6).Concat(Enumerable.Repeat("", 5)).ToArray();
+            var sign = new NtcipDmsComms(config.IpAddress, config.Port, config.Community, config.SnmpVersion, false, v3[0], v3[2], v3[4], v3[1], v3[3])
+            {
+                UseMsgIndex = config.UseMsgIndex
+            };
             sign.SetLogger(new ErrorLogger());
             try
             {

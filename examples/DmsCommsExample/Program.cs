@@ -30,7 +30,7 @@ namespace DmsCommsExample
             if (args.Length < 1)
             {
                 Console.WriteLine("usage: DmsCommsExample MULTI [outDir] [widthPixels] [heightPixels] [fontFile]");
-                Console.WriteLine("       DmsCommsExample ntcip ADDRESS PORT MULTI [community] [snmpVersion]");
+                Console.WriteLine("       DmsCommsExample ntcip ADDRESS PORT MULTI [community] [snmpVersion] [user authProtocol authPassword privProtocol privPassword]");
                 Console.WriteLine("       DmsCommsExample michat ADDRESS PORT DROP_ADDRESS MULTI");
                 return 1;
             }

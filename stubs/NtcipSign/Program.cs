@@ -19,7 +19,8 @@ namespace NtcipSign
             var dataFile = args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sign.txt");
             using (var agent = new SignAgent(dataFile, port) { Log = Console.Out })
             {
-                Console.WriteLine("NTCIP sign stand-in answering SNMP v1/v2c on 127.0.0.1:{0} ({1}); stop it with Ctrl+C.", agent.Port, dataFile);
+                Console.WriteLine("NTCIP sign stand-in answering SNMP v1/v2c, and v3 for the user in its data file, on 127.0.0.1:{0} ({1}); stop it with Ctrl+C.",
+                    agent.Port, dataFile);
                 Thread.Sleep(Timeout.Infinite);
             }
 

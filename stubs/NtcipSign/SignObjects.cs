@@ -61,8 +61,14 @@ namespace NtcipSign
         }
 
         /// <summary>
-        /// Reads the data file: "&lt;oid&gt; int|str|hex &lt;value&gt;" lines, and "failure &lt;x&gt; &lt;y&gt; &lt;status&gt;"
-        /// lines for what a pixel test finds; # starts a comment line.
+        /// The SNMPv3 user of the data file's "user" line: name, then optionally the authentication protocol and password,
+        /// then the privacy protocol and password; null without one.
+        /// </summary>
+        public string[] User { get; private set; }
+
+        /// <summary>
+        /// Reads the data file: "&lt;oid&gt; int|str|hex &lt;value&gt;" lines, "failure &lt;x&gt; &lt;y&gt; &lt;status&gt;"
+        /// lines for what a pixel test finds, and a "user" line; # starts a comment line.
         /// </summary>
         public static SignObjects Load(string path)
         {
@@ -71,7 +77,11 @@ namespace NtcipSign
             {
                 var parts = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
                 var value = parts.Length > 2 ? parts[2] : "";
-                if (parts[0] == "failure")
+                if (parts[0] == "user")
+                {
+                    result.User = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray();
+                }
+                else if (parts[0] == "failure")
                 {
                     result._pixelFailures.Add(line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(int.Parse).ToArray());
                 }

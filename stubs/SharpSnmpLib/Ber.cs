@@ -57,6 +57,14 @@ namespace Lextm.SharpSnmpLib
         }
 
         /// <summary>
+        /// Where the next value starts, counted from the start of the whole buffer.
+        /// </summary>
+        internal int Position
+        {
+            get { return _position; }
+        }
+
+        /// <summary>
         /// Reads one tag-length-value and returns its tag and content.
         /// </summary>
         internal byte[] Read(out SnmpType tag)
@@ -90,7 +98,8 @@ namespace Lextm.SharpSnmpLib
         }
 
         /// <summary>
-        /// Reads a constructed value (a SEQUENCE or a PDU) of the given tag and returns a reader over its content.
+        /// Reads a value of the given tag that holds encoded values (a SEQUENCE, a PDU, or the OCTET STRING of the SNMPv3
+        /// security parameters) and returns a reader over its content, in the same buffer.
         /// </summary>
         internal BerReader ReadConstructed(SnmpType expected)
         {
@@ -101,7 +110,7 @@ namespace Lextm.SharpSnmpLib
                 throw new SnmpException(string.Format("Expected {0} but found tag 0x{1:X2}", expected, (byte)tag));
             }
 
-            return new BerReader(content, 0, content.Length);
+            return new BerReader(_buffer, _position - content.Length, content.Length);
         }
 
         internal ISnmpData ReadData()
@@ -114,6 +123,8 @@ namespace Lextm.SharpSnmpLib
                     return Integer32.Decode(content);
                 case SnmpType.OctetString:
                     return new OctetString(content);
+                case SnmpType.Counter32:
+                    return Counter32.Decode(content);
                 case SnmpType.ObjectIdentifier:
                     return ObjectIdentifier.Decode(content);
                 case SnmpType.Null:

@@ -1,5 +1,7 @@
-// Replacement for Lextm.SharpSnmpLib (not served here; see README "Stand-ins"): the type codes, versions and
-// error codes of SNMP v1/v2c as NtcipDmsComms and stubs/NtcipSign use them. Own code, written from its callers.
+// Replacement for Lextm.SharpSnmpLib (not served here; see README "Stand-ins"): the type codes, versions, error
+// codes and SNMPv3 security levels as NtcipDmsComms and stubs/NtcipSign use them. Own code, written from its callers.
+using System;
+
 namespace Lextm.SharpSnmpLib
 {
     /// <summary>
@@ -12,12 +14,27 @@ namespace Lextm.SharpSnmpLib
         Null = 0x05,
         ObjectIdentifier = 0x06,
         Sequence = 0x30,
+        Counter32 = 0x41,
         NoSuchObject = 0x80,
         NoSuchInstance = 0x81,
         EndOfMibView = 0x82,
         GetRequestPdu = 0xA0,
         ResponsePdu = 0xA2,
-        SetRequestPdu = 0xA3
+        SetRequestPdu = 0xA3,
+        ReportPdu = 0xA8
+    }
+
+    /// <summary>
+    /// msgFlags of an SNMPv3 message (RFC 3412): authenticated, encrypted (only with authentication), and whether
+    /// a failure is to be answered with a report.
+    /// </summary>
+    [Flags]
+    public enum Levels : byte
+    {
+        None = 0,
+        Authentication = 1,
+        Privacy = 2,
+        Reportable = 4
     }
 
     /// <summary>

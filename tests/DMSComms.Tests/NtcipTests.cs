@@ -32,6 +32,19 @@ namespace DMSComms.Tests
             return sign;
         }
 
+        /// <summary>
+        /// SNMPv3 as the user of sign.txt: SHA authentication and AES privacy.
+        /// </summary>
+        private NtcipDmsComms SignV3(string authPassword = "dms-auth-pass", string privPassword = "dms-priv-pass")
+        {
+            var sign = new NtcipDmsComms("127.0.0.1", _agent.Port, "public", 3, false, "dmsuser", authPassword, privPassword, "SHA", "AES")
+            {
+                CommTimeoutMillis = 2000, MaxRetries = 2
+            };
+            sign.SetLogger(new QuietLogger());
+            return sign;
+        }
+
         [Fact]
         public void SetMessageIsReadBackAsCurrent()
         {
@@ -45,6 +58,29 @@ namespace DMSComms.Tests
             Assert.Equal(200, current.Priority);
             Assert.Equal(30, current.DurationMins);
             Assert.False(sign.IsBlank());
+        }
+
+        [Fact]
+        public void V3MessageIsSetAndReadBackWithShaAndAes()
+        {
+            var sign = SignV3();
+            sign.SetMessage(new DMSMessage("[jl3]HELLO[nl]V3", false, "tests") { Priority = 100 });
+
+            var current = sign.GetCurrentMessage();
+            Assert.Equal("[jl3]HELLO[nl]V3", current.Multi);
+            Assert.Equal(100, current.Priority);
+            Assert.Equal("[jl3]HELLO[nl]V3", Sign().GetCurrentMessage().Multi);
+        }
+
+        [Fact]
+        public void WrongV3PasswordIsACommsFailure()
+        {
+            // The sign reports the wrong authentication key as a wrong digest, the wrong privacy key as a decryption error.
+            var ex = Assert.Throws<DMSCommsException>(() => SignV3(authPassword: "not-the-auth-pass").GetBrightnessStatus());
+            Assert.Contains("usmStatsWrongDigests", Assert.IsAssignableFrom<SnmpException>(ex.RootCause).Message);
+            ex = Assert.Throws<DMSCommsException>(() => SignV3(privPassword: "not-the-priv-pass").SetMessage(new DMSMessage("SLOW", false, "tests")));
+            Assert.Contains("usmStatsDecryptionErrors", Assert.IsAssignableFrom<SnmpException>(ex.RootCause).Message);
+            Assert.True(Sign().IsBlank());
         }
 
         [Fact]

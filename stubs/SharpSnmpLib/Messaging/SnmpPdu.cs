@@ -1,4 +1,4 @@
-// Replacement for Lextm.SharpSnmpLib (not served here): the SNMP PDU (GetRequest, SetRequest, Response).
+// Replacement for Lextm.SharpSnmpLib (not served here): the SNMP PDU (GetRequest, SetRequest, Response, Report).
 using System.Collections.Generic;
 using System.Linq;
 
@@ -6,7 +6,7 @@ namespace Lextm.SharpSnmpLib.Messaging
 {
     /// <summary>
     /// A PDU: its type, request id, error status and index, and the variable bindings. SNMPv1 and v2c
-    /// messages carry it after the community; an SNMPv3 scoped PDU will carry the same.
+    /// messages carry it after the community, an SNMPv3 scoped PDU after the context.
     /// </summary>
     public sealed class SnmpPdu
     {
@@ -42,7 +42,7 @@ namespace Lextm.SharpSnmpLib.Messaging
         {
             SnmpType typeCode;
             var content = reader.Read(out typeCode);
-            if (typeCode != SnmpType.GetRequestPdu && typeCode != SnmpType.SetRequestPdu && typeCode != SnmpType.ResponsePdu)
+            if (typeCode != SnmpType.GetRequestPdu && typeCode != SnmpType.SetRequestPdu && typeCode != SnmpType.ResponsePdu && typeCode != SnmpType.ReportPdu)
             {
                 throw new SnmpException(string.Format("Unsupported PDU type 0x{0:X2}", (byte)typeCode));
             }
