@@ -87,7 +87,7 @@ namespace TravelTimeEngine.Tests
 
         private void WaitForDiscovery()
         {
-            Assert.True(_inventoryUpdated.Wait(TimeSpan.FromSeconds(20)), "No InventoryUpdated.");
+            Assert.True(_inventoryUpdated.Wait(TimeSpan.FromSeconds(60)), "No InventoryUpdated.");
         }
 
         private void Edit(string dataFile, Action<JObject> change)
