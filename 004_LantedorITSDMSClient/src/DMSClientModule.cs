@@ -5,6 +5,7 @@ using Lantedor.ITS.DMS.Client.Composition;
 using Lantedor.ITS.DMS.Client.ContentBuilders;
 using Lantedor.ITS.DMS.Client.Reports;
 using Lantedor.ITS.DMS.Client.TileWidgets;
+using Lantedor.ITS.DMS.Common.Contracts;
 using Lantedor.Sdk.Diagnostics.Logging.Core;
 using Lantedor.Sdk.Workspace.Components;
 using Lantedor.Sdk.Workspace.Modules;
@@ -30,6 +31,9 @@ namespace Lantedor.ITS.DMS.Client
         {
             m_logger.TraceInformation("Loading the DMS client module.");
             IoC.InitializeWithWorkspace(Workspace);
+            // The routes the tag configurators offer and the travel-time tags show are polled
+            // from the travel-time plug-ins once this is started.
+            IoC.GetInstance<ITravelTimesManager>().Initialize();
 
             // Sign menus
             Register(new BlankSignMenu());
@@ -42,7 +46,7 @@ namespace Lantedor.ITS.DMS.Client
             Register(new PollSignMenu());
             Register(new CopyDmsConfigurationMenuItem());
             Register(new CreateDmsMenu());
-            // The edit-message menu joins once the message editor is in the compile (README).
+            Register(new EditMessageMenu());
 
             // Tiles
             Register(new DMSTileViewBuilder());

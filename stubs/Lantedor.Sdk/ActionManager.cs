@@ -36,5 +36,13 @@ namespace Lantedor.Sdk
                 : new EventReceivedEventArgs(raisedEvent.EventType, raisedEvent.SourceGuid);
             m_engine.OnEventReceived(args);
         }
+
+        /// <summary>
+        /// The platform shows the text on the user's desktop; the stand-in writes it to standard error.
+        /// </summary>
+        public void SendMessage(Guid recipient, string message)
+        {
+            Console.Error.WriteLine($"Message to user {recipient}: {message}");
+        }
     }
 }

@@ -26,7 +26,6 @@ using Lantedor.ITS.DMS.Client.Multi;
 using Lantedor.ITS.DMS.Client.Multi.Properties;
 using Lantedor.ITS.DMS.Common.Dms;
 using Lantedor.ITS.DMS.Common.Multi;
-using Lantedor.ITS.DMS.Common.Utils;
 using Lantedor.Plugins.CommonEx.Extensions;
 using Lantedor.Sdk.Diagnostics.Logging.Core;
 using Lantedor.Sdk.Workspace;

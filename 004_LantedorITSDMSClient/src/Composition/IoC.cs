@@ -76,9 +76,7 @@ namespace Lantedor.ITS.DMS.Client.Composition
             // This is transient, so each resolve gets a fresh listener with its own accumulated
             // state.
             _container.Register<MultiParseListener, DisplayCustomTagReplacementListener>();
-            // TagConfiguratorManager comes with the tag configurators, out of the compile for now
-            // (README).
-            // _container.RegisterSingleton<ITagConfiguratorManager, TagConfiguratorManager>();
+            _container.RegisterSingleton<ITagConfiguratorManager, TagConfiguratorManager>();
             _container.RegisterSingleton<ISimpleTextManager, SimpleTextManager>();
 
             _container.RegisterSingleton<IInstrumentedAreaManager, InstrumentedAreaManager>();

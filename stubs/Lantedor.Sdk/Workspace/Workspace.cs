@@ -26,7 +26,12 @@ namespace Lantedor.Sdk.Workspace
 
         public ServiceCollection Services { get; } = new ServiceCollection();
 
-        public Monitor ActiveMonitor { get; } = new Monitor();
+        /// <summary>
+        /// Created when first asked for, so that a workspace can be made where WPF does not run.
+        /// </summary>
+        public Monitor ActiveMonitor => m_activeMonitor ?? (m_activeMonitor = new Monitor());
+
+        private Monitor m_activeMonitor;
     }
 
     /// <summary>
