@@ -5,8 +5,8 @@ using Lantedor.ITS.DMS.Common.Communication;
 using Lantedor.ITS.DMS.Common.CustomEvents.Payloads;
 using Lantedor.ITS.DMS.Common.Dms;
 using Lantedor.ITS.DMS.Common.Reports;
-using Lantedor.ITS.DMS.DMSComms;
-using Lantedor.ITS.DMS.DMSComms.Contracts;
+using DMSComms;
+using DMSComms.Contracts;
 using Lantedor.ITS.DMS.Persistence.Contracts;
 using Lantedor.ITS.DMS.Persistence.Handlers;
 using Lantedor.ITS.DMS.Persistence.Models;
@@ -326,20 +326,20 @@ namespace Lantedor.ITS.DMS.Persistence
         }
 
         /// <summary>
-        /// None returns every phrase. An undefined enum value is logged and yields an empty list.
+        /// ALL returns every phrase. An undefined enum value is logged and yields an empty list.
         /// </summary>
         public IEnumerable<DmsPhrase> GetDmsPhrases(DmsPhraseType type)
         {
             IEnumerable<DmsPhrase> phrases;
             switch (type)
             {
-                case DmsPhraseType.None:
+                case DmsPhraseType.ALL:
                     phrases = GetDmsPhrases();
                     break;
-                case DmsPhraseType.Blacklist:
+                case DmsPhraseType.BLACK_LIST:
                     phrases = GetBlackListPhrases();
                     break;
-                case DmsPhraseType.Whitelist:
+                case DmsPhraseType.WHITE_LIST:
                     phrases = GetWhiteListPhrases();
                     break;
                 default:

@@ -4,6 +4,9 @@ namespace Lantedor.Sdk
     public enum EventType
     {
         None,
-        CustomEvent
+        CustomEvent,
+        AlarmTriggered,
+        AlarmAcknowledged,
+        AlarmResetStateEvent
     }
 }

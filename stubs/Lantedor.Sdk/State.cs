@@ -3,6 +3,9 @@ namespace Lantedor.Sdk
 {
     public enum State
     {
-        RunningDefault
+        RunningDefault,
+        Running,
+        NotRunning,
+        Error
     }
 }

@@ -80,7 +80,7 @@ namespace Lantedor.ITS.DMS.Persistence.Handlers
 
                 // The second delete removes any rows older than the threshold that are still
                 // present after the batches; its result is what the caller gets.
-                return conn.Delete(Predicates.Field<DmsMessageLog>(x => x.Timestamp, Operator.Lt, thresholdDateTime));
+                return conn.Delete<DmsMessageLog>(Predicates.Field<DmsMessageLog>(x => x.Timestamp, Operator.Lt, thresholdDateTime));
             }
         }
 

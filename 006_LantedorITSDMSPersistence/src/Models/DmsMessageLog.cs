@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using Lantedor.ITS.DMS.Common.Dms;
 using Lantedor.ITS.DMS.Common.Helpers;
-using Lantedor.ITS.DMS.DMSComms;
-using Lantedor.ITS.DMS.DMSComms.Contracts;
+using DMSComms;
+using DMSComms.Contracts;
 
 namespace Lantedor.ITS.DMS.Persistence.Models
 {

@@ -1,4 +1,4 @@
-using Lantedor.ITS.Common.DMSComms;
+using DMSComms;
 using System;
 
 namespace Lantedor.ITS.DMS.Persistence.Utils
