@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
@@ -38,7 +39,6 @@ using Lantedor.Sdk.Plugin;
 using Lantedor.Sdk.Plugin.Interfaces;
 using Lantedor.Sdk.Queries;
 using Lantedor.Sdk.WeakEventManagers;
-using Lantedor.Sdk.Workflows;
 using Newtonsoft.Json;
 
 namespace Lantedor.ITS.DMS.Server
@@ -576,7 +576,7 @@ namespace Lantedor.ITS.DMS.Server
 			var dbStatus = m_dbManager.GetDbStatus();
 			switch (dbStatus)
 			{
-				case DbStatus.Connected:
+				case DbStatus.Ready:
 					return Pong.CreateSuccess();
 
 				case DbStatus.Error:
@@ -618,7 +618,7 @@ namespace Lantedor.ITS.DMS.Server
 				}
 
 				string errString;
-				var mode = m_pluginConfiguration.IsDirectModeAllowed ? ControlMode.DirectControl : ControlMode.NoControl;
+				var mode = m_pluginConfiguration.IsDirectModeAllowed ? ControlMode.Direct : ControlMode.External;
 				var guid = entityManager.CreateDms(req.Data.DmsName, req.Data.User, req.Data.ParentAreaGuid,
 												   req.Data.Model, mode, out errString);
 
@@ -906,7 +906,7 @@ namespace Lantedor.ITS.DMS.Server
 				return BlankSignResponse.CreateError(errorMsg);
 			}
 
-			if (!dms.IsOnline && dms.Status.Mode != DMSMode.MaintenanceMode)
+			if (!dms.IsOnline && dms.Status.Mode != DMSMode.Maintenance)
 			{
 				return BlankSignResponse.CreateError("OnBlankSignReceived - Sign " + signName + " is offline and not in maintenance");
 			}
@@ -941,7 +941,7 @@ namespace Lantedor.ITS.DMS.Server
 				return PollSignResponse.CreateError(errorMsg);
 			}
 
-			if (!dms.IsOnline && dms.Status.Mode != DMSMode.MaintenanceMode && dms.Status.Mode != DMSMode.PassiveMode)
+			if (!dms.IsOnline && dms.Status.Mode != DMSMode.Maintenance && dms.Status.Mode != DMSMode.Passive)
 			{
 				return PollSignResponse.CreateError("OnPollSignReceived - Sign " + signName + " is offline and not in maintenance");
 			}
@@ -976,7 +976,7 @@ namespace Lantedor.ITS.DMS.Server
 				return ResetSignResponse.CreateError(errorMsg);
 			}
 
-			if (!dms.IsOnline && dms.Status.Mode != DMSMode.MaintenanceMode)
+			if (!dms.IsOnline && dms.Status.Mode != DMSMode.Maintenance)
 			{
 				return ResetSignResponse.CreateError("OnResetSignReceived - Sign " + signName + " is offline and not in maintenance");
 			}
@@ -1107,16 +1107,16 @@ namespace Lantedor.ITS.DMS.Server
 
 			switch (mode)
 			{
-				case DMSMode.MaintenanceMode:
+				case DMSMode.Maintenance:
 					sign.PutInMaintMode(user);
 					break;
-				case DMSMode.FullControl:
+				case DMSMode.Online:
 					sign.PutOnline();
 					break;
-				case DMSMode.NoControl:
+				case DMSMode.Offline:
 					sign.TakeOffline(user);
 					break;
-				case DMSMode.PassiveMode:
+				case DMSMode.Passive:
 					sign.EnterPassiveMode();
 					break;
 				default:
@@ -1138,7 +1138,7 @@ namespace Lantedor.ITS.DMS.Server
 			}
 			try
 			{
-				if (!m_pluginConfiguration.IsDirectModeAllowed && dms.IsDirectControlled && req.Data.Mode != DMSMode.NoControl)
+				if (!m_pluginConfiguration.IsDirectModeAllowed && dms.IsDirectControlled && req.Data.Mode != DMSMode.Offline)
 				{
 					throw new Exception("Direct mode signs can only be put offline while direct control is disabled.");
 				}
@@ -1439,10 +1439,10 @@ namespace Lantedor.ITS.DMS.Server
 			{
 				switch (fi.Status)
 				{
-					case InfoStatus.Added:
+					case InfoStatus.ToAdd:
 						m_fontManager.AddFont(fi.Guid, Font.ReadFromFile(fi.Url));
 						break;
-					case InfoStatus.Removed:
+					case InfoStatus.ToDelete:
 						m_fontManager.RemoveFont(fi.Guid);
 						break;
 					default:
@@ -1607,7 +1607,7 @@ namespace Lantedor.ITS.DMS.Server
 			var sharedLibraryDictionary = msgList.Select(msg => new SharedMsgInfo(msg.DbId)
 			{
 				Guid = msg.Id,
-				Status = InfoStatus.NotChanged,
+				Status = InfoStatus.Saved,
 				Msg = msg
 			}).ToDictionary(info => info.Guid);
 
@@ -1633,7 +1633,7 @@ namespace Lantedor.ITS.DMS.Server
 				return RefreshGraphicsListResponse.CreateError(errorMsg);
 			}
 
-			if (!dms.IsOnline && dms.Status.Mode != DMSMode.MaintenanceMode)
+			if (!dms.IsOnline && dms.Status.Mode != DMSMode.Maintenance)
 			{
 				return RefreshGraphicsListResponse.CreateError("OnRefreshGraphicsListReceived - Sign " + signName + " is offline and not in maintenance");
 			}
@@ -1672,7 +1672,7 @@ namespace Lantedor.ITS.DMS.Server
 				return AddGraphicResponse.CreateError(errorMsg);
 			}
 		    
-			if (!dms.IsOnline && dms.Status.Mode != DMSMode.MaintenanceMode)
+			if (!dms.IsOnline && dms.Status.Mode != DMSMode.Maintenance)
 			{
 				return AddGraphicResponse.CreateError("OnAddGraphicReceived - Sign " + signName + " is offline and not in maintenance");
 			}
@@ -1713,7 +1713,7 @@ namespace Lantedor.ITS.DMS.Server
 			}
 
 			//Don't write to sign offline or not in maintenance mode
-			if (!dms.IsOnline && dms.Status.Mode != DMSMode.MaintenanceMode)
+			if (!dms.IsOnline && dms.Status.Mode != DMSMode.Maintenance)
 			{
 				return DeleteGraphicResponse.CreateError("OnDeleteGraphicReceived - Sign " + signName + " is offline and not in maintenance");
 			}
@@ -1757,7 +1757,7 @@ namespace Lantedor.ITS.DMS.Server
 			}
 
 			//Don't write to sign OFFLINE and not in Maintenance mode
-			if (!dms.IsOnline && dms.Status.Mode != DMSMode.MaintenanceMode)
+			if (!dms.IsOnline && dms.Status.Mode != DMSMode.Maintenance)
 			{
 				return SetBrightnessResponse.CreateError("OnSetBrightnessReceived - Sign " + signName + " is offline and not in maintenance");
 			}
@@ -1801,10 +1801,10 @@ namespace Lantedor.ITS.DMS.Server
 			var extraState = string.Empty;
 			switch (dms.Status.Mode)
 			{
-				case DMSMode.NoControl:
+				case DMSMode.Offline:
 					extraState = Resources.STE_LABEL_MODE_OFFLINE;
 					break;
-				case DMSMode.MaintenanceMode:
+				case DMSMode.Maintenance:
 					extraState = Resources.STE_ACTION_MAINTENANCE_MODE;
 					break;
 			}
@@ -1907,7 +1907,7 @@ namespace Lantedor.ITS.DMS.Server
 				return StartPixelTestResponse.CreateError("OnStartPixelTestRequest - Sign " + signName + " doesn't exist in the entity manager.");
 			}
 
-			if (dms.Status.Mode != DMSMode.MaintenanceMode)
+			if (dms.Status.Mode != DMSMode.Maintenance)
 			{
 				return StartPixelTestResponse.CreateError("OnStartPixelTestRequest - Sign " + signName + " is not in maintenance mode.");
 			}

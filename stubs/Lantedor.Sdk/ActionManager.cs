@@ -14,6 +14,19 @@ namespace Lantedor.Sdk
         }
 
         /// <summary>
+        /// Raised with each message sent to a user: the user's guid and the text.
+        /// </summary>
+        public event Action<Guid, string> MessageSent;
+
+        /// <summary>
+        /// Pops a message up for the user.
+        /// </summary>
+        public void SendMessage(Guid recipient, string message)
+        {
+            MessageSent?.Invoke(recipient, message);
+        }
+
+        /// <summary>
         /// A custom event comes back as a CustomEventInstance, ready for its id and message.
         /// </summary>
         public Event BuildEvent(EventType eventType, Guid sourceGuid)

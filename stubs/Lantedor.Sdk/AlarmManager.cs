@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 
-namespace Lantedor.Sdk
+namespace Lantedor.Sdk.Alarms
 {
     public class AlarmManager
     {
@@ -89,7 +89,10 @@ namespace Lantedor.Sdk
             return table;
         }
     }
+}
 
+namespace Lantedor.Sdk
+{
     public enum AcknowledgementType
     {
         Acknowledge,

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using Lantedor.Sdk.Alarms;
 using Lantedor.Sdk.Entities;
 
 namespace Lantedor.Sdk
@@ -18,12 +19,21 @@ namespace Lantedor.Sdk
         private readonly ConcurrentDictionary<Guid, Entity> m_entities = new ConcurrentDictionary<Guid, Entity>();
         private readonly object m_updateLock = new object();
 
+        /// <summary>
+        /// How many QueueUpdate calls the current thread is in: changes made there are local.
+        /// </summary>
+        [ThreadStatic]
+        private static int t_localUpdates;
+
         public Engine()
         {
             ActionManager = new ActionManager(this);
             ReportManager = new ReportManager(this);
             TransactionManager = new TransactionManager();
+            AlarmManager = new AlarmManager(this);
             AddEntity(new SystemConfiguration());
+            LoggedUser = new User("Admin");
+            AddEntity(LoggedUser);
         }
 
         public ActionManager ActionManager { get; }
@@ -31,6 +41,13 @@ namespace Lantedor.Sdk
         public LicenseManager LicenseManager { get; } = new LicenseManager();
 
         public ReportManager ReportManager { get; }
+
+        public AlarmManager AlarmManager { get; }
+
+        /// <summary>
+        /// The user the engine is logged on as.
+        /// </summary>
+        public User LoggedUser { get; }
 
         public RequestManager RequestManager { get; } = new RequestManager();
 
@@ -75,8 +92,39 @@ namespace Lantedor.Sdk
         {
             lock (m_updateLock)
             {
-                update();
+                t_localUpdates++;
+                try
+                {
+                    update();
+                }
+                finally
+                {
+                    t_localUpdates--;
+                }
             }
+        }
+
+        /// <summary>
+        /// Updates run at once, so the wait is over when QueueUpdate returns.
+        /// </summary>
+        public void QueueUpdateAndWait(Action update)
+        {
+            QueueUpdate(update);
+        }
+
+        /// <summary>
+        /// A new entity of the plug-in's kind customEntityType, added to the system.
+        /// </summary>
+        public CustomEntity CreateCustomEntity(string name, Guid customEntityType)
+        {
+            var entity = new CustomEntity(name, customEntityType);
+            AddEntity(entity);
+            return entity;
+        }
+
+        public bool DeleteEntity(Guid entityGuid)
+        {
+            return RemoveEntity(entityGuid);
         }
 
         /// <summary>
@@ -100,8 +148,9 @@ namespace Lantedor.Sdk
             if (!m_entities.TryRemove(entityGuid, out var entity))
                 return false;
 
+            var isLocal = t_localUpdates > 0;
             TransactionManager.Record(() => m_entities.TryAdd(entity.Guid, entity),
-                () => EntitiesRemoved?.Invoke(this, new EntitiesRemovedEventArgs(new[] { new EntityUpdateInfo(entity) })));
+                () => EntitiesRemoved?.Invoke(this, new EntitiesRemovedEventArgs(new[] { new EntityUpdateInfo(entity) }, isLocal)));
             return true;
         }
 
@@ -115,8 +164,9 @@ namespace Lantedor.Sdk
         /// </summary>
         internal void OnEntityChanged(Entity entity, Action undo)
         {
+            var isLocal = t_localUpdates > 0;
             TransactionManager.Record(undo,
-                () => EntitiesInvalidated?.Invoke(this, new EntitiesInvalidatedEventArgs(new[] { new EntityUpdateInfo(entity) })));
+                () => EntitiesInvalidated?.Invoke(this, new EntitiesInvalidatedEventArgs(new[] { new EntityUpdateInfo(entity) }, isLocal)));
         }
 
         internal void OnEventReceived(EventReceivedEventArgs args)

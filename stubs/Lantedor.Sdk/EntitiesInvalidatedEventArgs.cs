@@ -6,11 +6,17 @@ namespace Lantedor.Sdk
 {
     public class EntitiesInvalidatedEventArgs : EventArgs
     {
-        internal EntitiesInvalidatedEventArgs(IList<EntityUpdateInfo> entities)
+        internal EntitiesInvalidatedEventArgs(IList<EntityUpdateInfo> entities, bool isLocalUpdate)
         {
             Entities = entities;
+            IsLocalUpdate = isLocalUpdate;
         }
 
         public IList<EntityUpdateInfo> Entities { get; }
+
+        /// <summary>
+        /// True when the change was made through this engine's QueueUpdate, i.e. by the plug-in.
+        /// </summary>
+        public bool IsLocalUpdate { get; }
     }
 }

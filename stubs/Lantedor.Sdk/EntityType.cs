@@ -9,6 +9,9 @@ namespace Lantedor.Sdk
         Role,
         ParkingZone,
         CustomEntity,
-        Alarm
+        Alarm,
+        Schedule,
+        Area,
+        User
     }
 }

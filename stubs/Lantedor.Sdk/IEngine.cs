@@ -21,6 +21,10 @@ namespace Lantedor.Sdk
 
         TransactionManager TransactionManager { get; }
 
+        Alarms.AlarmManager AlarmManager { get; }
+
+        User LoggedUser { get; }
+
         /// <summary>
         /// Raised for every event the platform delivers, including those a plug-in raises itself.
         /// </summary>
@@ -50,5 +54,17 @@ namespace Lantedor.Sdk
         /// Runs a change to entities on the engine, in the order the changes were queued.
         /// </summary>
         void QueueUpdate(Action update);
+
+        /// <summary>
+        /// Queues the change and returns once it has run.
+        /// </summary>
+        void QueueUpdateAndWait(Action update);
+
+        CustomEntity CreateCustomEntity(string name, Guid customEntityType);
+
+        /// <summary>
+        /// False when no entity has that guid.
+        /// </summary>
+        bool DeleteEntity(Guid entityGuid);
     }
 }

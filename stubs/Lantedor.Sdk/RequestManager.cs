@@ -34,6 +34,14 @@ namespace Lantedor.Sdk
                 text => JsonConvert.SerializeObject(handler(JsonConvert.DeserializeObject<TRequest>(text)));
         }
 
+        /// <summary>
+        /// The role no longer answers requests of type TRequest.
+        /// </summary>
+        public void RemoveRequestHandler<TRequest>(Guid recipient)
+        {
+            m_handlers.TryRemove(Key(recipient, typeof(TRequest)), out _);
+        }
+
         public TResponse SendRequest<TRequest, TResponse>(Guid recipient, TRequest request)
         {
             return JsonConvert.DeserializeObject<TResponse>(Carry(recipient, request));

@@ -49,6 +49,14 @@ namespace Lantedor.Sdk
                 notify();
         }
 
+        /// <summary>
+        /// A commit here cannot fail, so there is never anything to roll back.
+        /// </summary>
+        public void CommitTransaction(bool rollBackOnFailure)
+        {
+            CommitTransaction();
+        }
+
         public void RollbackTransaction()
         {
             List<Action> undos;

@@ -40,7 +40,9 @@ namespace Lantedor.ITS.DMS.Common.Dms
         Ntcip,
         Michat,
         DakDf2052,
-        Unspecified
+        Unspecified,
+        Desktop,
+        Mechanical
     }
 
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using DMSComms.MULTI;
 using Lantedor.ITS.Common.ITSCommon.Persistence.Contracts;
 using Lantedor.ITS.DMS.Common;
-using Lantedor.ITS.DMS.Common.Composition;
 using Lantedor.ITS.DMS.Common.Contracts;
 using Lantedor.ITS.DMS.Common.CustomEvents;
 using Lantedor.ITS.DMS.Common.Dms;

@@ -10,15 +10,10 @@ using Common.Logging;
 using Lantedor.ITS.DMS.Common;
 using Lantedor.ITS.DMS.Persistence;
 using Lantedor.ITS.DMS.Persistence.Extensions;
-using Lantedor.ITS.DMS.Server.Contracts.Exceptions;
-using Lantedor.ITS.DMS.Server.Model;
 using Lantedor.Sdk;
 using Lantedor.Sdk.Entities;
-using Lantedor.Sdk.Entities.VideoUnits;
 using Lantedor.Sdk.Events;
 using Lantedor.Sdk.Queries;
-using Lantedor.ITS.DMS.Server.DataClasses;
-using Lantedor.ITS.DMS.Server.DataClasses.Enums;
 
 namespace Lantedor.ITS.DMS.Server.Managers
 {

@@ -8,7 +8,6 @@ using Lantedor.Sdk;
 using Lantedor.Sdk.Entities;
 using Lantedor.Sdk.Entities.Utilities;
 using Lantedor.Sdk.Events;
-using Lantedor.Sdk.Private.Entities;
 using Lantedor.Sdk.Queries;
 using Lantedor.Sdk.WeakEventManagers;
 using Lantedor.ITS.Common.ITSCommon.Util;
@@ -17,6 +16,7 @@ using Lantedor.ITS.DMS.Common.CustomEvents;
 using Lantedor.ITS.DMS.Common.CustomEvents.Payloads;
 using Lantedor.ITS.DMS.Common.Dms;
 using Lantedor.ITS.DMS.Common.Extensions;
+using Lantedor.ITS.DMS.Persistence;
 using Lantedor.ITS.DMS.Persistence.Contracts;
 using Lantedor.ITS.DMS.Persistence.Models;
 using Lantedor.ITS.DMS.Server.Composition;
@@ -100,7 +100,7 @@ namespace Lantedor.ITS.DMS.Server.Managers
         {
             // Updates made by this engine itself are skipped, which keeps the Xml rewrites below
             // from feeding back into this handler.
-            if (m_dbManager.GetDbStatus() != DbStatus.Online || e.IsLocalUpdate)
+            if (m_dbManager.GetDbStatus() != DbStatus.Ready || e.IsLocalUpdate)
             {
                 return;
             }
@@ -128,7 +128,7 @@ namespace Lantedor.ITS.DMS.Server.Managers
         {
             try
             {
-                if (m_dbManager.GetDbStatus() != DbStatus.Online)
+                if (m_dbManager.GetDbStatus() != DbStatus.Ready)
                 {
                     return;
                 }
@@ -170,8 +170,8 @@ namespace Lantedor.ITS.DMS.Server.Managers
                     m_logger.Info("EM.ReceivedEvent: 'StatusChanged' Custom event received with message " + e.Message);
                     DmsStatusChangedEventPayload statusChangedPayload = e.Message.Deserialize<DmsStatusChangedEventPayload>();
                     m_dbManager.UpdateDmsStatus(dms.GetDbStatus());
-                    // Changes made in Manual mode are neither logged nor stored.
-                    if (statusChangedPayload.HasMsgChanged && statusChangedPayload.Status.Mode != DMSMode.Manual)
+                    // Changes made in Passive mode are neither logged nor stored.
+                    if (statusChangedPayload.HasMsgChanged && statusChangedPayload.Status.Mode != DMSMode.Passive)
                     {
                         string logMsg = $"Sign {e.SourceEntity} message changed to '{statusChangedPayload.Status.Msg.Multi}'.  ";
                         // A missing or blank initiator name is logged as 'System'.
@@ -250,7 +250,7 @@ namespace Lantedor.ITS.DMS.Server.Managers
                 {
                     return;
                 }
-                if (m_dbManager.GetDbStatus() != DbStatus.Online)
+                if (m_dbManager.GetDbStatus() != DbStatus.Ready)
                 {
                     return;
                 }
@@ -691,8 +691,8 @@ namespace Lantedor.ITS.DMS.Server.Managers
                     extraState = (Properties.Resources.STE_ACTION_MAINTENANCE_MODE);
                     break;
             }
-            // Manual mode counts as running even when the sign is not online.
-            State newState = ((dms.IsOnline || dms.Status.Mode == DMSMode.Manual) ? State.Running : State.NotRunning);
+            // Passive mode counts as running even when the sign is not online.
+            State newState = ((dms.IsOnline || dms.Status.Mode == DMSMode.Passive) ? State.Running : State.NotRunning);
             m_engine.QueueUpdate(delegate
             {
                 UpdateEntityState(entity, newState, dms.Status, extraState);

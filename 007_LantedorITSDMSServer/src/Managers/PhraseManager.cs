@@ -127,13 +127,13 @@ namespace Lantedor.ITS.DMS.Server.Managers
                 switch (dataType)
                 {
                     //Full
-                    case DmsPhraseType.Full:
+                    case DmsPhraseType.ALL:
                         return FullDictionary.Values.Select(x => x.Item1).ToList();
                     //Black List
-                    case DmsPhraseType.BlackList:
+                    case DmsPhraseType.BLACK_LIST:
                         return BlackList.Values.ToList();
                     //White List
-                    case DmsPhraseType.WhiteList:
+                    case DmsPhraseType.WHITE_LIST:
                         return WhiteList.Values.ToList();
                     default:
                         throw new ArgumentOutOfRangeException("dataType");
@@ -361,7 +361,7 @@ namespace Lantedor.ITS.DMS.Server.Managers
             evtArgs.Status = EventArgs.Status.InProgress;
             try
             {
-                if (evtArgs.Type == DmsPhraseType.Full)
+                if (evtArgs.Type == DmsPhraseType.ALL)
                 {
                     m_logger.Error("Modify the Full Phrase Dictionary should not happen.");
                 }
@@ -369,7 +369,7 @@ namespace Lantedor.ITS.DMS.Server.Managers
                 {
                    // Type Full was rejected above, so only the blacklist or whitelist working
                    // dictionary can be chosen here.
-                   var dictionary = evtArgs.Type == DmsPhraseType.BlackList ? m_blackList : m_whiteList;
+                   var dictionary = evtArgs.Type == DmsPhraseType.BLACK_LIST ? m_blackList : m_whiteList;
                     ModifyDictionaries(evtArgs, dictionary);
                 }
 
@@ -555,7 +555,7 @@ namespace Lantedor.ITS.DMS.Server.Managers
             phrase.Guid = phrase.Guid == Guid.Empty ? Guid.NewGuid() : phrase.Guid;
             return new Persistence.Models.DmsPhrase
             {
-                IsBlackList = type == DmsPhraseType.BlackList,
+                IsBlackList = type == DmsPhraseType.BLACK_LIST,
                 PhraseGuid = phrase.Guid,
                 PhraseRegex = phrase.Expression.ToString()
             };

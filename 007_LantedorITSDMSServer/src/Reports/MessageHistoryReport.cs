@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Common.Logging;
-using Lantedor.ITS.Common.DMSComms.MULTI;
+using DMSComms.MULTI;
 using ITSCommon.Serialization;
 using Lantedor.ITS.Common.ITSCommon.Util;
 using Lantedor.ITS.DMS.Common.Reports;

@@ -1,5 +1,6 @@
 // Stand-in for the platform SDK (Lantedor.Sdk): an entity of a kind a plug-in defines.
 using System;
+using System.Collections.Generic;
 
 namespace Lantedor.Sdk.Entities
 {
@@ -23,6 +24,38 @@ namespace Lantedor.Sdk.Entities
         {
             get => GetValue<string>(nameof(State));
             set => SetValue(nameof(State), value);
+        }
+
+        public State RunningState
+        {
+            get => GetValue<State>(nameof(RunningState));
+            set => SetValue(nameof(RunningState), value);
+        }
+
+        /// <summary>
+        /// Text shown with the running state.
+        /// </summary>
+        public string StateExtra
+        {
+            get => GetValue<string>(nameof(StateExtra));
+            set => SetValue(nameof(StateExtra), value);
+        }
+
+        /// <summary>
+        /// The areas the entity is placed under.
+        /// </summary>
+        public IList<Guid> HierarchicalParents { get; } = new List<Guid>();
+
+        public void AddHierarchicalParent(Guid parentGuid)
+        {
+            HierarchicalParents.Add(parentGuid);
+        }
+
+        /// <summary>
+        /// The entity's creator gives it to the platform; the stand-in keeps no owners.
+        /// </summary>
+        public void ReleaseOwnership()
+        {
         }
 
         /// <summary>

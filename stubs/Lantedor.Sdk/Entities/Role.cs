@@ -18,5 +18,25 @@ namespace Lantedor.Sdk.Entities
         public RoleType Type { get; }
 
         public Guid SubType { get; }
+
+        /// <summary>
+        /// The configuration of the plug-in running in the role, as text the plug-in chooses.
+        /// </summary>
+        public string SpecificConfiguration
+        {
+            get => GetValue<string>(nameof(SpecificConfiguration));
+            set => SetValue(nameof(SpecificConfiguration), value);
+        }
+
+        public State RunningState
+        {
+            get => GetValue<State>(nameof(RunningState));
+            set => SetValue(nameof(RunningState), value);
+        }
+
+        /// <summary>
+        /// A role's server runs unless the host says otherwise.
+        /// </summary>
+        public bool IsOnline { get; set; } = true;
     }
 }

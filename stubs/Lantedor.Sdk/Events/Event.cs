@@ -29,6 +29,11 @@ namespace Lantedor.Sdk.Events
         public CustomEventId Id { get; set; }
 
         /// <summary>
+        /// The entity the event was raised on.
+        /// </summary>
+        public Guid SourceEntity => SourceGuid;
+
+        /// <summary>
         /// Groups instances of one kind of event.
         /// </summary>
         public Guid GroupId { get; set; }

@@ -48,7 +48,7 @@ namespace Lantedor.Sdk.Queries
             foreach (var entity in entities)
                 data.Rows.Add(entity.Guid);
 
-            return new QueryCompletedEventArgs(data, ReportError.None);
+            return new QueryCompletedEventArgs(data, ReportError.NoError);
         }
     }
 }

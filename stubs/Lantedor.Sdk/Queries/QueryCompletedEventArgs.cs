@@ -12,7 +12,7 @@ namespace Lantedor.Sdk.Queries
             Error = error;
         }
 
-        public bool Success => Error == ReportError.None;
+        public bool Success => Error == ReportError.NoError;
 
         public ReportError Error { get; }
 

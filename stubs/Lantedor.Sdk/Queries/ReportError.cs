@@ -3,7 +3,8 @@ namespace Lantedor.Sdk.Queries
 {
     public enum ReportError
     {
-        None,
+        NoError,
+        Failure,
         NoData,
         LimitedData,
         Truncated,

@@ -22,6 +22,14 @@ namespace Lantedor.Sdk.Queries
             return ((Task<QueryCompletedEventArgs>)asyncResult).GetAwaiter().GetResult();
         }
 
+        /// <summary>
+        /// Runs the query on the calling thread.
+        /// </summary>
+        public QueryCompletedEventArgs Query()
+        {
+            return Run();
+        }
+
         protected abstract QueryCompletedEventArgs Run();
     }
 }

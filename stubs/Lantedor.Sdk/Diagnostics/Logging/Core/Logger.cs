@@ -31,6 +31,7 @@ namespace Lantedor.Sdk.Diagnostics.Logging.Core
         public void TraceDebug(string message) => Write("Debug", message, null);
         public void TraceDebug(Exception exception, string message) => Write("Debug", message, exception);
         public void TraceInformation(string message) => Write("Information", message, null);
+        public void TraceInformation(string format, params object[] args) => Write("Information", string.Format(format, args), null);
         public void TraceInformation(Exception exception, string message) => Write("Information", message, exception);
         public void TraceWarning(string message) => Write("Warning", message, null);
         public void TraceWarning(Exception exception, string message) => Write("Warning", message, exception);
