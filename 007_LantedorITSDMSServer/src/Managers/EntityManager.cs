@@ -190,7 +190,7 @@ namespace Lantedor.ITS.DMS.Server.Managers
                         {
                             Beacons = currentMessage.BeaconsActive,
                             DmsGuid = dms.Id,
-                            Initiator = statusChangedPayload.InitiatedBy.Name,
+                            Initiator = statusChangedPayload.InitiatedBy?.Name ?? "System",
                             MessageMulti = currentMessage.Multi,
                             Timestamp = DateTime.Now.ToUniversalTime(),
                         };

@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Threading;
+using DMSComms;
+using ITSCommon.Serialization;
+using Lantedor.ITS.DMS.Common;
+using Lantedor.ITS.DMS.Common.Communication;
+using Lantedor.ITS.DMS.Common.Dms;
+using Lantedor.ITS.DMS.Server;
+using Lantedor.ITS.DMS.Server.Composition;
+using Lantedor.ITS.DMS.Server.Contracts;
+using Lantedor.ITS.DMS.Server.Managers;
+using Lantedor.Sdk;
+using Lantedor.Sdk.Entities;
+using Xunit;
+
+namespace DMSServer.Tests
+{
+    /// <summary>
+    /// The stand-in platform with the DMS plug-in loaded and started in its role, as the platform
+    /// runs it: its configuration names the two alarms, the REST API is off, and the phrase
+    /// "CLOSED" is blacklisted through the plug-in's own request. Signs need a licence that the
+    /// stand-in refuses, so the tests build them as the plug-in does once licensed.
+    /// </summary>
+    public sealed class PlatformFixture : IDisposable
+    {
+        public const string BlacklistedPhrase = "CLOSED";
+
+        public PlatformFixture()
+        {
+            var blacklistAlarm = Engine.CreateEntity("Blacklisted message", EntityType.Alarm);
+            var hardwareAlarm = Engine.CreateEntity("Sign hardware", EntityType.Alarm);
+            Configuration = new PluginConfiguration
+            {
+                RestApiEnabled = false,
+                DmsBlackListedAlarmGuid = blacklistAlarm.Guid,
+                DmsHsStatusAlarmGuid = hardwareAlarm.Guid
+            };
+            Role = new Role("DMS", RoleType.Plugin, Constants.PluginIdentifier) { SpecificConfiguration = SerializationHelper.Serialize(Configuration) };
+            Engine.AddEntity(Role);
+
+            Plugin = new DMSPlugin();
+            Plugin.Load(Engine, Role.Guid);
+            Plugin.Start();
+
+            var response = Engine.RequestManager.SendRequest<UpdateDmsPhrasesRequest, UpdateDmsPhrasesResponse>(Role.Guid,
+                UpdateDmsPhrasesRequest.Create(new UpdateDmsPhrasesRequestData
+                {
+                    Type = DmsPhraseType.BLACK_LIST,
+                    Phrases = new List<Phrase> { new Phrase { Expression = new Regex(BlacklistedPhrase, RegexOptions.IgnoreCase) } }
+                }));
+            Assert.True(response.Success, response.ErrorDetails);
+        }
+
+        public Engine Engine { get; } = new Engine();
+
+        public Role Role { get; }
+
+        public PluginConfiguration Configuration { get; }
+
+        public DMSPlugin Plugin { get; }
+
+        public Font Font { get; } = Font.ReadFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fonts", "Sample5x7.xml"));
+
+        /// <summary>
+        /// A sign with its platform entity, built as the plug-in builds a new sign.
+        /// </summary>
+        public DMS CreateSign(string location, DmsModel model, int port)
+        {
+            var entity = Engine.CreateCustomEntity(location, Constants.DmsEntityTypeIdentifier);
+            return new DMS(entity.Guid, new DMSConfiguration
+            {
+                Model = model,
+                Location = location,
+                IPAddress = "127.0.0.1",
+                Port = port.ToString(),
+                Community = "public",
+                DropAddress = 1,
+                CommTimeoutSeconds = 2,
+                MaxCommRetries = 1,
+                UseMessageIndex = 1
+            }, Font);
+        }
+
+        /// <summary>
+        /// Puts the sign among the plug-in's signs, where the entity manager keeps the signs it
+        /// loaded and licensed.
+        /// </summary>
+        public void AddToPlugin(DMS sign)
+        {
+            var manager = (EntityManager)IoC.GetInstance<IEntityManager>();
+            var signs = (Dictionary<Guid, DMS>)typeof(EntityManager).GetField("m_entityDictionary", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(manager);
+            signs[sign.Id] = sign;
+            typeof(EntityManager).GetProperty(nameof(EntityManager.EntityDictionary)).SetValue(manager, new Dictionary<Guid, DMS>(signs));
+        }
+
+        public static void WaitUntil(Func<bool> condition, TimeSpan timeout)
+        {
+            var end = DateTime.Now + timeout;
+            while (!condition() && DateTime.Now < end)
+            {
+                Thread.Sleep(100);
+            }
+
+            Assert.True(condition(), "Timed out");
+        }
+
+        public void Dispose()
+        {
+            Plugin.Dispose();
+        }
+    }
+
+    [CollectionDefinition(Name)]
+    public class PlatformCollection : ICollectionFixture<PlatformFixture>
+    {
+        public const string Name = "Platform";
+    }
+}
