@@ -6,6 +6,7 @@ using Lantedor.ITS.DMS.Client.ConfigPages;
 using Lantedor.ITS.DMS.Client.ContentBuilders;
 using Lantedor.ITS.DMS.Client.Reports;
 using Lantedor.ITS.DMS.Client.TileWidgets;
+using Lantedor.ITS.DMS.Common.Contracts;
 using Lantedor.Sdk.Diagnostics.Logging.Core;
 using Lantedor.Sdk.Workspace.Components;
 using Lantedor.Sdk.Workspace.Modules;
@@ -31,6 +32,9 @@ namespace Lantedor.ITS.DMS.Client
         {
             m_logger.TraceInformation("Loading the DMS client module.");
             IoC.InitializeWithWorkspace(Workspace);
+            // The routes the tag configurators offer and the travel-time tags show are polled
+            // from the travel-time plug-ins once this is started.
+            IoC.GetInstance<ITravelTimesManager>().Initialize();
 
             // Sign menus
             Register(new BlankSignMenu());
@@ -43,7 +47,7 @@ namespace Lantedor.ITS.DMS.Client
             Register(new PollSignMenu());
             Register(new CopyDmsConfigurationMenuItem());
             Register(new CreateDmsMenu());
-            // The edit-message menu joins once the message editor is in the compile (README).
+            Register(new EditMessageMenu());
 
             // Tiles
             Register(new DMSTileViewBuilder());
@@ -54,6 +58,7 @@ namespace Lantedor.ITS.DMS.Client
             Register(new DMSPropertiesConfigPage());
             Register(new DMSLocationConfigPage());
             Register(new DMSDisplayConfigPage());
+            Register(new DMSLibrariesConfigPage());
             Register(new DmsSignFontConfigPage());
             Register(new DmsSchedulesConfigPage());
             Register(new DmsPixelTestConfigPage());
@@ -61,6 +66,8 @@ namespace Lantedor.ITS.DMS.Client
             Register(new PluginPropertiesConfigPage());
             Register(new FontConfigPage());
             Register(new BlackListConfigPage());
+            Register(new SharedLibraryConfigPage());
+            Register(new TagLibraryConfigPage());
 
             // Reports
             RegisterPage(new DmsMessageHistoryReportDescriptor());

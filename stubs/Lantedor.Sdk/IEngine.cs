@@ -23,6 +23,8 @@ namespace Lantedor.Sdk
 
         SecurityManager SecurityManager { get; }
 
+        Alarms.AlarmManager AlarmManager { get; }
+
         /// <summary>
         /// The user the client is logged on as.
         /// </summary>
@@ -67,5 +69,12 @@ namespace Lantedor.Sdk
         /// Lets every event through to this client again.
         /// </summary>
         void ClearEventFilter();
+
+        CustomEntity CreateCustomEntity(string name, Guid customEntityType);
+
+        /// <summary>
+        /// False when no entity has that guid.
+        /// </summary>
+        bool DeleteEntity(Guid entityGuid);
     }
 }

@@ -41,6 +41,8 @@ namespace Lantedor.ITS.DMS.Common.Dms
         Michat,
         DakDf2052,
         Unspecified,
+        Desktop,
+        Mechanical,
         ColorCodeProjector,
         ColorCodeSmart
     }

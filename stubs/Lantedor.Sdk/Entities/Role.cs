@@ -20,6 +20,15 @@ namespace Lantedor.Sdk.Entities
         public Guid SubType { get; }
 
         /// <summary>
+        /// The server the role runs on.
+        /// </summary>
+        public Guid CurrentServer
+        {
+            get => GetValue<Guid>(nameof(CurrentServer));
+            set => SetValue(nameof(CurrentServer), value);
+        }
+
+        /// <summary>
         /// The configuration of the plug-in running in the role, as text the plug-in chooses.
         /// </summary>
         public string SpecificConfiguration
@@ -28,13 +37,15 @@ namespace Lantedor.Sdk.Entities
             set => SetValue(nameof(SpecificConfiguration), value);
         }
 
-        /// <summary>
-        /// The server the role runs on.
-        /// </summary>
-        public Guid CurrentServer
+        public State RunningState
         {
-            get => GetValue<Guid>(nameof(CurrentServer));
-            set => SetValue(nameof(CurrentServer), value);
+            get => GetValue<State>(nameof(RunningState));
+            set => SetValue(nameof(RunningState), value);
         }
+
+        /// <summary>
+        /// A role's server runs unless the host says otherwise.
+        /// </summary>
+        public bool IsOnline { get; set; } = true;
     }
 }
