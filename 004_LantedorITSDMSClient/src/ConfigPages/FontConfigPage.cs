@@ -103,7 +103,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
 
         /// <summary>
         /// Rebuilt on every read, so each binding gets fresh items whose Tag holds the font Guid;
-        /// fonts marked Deleted stay in Fonts for Save but are left out here.
+        /// fonts marked ToDelete stay in Fonts for Save but are left out here.
         /// </summary>
         public List<ListBoxItem> FontLibraryList
         {
@@ -135,7 +135,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
 
         protected override void Save()
         {
-            // The full dictionary is sent, including New and Deleted entries, so the service sees
+            // The full dictionary is sent, including ToAdd and ToDelete entries, so the service sees
             // every status change; m_fonts must have been loaded by Refresh first.
             m_service.UpdateFontList(m_pluginGuid, m_fonts.Values.ToList());
             m_service.SetDefaultFont(m_pluginGuid, DefaultFontGuid);

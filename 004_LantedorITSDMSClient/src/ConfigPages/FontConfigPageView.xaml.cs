@@ -168,7 +168,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
                 }
 
                 // New fonts were never saved and are simply dropped; saved fonts are only marked
-                // Deleted so Save can remove them; fonts in use are kept and listed for the user.
+                // ToDelete so Save can remove them; fonts in use are kept and listed for the user.
                 switch (selectedFontInfo.Status)
                 {
                     case InfoStatus.ToAdd:

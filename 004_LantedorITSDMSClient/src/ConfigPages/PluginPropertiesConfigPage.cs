@@ -49,7 +49,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
             {
                 get
                 {
-                    // Only SingleLine gets the localized plain-text label; every other format
+                    // Only PlainText gets the localized plain-text label; every other format
                     // shows the fixed text "MULTI".
                     return Value == ExternalControlMessageTextFormat.PlainText ? Resources.STE_LABEL_PLAIN_TEXT : "MULTI";
                 }
