@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
 using DMSComms;
+using DmsServerHost;
 using ITSCommon.Serialization;
 using Lantedor.ITS.DMS.Common;
 using Lantedor.ITS.DMS.Common.Communication;
+using Lantedor.ITS.DMS.Common.DataSources;
 using Lantedor.ITS.DMS.Common.Dms;
 using Lantedor.ITS.DMS.Server;
 using Lantedor.ITS.DMS.Server.Composition;
@@ -19,10 +23,14 @@ using Xunit;
 namespace DMSServer.Tests
 {
     /// <summary>
-    /// The stand-in platform with the DMS plug-in loaded and started in its role, as the platform
-    /// runs it: its configuration names the two alarms, the REST API is off, and the phrase
-    /// "CLOSED" is blacklisted through the plug-in's own request. Signs need a licence that the
-    /// stand-in refuses, so the tests build them as the plug-in does once licensed.
+    /// The stand-in platform with the DMS plug-in loaded and started in its role by the host
+    /// example's PlatformHost, as the platform runs it: its configuration names the two alarms,
+    /// serves the REST API and a simple-text push data source with one placeholder on free ports,
+    /// and writes the external-control file to a folder of its own every second; the phrase
+    /// "CLOSED" is blacklisted through the plug-in's own request. No database is handed on (none
+    /// runs here; the managers would retry it every two seconds, clearing the signs the tests give
+    /// the plug-in). Signs need a licence that the stand-in refuses, so the tests build them as the
+    /// plug-in does once licensed.
     /// </summary>
     public sealed class PlatformFixture : IDisposable
     {
@@ -30,20 +38,25 @@ namespace DMSServer.Tests
 
         public PlatformFixture()
         {
+            Host = new PlatformHost(typeof(DMSPlugin).Assembly);
             var blacklistAlarm = Engine.CreateEntity("Blacklisted message", EntityType.Alarm);
             var hardwareAlarm = Engine.CreateEntity("Sign hardware", EntityType.Alarm);
+            Directory.CreateDirectory(ExternalControlFolder);
             Configuration = new PluginConfiguration
             {
-                RestApiEnabled = false,
+                RestApiEnabled = true,
+                RestApiPort = FreePort(),
+                ExternalControlEnabled = true,
+                ExternalControlFilePath = ExternalControlFolder,
+                ExternalControlUpdateIntervalSec = 1,
                 DmsBlackListedAlarmGuid = blacklistAlarm.Guid,
                 DmsHsStatusAlarmGuid = hardwareAlarm.Guid
             };
-            Role = new Role("DMS", RoleType.Plugin, Constants.PluginIdentifier) { SpecificConfiguration = SerializationHelper.Serialize(Configuration) };
-            Engine.AddEntity(Role);
-
-            Plugin = new DMSPlugin();
-            Plugin.Load(Engine, Role.Guid);
-            Plugin.Start();
+            var textSource = new SimpleTextDataSourceConfig(FreePort(), false, false) { DataSourceName = "Incidents" };
+            textSource.Endpoints.Add(new EndpointConfig("incident"));
+            Configuration.SimpleTextDataSources.Add(textSource);
+            Configuration.AddSimpleText(Placeholder);
+            Host.Start(SerializationHelper.Serialize(Configuration), null);
 
             var response = Engine.RequestManager.SendRequest<UpdateDmsPhrasesRequest, UpdateDmsPhrasesResponse>(Role.Guid,
                 UpdateDmsPhrasesRequest.Create(new UpdateDmsPhrasesRequestData
@@ -54,13 +67,19 @@ namespace DMSServer.Tests
             Assert.True(response.Success, response.ErrorDetails);
         }
 
-        public Engine Engine { get; } = new Engine();
+        public PlatformHost Host { get; }
 
-        public Role Role { get; }
+        public Engine Engine => Host.Engine;
+
+        public Role Role => Host.Role;
 
         public PluginConfiguration Configuration { get; }
 
-        public DMSPlugin Plugin { get; }
+        public DMSPlugin Plugin => (DMSPlugin)Host.Plugin;
+
+        public SimpleText Placeholder { get; } = new SimpleText { Name = "Incident", CurrentContent = "NONE", MaxContentLength = 20 };
+
+        public string ExternalControlFolder { get; } = Path.Combine(Path.GetTempPath(), "dms-external-control-" + Guid.NewGuid().ToString("N"));
 
         public Font Font { get; } = Font.ReadFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fonts", "Sample5x7.xml"));
 
@@ -107,9 +126,19 @@ namespace DMSServer.Tests
             Assert.True(condition(), "Timed out");
         }
 
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
         public void Dispose()
         {
-            Plugin.Dispose();
+            Host.Dispose();
+            Directory.Delete(ExternalControlFolder, true);
         }
     }
 

@@ -183,11 +183,7 @@ namespace Lantedor.ITS.DMS.Server.ExternalControl
                 if(!fileName.EndsWith($".{extension}", StringComparison.OrdinalIgnoreCase))
                     fileName += $".{extension}";
 
-                // Path and name are joined with a Windows separator.
-                if (!path.EndsWith(@"\"))
-                    path += @"\";
-
-                var fullFileName = path + fileName;
+                var fullFileName = Path.Combine(path, fileName);
 
                 var encoding = encodingType == ExternalControlEncodingType.Utf8 ? Encoding.UTF8 : Encoding.Unicode;
 
