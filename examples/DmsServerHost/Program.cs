@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using Lantedor.Sdk.Queries;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 
 namespace DmsServerHost
 {
@@ -61,7 +62,7 @@ namespace DmsServerHost
             {
                 if (name == nameof(CustomQuery))
                 {
-                    return JsonConvert.SerializeObject(host.Query(JsonConvert.DeserializeObject<CustomQuery>(json)));
+                    return JsonConvert.SerializeObject(host.Query(JsonConvert.DeserializeObject<CustomQuery>(json)), new StringEnumConverter());
                 }
 
                 return host.Send(host.CreateRequest(name, json)).ToString(Formatting.None);

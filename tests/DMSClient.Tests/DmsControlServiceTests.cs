@@ -1,14 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using DMSComms;
+using DmsServerHost;
 using ITSCommon.Serialization;
 using Lantedor.ITS.DMS.Client.Helpers;
 using Lantedor.ITS.DMS.Client.Services;
 using Lantedor.ITS.DMS.Common;
 using Lantedor.ITS.DMS.Common.Communication;
 using Lantedor.ITS.DMS.Common.Dms;
+using Lantedor.ITS.DMS.Server;
 using Lantedor.Sdk;
 using Lantedor.Sdk.Entities;
 using Xunit;
@@ -118,6 +121,50 @@ namespace DMSClient.Tests
 
             Assert.False(result.Success);
             Assert.Equal("Cannot find plugin role for DMS", result.ErrorMessage);
+        }
+    }
+
+    /// <summary>
+    /// The server plug-in started in the stand-in platform as the host example starts it (its
+    /// REST API off; no database is handed on, none runs here). The plug-in's container is
+    /// process-wide, so the process has this one plug-in.
+    /// </summary>
+    public sealed class ServerPlatform : IDisposable
+    {
+        public ServerPlatform()
+        {
+            Host.Start(SerializationHelper.Serialize(new PluginConfiguration { RestApiEnabled = false }), null);
+        }
+
+        public PlatformHost Host { get; } = new PlatformHost(typeof(DMSPlugin).Assembly);
+
+        public void Dispose()
+        {
+            Host.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// The client's control service asking the server plug-in through the engine both share.
+    /// </summary>
+    public class DmsControlServiceServerTests : IClassFixture<ServerPlatform>
+    {
+        private readonly PlatformHost m_host;
+
+        public DmsControlServiceServerTests(ServerPlatform platform)
+        {
+            m_host = platform.Host;
+        }
+
+        [Fact]
+        public void The_server_plugin_answers_its_version_and_refuses_to_create_a_sign_without_a_licence()
+        {
+            var service = new DMSControlService(m_host.Engine, new RequestSender(m_host.Engine));
+
+            Assert.Equal(FileVersionInfo.GetVersionInfo(typeof(DMSPlugin).Assembly.Location).FileVersion, service.GetPluginVersion(m_host.Role.Guid));
+            var sign = service.CreateDms(m_host.Role.Guid, "DMS-1", new UserInfo { Guid = Guid.NewGuid(), Name = "operator" }, Guid.Empty, DmsModel.Ntcip, out var error);
+            Assert.Equal(Guid.Empty, sign);
+            Assert.Equal("Error adding DMS entity: Unable to acquire 1 licence(s) for DMS: the licence was refused.", error);
         }
     }
 }
