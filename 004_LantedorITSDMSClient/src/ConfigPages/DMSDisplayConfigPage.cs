@@ -8,16 +8,10 @@ using System.Windows.Media.Imaging;
 using DMSComms;
 using DMSComms.Graphics;
 using DMSComms.MULTI;
-using ITSCommon.Serialization;
 using Lantedor.ITS.DMS.Client.Composition;
 using Lantedor.ITS.DMS.Client.Contracts;
 using Lantedor.ITS.DMS.Client.Properties;
-using Lantedor.ITS.DMS.Common;
 using Lantedor.ITS.DMS.Common.Dms;
-using Lantedor.Sdk;
-using Lantedor.Sdk.Diagnostics.Logging.Core;
-using Lantedor.Sdk.Entities;
-using Lantedor.Sdk.Workspace.Pages;
 using Color = System.Drawing.Color;
 
 namespace Lantedor.ITS.DMS.Client.ConfigPages
@@ -27,30 +21,15 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
     /// justification, alignment and pixel shape, with a preview of a page of text in them. The
     /// values are kept in the sign's configuration XML.
     /// </summary>
-    public sealed class DMSDisplayConfigPage : ConfigPage
+    public sealed class DMSDisplayConfigPage : DmsEntityConfigPage
     {
-        private static readonly Logger m_logger = Logger.CreateClassLogger(typeof(DMSDisplayConfigPage));
-        private Guid m_dmsGuid;
         private DMSConfiguration m_config = new DMSConfiguration();
         private DMSDisplayConfigPageView m_view;
         private ComboBoxItem m_selectedFont;
 
         protected override string Name => Resources.STE_TITLE_DISPLAY;
 
-        protected override EntityType EntityType => EntityType.CustomEntity;
-
         protected override ImageSource Image => new BitmapImage(new Uri("pack://application:,,,/Lantedor.ITS.DMS.Client;Component/Resources/Display.png"));
-
-        protected override Guid Entity
-        {
-            set
-            {
-                var entity = Workspace.Sdk.GetEntity(value) as CustomEntity;
-                IsVisible = entity != null && entity.CustomEntityType == Constants.DmsEntityTypeIdentifier;
-                if (IsVisible)
-                    m_dmsGuid = value;
-            }
-        }
 
         public Guid DMSEntityGuid => m_dmsGuid;
 
@@ -214,14 +193,11 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
 
         protected override void Refresh()
         {
-            var entity = Workspace.Sdk.GetEntity(m_dmsGuid) as CustomEntity;
-            if (entity == null)
-            {
-                m_logger.TraceError("Cannot get custom entity in Refresh");
+            var config = ReadConfiguration();
+            if (config == null)
                 return;
-            }
 
-            m_config = string.IsNullOrEmpty(entity.Xml) ? new DMSConfiguration() : SerializationHelper.Deserialize<DMSConfiguration>(entity.Xml);
+            m_config = config;
             var fonts = IoC.GetInstance<IDMSControlService>().GetKnownFontsDictionary(m_dmsGuid) ?? new Dictionary<Guid, FontInfo>();
             FontItems = fonts.Values.Select(f => new ComboBoxItem { Content = f.Name, Tag = f.Guid }).ToList();
             m_selectedFont = FontItems.FirstOrDefault(i => (Guid)i.Tag == m_config.FontGuid);
@@ -247,32 +223,21 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
         /// </summary>
         protected override void Save()
         {
-            var entity = Workspace.Sdk.GetEntity(m_dmsGuid) as CustomEntity;
-            if (entity == null)
+            SaveConfiguration(config =>
             {
-                m_logger.TraceError("Cannot get custom entity in Save");
-                return;
-            }
-
-            var config = string.IsNullOrEmpty(entity.Xml) ? new DMSConfiguration() : SerializationHelper.Deserialize<DMSConfiguration>(entity.Xml);
-            config.SignType = SignType;
-            config.ColorScheme = ColorScheme;
-            config.HeightPixels = HeightPixels;
-            config.WidthPixels = WidthPixels;
-            config.InterLineSpacing = InterLineSpacing;
-            config.InterCharSpacing = InterCharSpacing;
-            config.UseFontCharSpacing = UseFontCharSpacing;
-            config.DefaultJustification = DefaultJustification;
-            config.DefaultAlignment = DefaultAlignment;
-            config.PixelShape = SelectedPixelShape;
-            if (SelectedFont != null)
-                config.FontGuid = (Guid)SelectedFont.Tag;
-
-            Workspace.Sdk.QueueUpdateAndWait(delegate
-            {
-                entity.Xml = SerializationHelper.Serialize(config);
+                config.SignType = SignType;
+                config.ColorScheme = ColorScheme;
+                config.HeightPixels = HeightPixels;
+                config.WidthPixels = WidthPixels;
+                config.InterLineSpacing = InterLineSpacing;
+                config.InterCharSpacing = InterCharSpacing;
+                config.UseFontCharSpacing = UseFontCharSpacing;
+                config.DefaultJustification = DefaultJustification;
+                config.DefaultAlignment = DefaultAlignment;
+                config.PixelShape = SelectedPixelShape;
+                if (SelectedFont != null)
+                    config.FontGuid = (Guid)SelectedFont.Tag;
             });
-            IsDirty = false;
         }
 
         private void Changed([CallerMemberName] string propertyName = null)

@@ -16,9 +16,6 @@ using Lantedor.ITS.DMS.Client.Helpers;
 using Lantedor.ITS.DMS.Client.Properties;
 using Lantedor.ITS.DMS.Common;
 using Lantedor.ITS.DMS.Common.Dms;
-using Lantedor.Sdk;
-using Lantedor.Sdk.Entities;
-using Lantedor.Sdk.Workspace.Pages;
 
 namespace Lantedor.ITS.DMS.Client.ConfigPages
 {
@@ -26,9 +23,8 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
     /// Config page of a sign's message library: messages are added and edited in the message
     /// editor, their tags in the tag editor, and the whole library is sent to the sign on Save.
     /// </summary>
-    public sealed class DMSLibrariesConfigPage : ConfigPage
+    public sealed class DMSLibrariesConfigPage : DmsEntityConfigPage
     {
-        private Guid m_dmsGuid;
         private IDMSControlService m_service;
         private DMSInfo m_dms;
         private List<TagViewModel> m_availableTags = new List<TagViewModel>();
@@ -39,19 +35,6 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
         private ICommand m_editTagsCommand;
 
         protected override string Name => Resources.STE_TITLE_LIBRARY_MESSAGES;
-
-        protected override EntityType EntityType => EntityType.CustomEntity;
-
-        protected override Guid Entity
-        {
-            set
-            {
-                var entity = Workspace.Sdk.GetEntity(value) as CustomEntity;
-                IsVisible = entity != null && entity.CustomEntityType == Constants.DmsEntityTypeIdentifier;
-                if (IsVisible)
-                    m_dmsGuid = value;
-            }
-        }
 
         public ObservableCollection<DMSLibraryMsgVM> Messages { get; } = new ObservableCollection<DMSLibraryMsgVM>();
 

@@ -4,15 +4,9 @@ using System.Linq;
 using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using ITSCommon.Serialization;
 using Lantedor.ITS.DMS.Client.Helpers;
 using Lantedor.ITS.DMS.Client.Properties;
-using Lantedor.ITS.DMS.Common;
 using Lantedor.ITS.DMS.Common.Dms;
-using Lantedor.Sdk;
-using Lantedor.Sdk.Diagnostics.Logging.Core;
-using Lantedor.Sdk.Entities;
-using Lantedor.Sdk.Workspace.Pages;
 
 namespace Lantedor.ITS.DMS.Client.ConfigPages
 {
@@ -21,27 +15,11 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
     /// credentials, polling and timeouts, kept in the sign's configuration XML. The view binds to
     /// Config; any value it writes marks the page dirty.
     /// </summary>
-    public sealed class DMSPropertiesConfigPage : ConfigPage
+    public sealed class DMSPropertiesConfigPage : DmsEntityConfigPage
     {
-        private static readonly Logger m_logger = Logger.CreateClassLogger(typeof(DMSPropertiesConfigPage));
-        private Guid m_dmsGuid;
-
         protected override string Name => Resources.STE_LABEL_PROPERTIES;
 
-        protected override EntityType EntityType => EntityType.CustomEntity;
-
         protected override ImageSource Image => new BitmapImage(new Uri("pack://application:,,,/Lantedor.ITS.DMS.Client;Component/Resources/dms-small.png"));
-
-        protected override Guid Entity
-        {
-            set
-            {
-                var entity = Workspace.Sdk.GetEntity(value) as CustomEntity;
-                IsVisible = entity != null && entity.CustomEntityType == Constants.DmsEntityTypeIdentifier;
-                if (IsVisible)
-                    m_dmsGuid = value;
-            }
-        }
 
         public DMSConfiguration Config { get; private set; } = new DMSConfiguration();
 
@@ -66,14 +44,11 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
 
         protected override void Refresh()
         {
-            var entity = Workspace.Sdk.GetEntity(m_dmsGuid) as CustomEntity;
-            if (entity == null)
-            {
-                m_logger.TraceError("Cannot get custom entity in Refresh");
+            var config = ReadConfiguration();
+            if (config == null)
                 return;
-            }
 
-            Config = string.IsNullOrEmpty(entity.Xml) ? new DMSConfiguration() : SerializationHelper.Deserialize<DMSConfiguration>(entity.Xml);
+            Config = config;
             IsDirty = false;
             OnPropertyChanged(string.Empty);
         }
@@ -84,37 +59,27 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
         /// </summary>
         protected override void Save()
         {
-            var entity = Workspace.Sdk.GetEntity(m_dmsGuid) as CustomEntity;
-            if (entity == null)
+            SaveConfiguration(config =>
             {
-                m_logger.TraceError("Cannot get custom entity in Save");
-                return;
-            }
-
-            var config = string.IsNullOrEmpty(entity.Xml) ? new DMSConfiguration() : SerializationHelper.Deserialize<DMSConfiguration>(entity.Xml);
-            config.ControlMode = Config.ControlMode;
-            config.ExternalId = Config.ExternalId;
-            config.IPAddress = Config.IPAddress;
-            config.Port = Config.Port;
-            config.DropAddress = Config.DropAddress;
-            config.Community = Config.Community;
-            config.SnmpVersion = Config.SnmpVersion;
-            config.Username = Config.Username;
-            config.AuthProtocol = Config.AuthProtocol;
-            config.AuthKey = Config.AuthKey;
-            config.PrivProtocol = Config.PrivProtocol;
-            config.PrivKey = Config.PrivKey;
-            config.PollIntervalSeconds = Config.PollIntervalSeconds;
-            config.CommTimeoutSeconds = Config.CommTimeoutSeconds;
-            config.MaxCommRetries = Config.MaxCommRetries;
-            config.CommLostTimeoutMins = Config.CommLostTimeoutMins;
-            config.InterCommandDelaySeconds = Config.InterCommandDelaySeconds;
-            config.IsMessageDiscrepancyCheckEnabled = Config.IsMessageDiscrepancyCheckEnabled;
-            Workspace.Sdk.QueueUpdateAndWait(delegate
-            {
-                entity.Xml = SerializationHelper.Serialize(config);
+                config.ControlMode = Config.ControlMode;
+                config.ExternalId = Config.ExternalId;
+                config.IPAddress = Config.IPAddress;
+                config.Port = Config.Port;
+                config.DropAddress = Config.DropAddress;
+                config.Community = Config.Community;
+                config.SnmpVersion = Config.SnmpVersion;
+                config.Username = Config.Username;
+                config.AuthProtocol = Config.AuthProtocol;
+                config.AuthKey = Config.AuthKey;
+                config.PrivProtocol = Config.PrivProtocol;
+                config.PrivKey = Config.PrivKey;
+                config.PollIntervalSeconds = Config.PollIntervalSeconds;
+                config.CommTimeoutSeconds = Config.CommTimeoutSeconds;
+                config.MaxCommRetries = Config.MaxCommRetries;
+                config.CommLostTimeoutMins = Config.CommLostTimeoutMins;
+                config.InterCommandDelaySeconds = Config.InterCommandDelaySeconds;
+                config.IsMessageDiscrepancyCheckEnabled = Config.IsMessageDiscrepancyCheckEnabled;
             });
-            IsDirty = false;
         }
     }
 }

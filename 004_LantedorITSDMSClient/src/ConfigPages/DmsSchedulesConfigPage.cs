@@ -6,17 +6,12 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using GalaSoft.MvvmLight.CommandWpf;
-using ITSCommon.Serialization;
 using Lantedor.ITS.DMS.Client.Composition;
 using Lantedor.ITS.DMS.Client.ConfigPages.Dialogs;
 using Lantedor.ITS.DMS.Client.Contracts;
 using Lantedor.ITS.DMS.Client.Properties;
-using Lantedor.ITS.DMS.Common;
 using Lantedor.ITS.DMS.Common.Dms;
-using Lantedor.Sdk;
-using Lantedor.Sdk.Diagnostics.Logging.Core;
 using Lantedor.Sdk.Entities;
-using Lantedor.Sdk.Workspace.Pages;
 
 namespace Lantedor.ITS.DMS.Client.ConfigPages
 {
@@ -25,7 +20,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
     /// server shows a linked message while its schedule covers the time. The links are kept in
     /// the sign's configuration XML.
     /// </summary>
-    public sealed class DmsSchedulesConfigPage : ConfigPage
+    public sealed class DmsSchedulesConfigPage : DmsEntityConfigPage
     {
         /// <summary>
         /// One link as the list shows it: the schedule's and the message's names beside the ids.
@@ -39,8 +34,6 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
             public string LibraryMsgName { get; set; }
         }
 
-        private static readonly Logger m_logger = Logger.CreateClassLogger(typeof(DmsSchedulesConfigPage));
-        private Guid m_dmsGuid;
         private IDMSControlService m_service;
         private List<DMSLibraryMsg> m_libraryMsgs = new List<DMSLibraryMsg>();
         private DMSScheduleListItem m_selectedItem;
@@ -50,20 +43,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
 
         protected override string Name => Resources.STE_LABEL_SCHEDULES;
 
-        protected override EntityType EntityType => EntityType.CustomEntity;
-
         protected override ImageSource Image => new BitmapImage(new Uri("pack://application:,,,/Lantedor.ITS.DMS.Client;Component/Resources/small_scheduled_task.png"));
-
-        protected override Guid Entity
-        {
-            set
-            {
-                var entity = Workspace.Sdk.GetEntity(value) as CustomEntity;
-                IsVisible = entity != null && entity.CustomEntityType == Constants.DmsEntityTypeIdentifier;
-                if (IsVisible)
-                    m_dmsGuid = value;
-            }
-        }
 
         public ObservableCollection<DMSScheduleListItem> ScheduledMessages { get; } = new ObservableCollection<DMSScheduleListItem>();
 
@@ -88,14 +68,10 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
         protected override void Refresh()
         {
             ScheduledMessages.Clear();
-            var entity = Workspace.Sdk.GetEntity(m_dmsGuid) as CustomEntity;
-            if (entity == null)
-            {
-                m_logger.TraceError("Cannot get custom entity in Refresh");
+            var config = ReadConfiguration();
+            if (config == null)
                 return;
-            }
 
-            var config = string.IsNullOrEmpty(entity.Xml) ? new DMSConfiguration() : SerializationHelper.Deserialize<DMSConfiguration>(entity.Xml);
             m_libraryMsgs = m_service.GetDms(m_dmsGuid)?.Library?.GetMessages() ?? new List<DMSLibraryMsg>();
             foreach (var scheduledMsg in config.ScheduledMessages)
             {
@@ -118,25 +94,14 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
         /// </summary>
         protected override void Save()
         {
-            var entity = Workspace.Sdk.GetEntity(m_dmsGuid) as CustomEntity;
-            if (entity == null)
+            SaveConfiguration(config =>
             {
-                m_logger.TraceError("Cannot get custom entity in Save");
-                return;
-            }
-
-            var config = string.IsNullOrEmpty(entity.Xml) ? new DMSConfiguration() : SerializationHelper.Deserialize<DMSConfiguration>(entity.Xml);
-            config.ScheduledMessages.Clear();
-            foreach (var item in ScheduledMessages)
-            {
-                config.ScheduledMessages.Add(item.Msg);
-            }
-
-            Workspace.Sdk.QueueUpdateAndWait(delegate
-            {
-                entity.Xml = SerializationHelper.Serialize(config);
+                config.ScheduledMessages.Clear();
+                foreach (var item in ScheduledMessages)
+                {
+                    config.ScheduledMessages.Add(item.Msg);
+                }
             });
-            IsDirty = false;
         }
 
         /// <summary>
