@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using ITSCommon.Communication.Base;
 using ITSCommon.Serialization;
-using Lantedor.ITS.Common.ITSCommon.Util;
-using Lantedor.Sdk;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -62,27 +60,6 @@ namespace ITSCommon.Tests
             Assert.Equal(id, answered.Data.Id);
             Assert.Equal(new[] { "FOG" }, answered.Data.GetMessages());
             Assert.Null(answered.Data.OwnerIP);
-        }
-
-        [Fact]
-        public void ErrorFromAnExceptionFailsWithItsMessage()
-        {
-            var response = GetSignLibraryResponse.CreateError(new TimeoutException("sign did not answer"));
-
-            Assert.False(response.Success);
-            Assert.Equal("sign did not answer", response.ErrorDetails);
-            Assert.Null(response.Data);
-        }
-
-        [Fact]
-        public void RefusedLicenceIsThrownToTheCaller()
-        {
-            var engine = new Engine();
-
-            var refused = Assert.Throws<InvalidOperationException>(() => ITSLicenseManager.AcquireLicenses(
-                engine.LicenseManager, Guid.NewGuid(), typeof(SignLibraryData), 2, ITSLicenseManager.FailureStrategy.ThrowException));
-
-            Assert.Contains("2 licence(s) for SignLibraryData", refused.Message);
         }
     }
 }

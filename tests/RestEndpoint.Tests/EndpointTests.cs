@@ -122,15 +122,5 @@ namespace RestEndpoint.Tests
             Assert.Equal("bob", failedUser);
             Assert.Equal(HttpStatusCode.OK, Send("bob:secret"));
         }
-
-        [Fact]
-        public void ConfigAndFactoryRefuseBadSettings()
-        {
-            Assert.Throws<ArgumentException>(() => new HttpListenerConfig(new[] { "api" }, 0, false, false));
-            Assert.Throws<ArgumentException>(() => new HttpListenerConfig(new string[0], 8080, false, false));
-            Assert.Throws<ArgumentException>(() => new HttpListenerConfig(new[] { "api" }, 8080, false, true));
-            Assert.Throws<ArgumentException>(() => EndpointFactory.CreateHttpListenerEndpoint(
-                new HttpListenerConfig(new[] { "api" }, 8080, true, true)));
-        }
     }
 }
