@@ -25,47 +25,47 @@ namespace Lantedor.ITS.DMS.Client.TileWidgets
     /// </summary>
     public sealed class DMSTileWidget : TileWidget
     {
-        private readonly Logger m_logger = Logger.CreateClassLogger(typeof(DMSTileWidget));
+        private readonly Logger _logger = Logger.CreateClassLogger(typeof(DMSTileWidget));
 
-        private readonly StackPanel m_view = new StackPanel { Margin = new Thickness(5) };
+        private readonly StackPanel _view = new StackPanel { Margin = new Thickness(5) };
 
-        private readonly ListBox m_messageList = new ListBox { DisplayMemberPath = nameof(DMSLibraryMsg.Name), MaxHeight = 200 };
+        private readonly ListBox _messageList = new ListBox { DisplayMemberPath = nameof(DMSLibraryMsg.Name), MaxHeight = 200 };
 
-        private readonly TextBlock m_emptyLibrary = new TextBlock { Text = Resources.STE_MESSAGE_NO_MESSAGES_IN_LIBRARY };
+        private readonly TextBlock _emptyLibrary = new TextBlock { Text = Resources.STE_MESSAGE_NO_MESSAGES_IN_LIBRARY };
 
-        private readonly Button m_sendButton = new Button { Content = Resources.STE_BUTTON_SUBMIT, Margin = new Thickness(0, 5, 0, 0) };
+        private readonly Button _sendButton = new Button { Content = Resources.STE_BUTTON_SUBMIT, Margin = new Thickness(0, 5, 0, 0) };
 
-        private readonly Button m_addToLibraryButton = new Button { Content = Resources.STE_TITLE_ADD_TO_DMS_LIBRARY, Margin = new Thickness(0, 5, 0, 0) };
+        private readonly Button _addToLibraryButton = new Button { Content = Resources.STE_TITLE_ADD_TO_DMS_LIBRARY, Margin = new Thickness(0, 5, 0, 0) };
 
-        private readonly Button m_addToSharedLibraryButton = new Button { Content = Resources.STE_TITLE_STORE_IN_SHARED_LIBRARY, Margin = new Thickness(0, 5, 0, 0) };
+        private readonly Button _addToSharedLibraryButton = new Button { Content = Resources.STE_TITLE_STORE_IN_SHARED_LIBRARY, Margin = new Thickness(0, 5, 0, 0) };
 
-        private readonly Button m_brightnessButton = new Button { Content = Resources.STE_MENU_CMD_SET_SIGN_BRIGHTNESS, Margin = new Thickness(0, 5, 0, 0) };
+        private readonly Button _brightnessButton = new Button { Content = Resources.STE_MENU_CMD_SET_SIGN_BRIGHTNESS, Margin = new Thickness(0, 5, 0, 0) };
 
-        private Guid m_dmsGuid = Guid.Empty;
+        private Guid _dmsGuid = Guid.Empty;
 
-        private DMSInfo m_dmsInfo;
+        private DMSInfo _dmsInfo;
 
-        private DMSLibraryMsg m_selectedMessage;
+        private DMSLibraryMsg _selectedMessage;
 
         public DMSTileWidget()
         {
-            m_view.Children.Add(new TextBlock { Text = Resources.STE_TITLE_LIBRARY_MESSAGES });
-            m_view.Children.Add(m_messageList);
-            m_view.Children.Add(m_emptyLibrary);
-            m_view.Children.Add(m_sendButton);
-            m_view.Children.Add(m_addToLibraryButton);
-            m_view.Children.Add(m_addToSharedLibraryButton);
-            m_view.Children.Add(m_brightnessButton);
+            _view.Children.Add(new TextBlock { Text = Resources.STE_TITLE_LIBRARY_MESSAGES });
+            _view.Children.Add(_messageList);
+            _view.Children.Add(_emptyLibrary);
+            _view.Children.Add(_sendButton);
+            _view.Children.Add(_addToLibraryButton);
+            _view.Children.Add(_addToSharedLibraryButton);
+            _view.Children.Add(_brightnessButton);
 
-            m_messageList.SelectionChanged += (s, e) =>
-                OnMessageSelectionChanged(new MessageSelectionChangedEventArgs(m_messageList.SelectedItem as DMSLibraryMsg));
-            m_sendButton.Click += (s, e) => SendSelectedMessage();
-            m_addToLibraryButton.Click += (s, e) => AddCurrentMessageToLibrary(false);
-            m_addToSharedLibraryButton.Click += (s, e) => AddCurrentMessageToLibrary(true);
-            m_brightnessButton.Click += (s, e) => SetBrightness();
+            _messageList.SelectionChanged += (s, e) =>
+                OnMessageSelectionChanged(new MessageSelectionChangedEventArgs(_messageList.SelectedItem as DMSLibraryMsg));
+            _sendButton.Click += (s, e) => SendSelectedMessage();
+            _addToLibraryButton.Click += (s, e) => AddCurrentMessageToLibrary(false);
+            _addToSharedLibraryButton.Click += (s, e) => AddCurrentMessageToLibrary(true);
+            _brightnessButton.Click += (s, e) => SetBrightness();
         }
 
-        public override UIElement View => m_view;
+        public override UIElement View => _view;
 
         /// <summary>
         /// Raised when the user picks another library message, or none.
@@ -78,27 +78,27 @@ namespace Lantedor.ITS.DMS.Client.TileWidgets
         /// </summary>
         public override void Update(TilePluginContext context)
         {
-            m_dmsGuid = Guid.Empty;
+            _dmsGuid = Guid.Empty;
             if (context?.ContentGroup is DMSContentGroup dmsGroup)
             {
-                m_dmsGuid = dmsGroup.DMSGuid;
+                _dmsGuid = dmsGroup.DMSGuid;
             }
             else if (context?.ContentGroup is EntityContentGroup entityGroup)
             {
-                m_dmsGuid = entityGroup.EntityId;
+                _dmsGuid = entityGroup.EntityId;
             }
 
-            m_dmsInfo = m_dmsGuid == Guid.Empty ? null : IoC.GetInstance<IDMSControlService>().GetDms(m_dmsGuid);
-            var messages = m_dmsInfo?.Library?.GetMessages() ?? new List<DMSLibraryMsg>();
+            _dmsInfo = _dmsGuid == Guid.Empty ? null : IoC.GetInstance<IDMSControlService>().GetDms(_dmsGuid);
+            var messages = _dmsInfo?.Library?.GetMessages() ?? new List<DMSLibraryMsg>();
             messages.Sort();
-            m_messageList.ItemsSource = messages;
-            m_emptyLibrary.Visibility = messages.Any() ? Visibility.Collapsed : Visibility.Visible;
+            _messageList.ItemsSource = messages;
+            _emptyLibrary.Visibility = messages.Any() ? Visibility.Collapsed : Visibility.Visible;
             UpdateButtons();
         }
 
         private void OnMessageSelectionChanged(MessageSelectionChangedEventArgs args)
         {
-            m_selectedMessage = args.LibraryMsg;
+            _selectedMessage = args.LibraryMsg;
             UpdateButtons();
             MessageSelectionChanged?.Invoke(this, args);
         }
@@ -106,12 +106,12 @@ namespace Lantedor.ITS.DMS.Client.TileWidgets
         private void UpdateButtons()
         {
             var security = Workspace.Sdk.SecurityManager;
-            var hasSign = m_dmsInfo != null;
-            m_sendButton.IsEnabled = hasSign && m_selectedMessage != null && security.IsPrivilegeGranted(Constants.PrivilegeUseDmsLibraryMessage);
-            var canSave = hasSign && m_dmsInfo.Status?.CustomMsg?.Msg != null && security.IsPrivilegeGranted(Constants.PrivilegeSaveMessageToLibrary);
-            m_addToLibraryButton.IsEnabled = canSave;
-            m_addToSharedLibraryButton.IsEnabled = canSave;
-            m_brightnessButton.IsEnabled = hasSign && security.IsPrivilegeGranted(Constants.PrivilegeSetSignBrightness);
+            var hasSign = _dmsInfo != null;
+            _sendButton.IsEnabled = hasSign && _selectedMessage != null && security.IsPrivilegeGranted(Constants.PrivilegeUseDmsLibraryMessage);
+            var canSave = hasSign && _dmsInfo.Status?.CustomMsg?.Msg != null && security.IsPrivilegeGranted(Constants.PrivilegeSaveMessageToLibrary);
+            _addToLibraryButton.IsEnabled = canSave;
+            _addToSharedLibraryButton.IsEnabled = canSave;
+            _brightnessButton.IsEnabled = hasSign && security.IsPrivilegeGranted(Constants.PrivilegeSetSignBrightness);
         }
 
         private UserInfo GetUser()
@@ -121,12 +121,12 @@ namespace Lantedor.ITS.DMS.Client.TileWidgets
 
         private void SendSelectedMessage()
         {
-            if (m_selectedMessage == null || m_dmsGuid == Guid.Empty)
+            if (_selectedMessage == null || _dmsGuid == Guid.Empty)
             {
                 return;
             }
 
-            IoC.GetInstance<IDMSControlService>().SetMessage(m_dmsGuid, m_selectedMessage, GetUser());
+            IoC.GetInstance<IDMSControlService>().SetMessage(_dmsGuid, _selectedMessage, GetUser());
         }
 
         /// <summary>
@@ -135,30 +135,30 @@ namespace Lantedor.ITS.DMS.Client.TileWidgets
         /// </summary>
         private void AddCurrentMessageToLibrary(bool isSharedLibrary)
         {
-            var currentMessage = m_dmsInfo?.Status?.CustomMsg;
+            var currentMessage = _dmsInfo?.Status?.CustomMsg;
             if (currentMessage?.Msg == null)
             {
                 return;
             }
 
-            AddLibraryMessageDialog.Show(IoC.GetInstance<IDMSControlService>(), m_dmsGuid, currentMessage, GetUser(), isSharedLibrary);
+            AddLibraryMessageDialog.Show(IoC.GetInstance<IDMSControlService>(), _dmsGuid, currentMessage, GetUser(), isSharedLibrary);
         }
 
         private void SetBrightness()
         {
-            if (m_dmsGuid == Guid.Empty)
+            if (_dmsGuid == Guid.Empty)
             {
                 return;
             }
 
-            if (!SetBrightnessDialog.ShowDialog(Workspace.Sdk, m_dmsGuid, out var mode, out var level))
+            if (!SetBrightnessDialog.ShowDialog(Workspace.Sdk, _dmsGuid, out var mode, out var level))
             {
                 return;
             }
 
-            if (!IoC.GetInstance<IDMSControlService>().SetSignFaceBrightness(m_dmsGuid, mode, level, out var errorMessage))
+            if (!IoC.GetInstance<IDMSControlService>().SetSignFaceBrightness(_dmsGuid, mode, level, out var errorMessage))
             {
-                m_logger.TraceError($"Cannot set the brightness of sign {m_dmsGuid}: {errorMessage}");
+                _logger.TraceError($"Cannot set the brightness of sign {_dmsGuid}: {errorMessage}");
             }
         }
     }

@@ -12,15 +12,15 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages.Dialogs
     /// </summary>
     public partial class TagEditorDialog : INotifyPropertyChanged
     {
-        private readonly List<string> m_otherNames;
-        private string m_tagName;
-        private string m_tagDisplayName;
+        private readonly List<string> _otherNames;
+        private string _tagName;
+        private string _tagDisplayName;
 
         private TagEditorDialog(TagViewModel tag, List<string> otherNames)
         {
-            m_otherNames = otherNames;
-            m_tagName = tag.Name;
-            m_tagDisplayName = tag.DisplayName;
+            _otherNames = otherNames;
+            _tagName = tag.Name;
+            _tagDisplayName = tag.DisplayName;
             // The DataContext is set before the XAML loads so bindings resolve against this
             // dialog.
             DataContext = this;
@@ -29,22 +29,22 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages.Dialogs
 
         public string TagName
         {
-            get => m_tagName;
+            get => _tagName;
             set
             {
-                if (value == m_tagName) return;
-                m_tagName = value;
+                if (value == _tagName) return;
+                _tagName = value;
                 OnPropertyChanged(string.Empty);
             }
         }
 
         public string TagDisplayName
         {
-            get => m_tagDisplayName;
+            get => _tagDisplayName;
             set
             {
-                if (value == m_tagDisplayName) return;
-                m_tagDisplayName = value;
+                if (value == _tagDisplayName) return;
+                _tagDisplayName = value;
                 OnPropertyChanged(string.Empty);
             }
         }
@@ -52,7 +52,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages.Dialogs
         /// <summary>
         /// The name must hold text and be used by no other tag of the library.
         /// </summary>
-        public bool CanSubmit => !string.IsNullOrWhiteSpace(TagName) && !m_otherNames.Contains(TagName.Trim());
+        public bool CanSubmit => !string.IsNullOrWhiteSpace(TagName) && !_otherNames.Contains(TagName.Trim());
 
         /// <summary>
         /// Edits the tag in place.
