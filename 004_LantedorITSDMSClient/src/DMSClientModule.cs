@@ -87,6 +87,8 @@ namespace Lantedor.ITS.DMS.Client
 
             m_components.Clear();
             m_pages.Clear();
+            // Stops the travel-time polling that Load started.
+            ((System.IDisposable)IoC.GetInstance<ITravelTimesManager>()).Dispose();
             m_logger.TraceInformation("DMS client module unloaded.");
         }
 

@@ -126,6 +126,9 @@ namespace Lantedor.ITS.DMS.Client.TileWidgets
                 return;
             }
 
+            // The server copies Selected from the message it gets and shows only selected library
+            // messages.
+            _selectedMessage.Selected = true;
             IoC.GetInstance<IDMSControlService>().SetMessage(_dmsGuid, _selectedMessage, GetUser());
         }
 

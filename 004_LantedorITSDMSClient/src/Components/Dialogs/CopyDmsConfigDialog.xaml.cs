@@ -285,7 +285,7 @@ namespace Lantedor.ITS.DMS.Client.Components.Dialogs
             // signs of that model. In that case the dialog stays on the source page.
             if (!_sortedDictionary.TryGetValue(SelectedSource.Config.Model, out var dmsList) || dmsList.Count <= 1)
             {
-                CopyInstructions = "Properties.Resources.STE_LABEL_COPY_DMS_SOURCE_DIRECTIONS_WARNING}\nProperties.Resources.STE_LABEL_COPY_DMS_SOURCE_DIRECTIONS";
+                CopyInstructions = $"{Properties.Resources.STE_LABEL_COPY_DMS_SOURCE_DIRECTIONS_WARNING}\n{Properties.Resources.STE_LABEL_COPY_DMS_SOURCE_DIRECTIONS}";
                 return;
             }
 

@@ -24,7 +24,8 @@ namespace Lantedor.ITS.DMS.Client.Components.TileViewBuilders
         {
             // Replacing DataContext rebinds every binding in the XAML to this content; passing
             // null clears them, and each update swaps the whole source rather than patching
-            // fields.
+            // fields. Clearing it first rebinds the same content too, once its pages are redrawn.
+            DataContext = null;
             DataContext = content;
         }
 
