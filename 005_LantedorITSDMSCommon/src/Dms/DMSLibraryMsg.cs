@@ -26,7 +26,7 @@ namespace Lantedor.ITS.DMS.Common.Dms
 
         public bool Priority { get; set; }
 
-        public bool Selected { get; set; } // Not For Use At This Time (Set To False)
+        public bool Selected { get; set; }
 
         /// <summary>
         /// [DATETIME]-[TIMEZONE] is the format used to represent a DMS Event when type is [DATE]
