@@ -48,6 +48,7 @@ namespace Lantedor.ITS.DMS.Client
             Register(new CopyDmsConfigurationMenuItem());
             Register(new CreateDmsMenu());
             Register(new EditMessageMenu());
+            Register(new BroadcastMessageMenu());
 
             // Tiles
             Register(new DMSTileViewBuilder());
@@ -60,6 +61,7 @@ namespace Lantedor.ITS.DMS.Client
             Register(new DMSDisplayConfigPage());
             Register(new DMSLibrariesConfigPage());
             Register(new DmsSignFontConfigPage());
+            Register(new DmsSignGraphicsConfigPage());
             Register(new DmsSchedulesConfigPage());
             Register(new DmsPixelTestConfigPage());
             // and of the plug-in role

@@ -3,8 +3,11 @@ using Lantedor.Sdk.Entities;
 using Lantedor.Sdk.Workspace.Pages;
 using System;
 using System.Collections.ObjectModel;
+using System.Windows.Input;
+using GalaSoft.MvvmLight.CommandWpf;
 using ITSCommon.Serialization;
 using Lantedor.ITS.DMS.Client.Composition;
+using Lantedor.ITS.DMS.Client.ConfigPages.Dialogs;
 using Lantedor.ITS.DMS.Client.Contracts;
 using Lantedor.ITS.DMS.Common;
 using System.Threading.Tasks;
@@ -87,6 +90,10 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
         /// must not read them before the first Refresh.
         /// </summary>
         private PluginConfiguration _pluginConfig;
+        private ICommand _placeholdersCommand;
+        private ICommand _addPlaceholderCommand;
+        private ICommand _editPlaceholderCommand;
+        private ICommand _removePlaceholderCommand;
         /// <summary>
         /// Item order here is the order the combo box shows; Name is derived from Value, so only
         /// Value is set.
@@ -492,6 +499,54 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
         }
 
         /// <summary>
+        /// The configuration's simple-text placeholders, which the simple-text tag and the push
+        /// data sources fill; they are changed in _pluginConfig and saved with the page.
+        /// </summary>
+        public ObservableCollection<SimpleText> Placeholders { get; } = new ObservableCollection<SimpleText>();
+
+        public SimpleText SelectedPlaceholder { get; set; }
+
+        public ICommand PlaceholdersCommand => _placeholdersCommand ?? (_placeholdersCommand = new RelayCommand(() =>
+            new SimpleTextPlaceholdersDialog { DataContext = this, Owner = Workspace.ActiveMonitor.Window }.ShowDialog()));
+
+        public ICommand AddPlaceholderCommand => _addPlaceholderCommand ?? (_addPlaceholderCommand = new RelayCommand(ExecuteAddPlaceholderCommand));
+
+        public void ExecuteAddPlaceholderCommand()
+        {
+            if (!AddEditSimpleTextDialog.EditorAddSimpleText(Workspace, out var placeholder))
+                return;
+
+            _pluginConfig.AddSimpleText(placeholder);
+            Placeholders.Add(placeholder);
+            IsDirty = true;
+        }
+
+        public ICommand EditPlaceholderCommand => _editPlaceholderCommand ?? (_editPlaceholderCommand = new RelayCommand(ExecuteEditPlaceholderCommand, () => SelectedPlaceholder != null));
+
+        /// <summary>
+        /// The dialog changes the placeholder in place, in _pluginConfig too; putting it back makes
+        /// the list show the change.
+        /// </summary>
+        public void ExecuteEditPlaceholderCommand()
+        {
+            if (!AddEditSimpleTextDialog.EditorAddSimpleText(Workspace, out var placeholder, SelectedPlaceholder))
+                return;
+
+            Placeholders[Placeholders.IndexOf(placeholder)] = placeholder;
+            IsDirty = true;
+        }
+
+        public ICommand RemovePlaceholderCommand => _removePlaceholderCommand ?? (_removePlaceholderCommand = new RelayCommand(ExecuteRemovePlaceholderCommand, () => SelectedPlaceholder != null));
+
+        public void ExecuteRemovePlaceholderCommand()
+        {
+            var placeholder = SelectedPlaceholder;
+            _pluginConfig.RemoveSimpleText(placeholder.Guid);
+            Placeholders.Remove(placeholder);
+            IsDirty = true;
+        }
+
+        /// <summary>
         /// Called once; entity-specific data is loaded later in Refresh.
         /// </summary>
         protected override void Initialize()
@@ -556,6 +611,12 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
             {
                 _logger.TraceDebug("Plugin configuration is null so creating default");
                 _pluginConfig = PluginConfiguration.GetDefaultConfiguration(Workspace.Sdk);
+            }
+
+            Placeholders.Clear();
+            foreach (var placeholder in _pluginConfig.GetSimpleTextPlaceholders())
+            {
+                Placeholders.Add(placeholder);
             }
 
             // Not awaited: ServerVersion updates later, and the notification below covers only the
