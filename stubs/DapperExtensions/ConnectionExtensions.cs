@@ -66,14 +66,13 @@ namespace DapperExtensions
         }
 
         /// <summary>
-        /// Deletes the rows matching the predicate; a predicate that matches no row is no failure.
+        /// Deletes the rows matching the predicate; false when no row matches.
         /// </summary>
         public static bool Delete<T>(this IDbConnection connection, object predicate, IDbTransaction transaction = null)
             where T : class
         {
             var parameters = new DynamicParameters();
-            connection.Execute($"DELETE FROM [{ClassMappers.Get(typeof(T)).TableName}]{Where(predicate, parameters)}", parameters, transaction);
-            return true;
+            return connection.Execute($"DELETE FROM [{ClassMappers.Get(typeof(T)).TableName}]{Where(predicate, parameters)}", parameters, transaction) > 0;
         }
 
         /// <summary>

@@ -121,7 +121,8 @@ namespace DMSPersistence.Tests
             var connection = new RecordingConnection { AffectedRows = 0 };
             var threshold = new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
-            Assert.True(new DbManager(connection).RetentionCleanup(threshold, 100, 0));
+            // The recording connection reports no row deleted.
+            Assert.False(new DbManager(connection).RetentionCleanup(threshold, 100, 0));
 
             Assert.StartsWith("DELETE TOP(100) FROM dbo.DmsMessageLog WHERE Timestamp < '2026-01-01T00:00:00", connection.Commands[0].CommandText);
             var last = connection.Commands.Last();
