@@ -7,12 +7,16 @@ namespace DMSComms
     /// </summary>
     public enum FontStatus
     {
+        notUsed = 1,
         modifying = 2,
+        calculatingID = 3,
+        readyForUse = 4,
         inUse = 5,
         permanent = 6,
         modifyReq = 7,
         readyForUseReq = 8,
         notUsedReq = 9,
+        unmanagedReq = 10,
         unmanaged = 11,
 
         NotDefined = 100,

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text;
 using System.Threading.Tasks;
 using Common.Logging;
 using DMSComms;
@@ -771,7 +772,8 @@ namespace Lantedor.ITS.DMS.Server
                 font = Comms.GetFont(index, false);
             }
 
-            File.WriteAllText(filePath, font.GetXmlString());
+            // The XML declares UTF-16, the encoding of the string it was written to.
+            File.WriteAllText(filePath, font.GetXmlString(), Encoding.Unicode);
         }
 
         #endregion

@@ -890,7 +890,7 @@ namespace Lantedor.ITS.DMS.Server
 				return SetMessageResponse.CreateError(ex);
 			}
 			
-			return SetMessageResponse.CreateError(string.Format("{0} - Sign ID {1} does not exist", "OnSetMessageRequestReceived", req.Data.SignId));
+			return SetMessageResponse.CreateSuccess(new SetMessageResponseData { Status = dms.Status });
 		}
 
 		private BlankSignResponse OnBlankSignReceived(BlankSignRequest req)

@@ -6,6 +6,7 @@ using System.Linq;
 using DMSComms;
 using DMSComms.NTCIP;
 using Lantedor.ITS.DMS.Common;
+using Lantedor.ITS.DMS.Common.Communication;
 using Lantedor.ITS.DMS.Common.Dms;
 using Lantedor.ITS.DMS.Server;
 using Lantedor.ITS.DMS.Server.Util;
@@ -49,6 +50,11 @@ namespace DMSServer.Tests
             return new NtcipDmsComms("127.0.0.1", m_agent.Port, "public") { CommTimeoutMillis = 2000 }.GetCurrentMessage();
         }
 
+        private TResponse Send<TRequest, TResponse>(TRequest request)
+        {
+            return m_platform.Engine.RequestManager.SendRequest<TRequest, TResponse>(m_platform.Role.Guid, request);
+        }
+
         private static DMSLibraryMsg Message(string multi)
         {
             return new DMSLibraryMsg(Guid.NewGuid(), "Custom") { Msg = new DMSMessage(multi, false, Operator.Name) };
@@ -67,6 +73,40 @@ namespace DMSServer.Tests
             Assert.Equal(DMSCommStatus.OK, sign.Status.CommStatus);
             var entity = (CustomEntity)m_platform.Engine.GetEntity(sign.Id);
             Assert.Contains("SLOW[nl]TRAFFIC", entity.State);
+        }
+
+        [Fact]
+        public void A_set_message_request_without_a_message_activates_the_test_message_and_answers_the_sign_status()
+        {
+            var sign = NtcipSign();
+            sign.Configuration.TestMessageMULTI = "TEST[nl]MESSAGE";
+            sign.PutOnline();
+            m_platform.AddToPlugin(sign);
+
+            var response = Send<SetMessageRequest, SetMessageResponse>(SetMessageRequest.Create(new SetMessageRequestData { SignId = sign.Id, User = Operator }));
+
+            Assert.True(response.Success, response.ErrorDetails);
+            Assert.Equal("TEST[nl]MESSAGE", response.Data.Status.Msg.Multi);
+            Assert.Equal("TEST[nl]MESSAGE", OnSign().Multi);
+        }
+
+        [Fact]
+        public void A_font_of_the_sign_loads_through_the_plugin_is_listed_and_saves_to_a_file()
+        {
+            var sign = NtcipSign();
+            m_platform.AddToPlugin(sign);
+            var file = Path.GetTempFileName();
+
+            Assert.True(Send<InitLoadFontsFromSignRequest, InitLoadFontsFromSignResponse>(InitLoadFontsFromSignRequest.Create(new InitLoadFontsFromSignRequestData { SignId = sign.Id, User = Operator })).Success);
+            var load = Send<LoadFontFromSignRequest, LoadFontFromSignResponse>(LoadFontFromSignRequest.Create(new LoadFontFromSignRequestData { SignId = sign.Id, User = Operator, FontIndex = 1 }));
+            var fonts = Send<GetFontListForSignRequest, GetFontListForSignResponse>(GetFontListForSignRequest.Create(new GetFontListForSignRequestData { SignId = sign.Id })).Data.Fonts;
+            var save = Send<SaveFontFromSignRequest, SaveFontFromSignResponse>(SaveFontFromSignRequest.Create(new SaveFontFromSignRequestData { SignId = sign.Id, FontIndex = 1, FilePath = file }));
+
+            Assert.True(load.Success, load.ErrorDetails);
+            Assert.Equal(FontStatus.readyForUse, fonts.Single(f => f.FontName == "Standin 7").FontStatus);
+            Assert.True(save.Success, save.ErrorDetails);
+            Assert.Equal(FontStatus.readyForUse, Font.ReadFromFile(file).Info.FontStatus);
+            File.Delete(file);
         }
 
         [Fact]

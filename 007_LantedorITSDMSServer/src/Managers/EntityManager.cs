@@ -859,6 +859,9 @@ namespace Lantedor.ITS.DMS.Server.Managers
                 m_engine.QueueUpdate(() => test.Xml = serializedConfig);
                 // New signs start with the font manager's default font.
                 DMS dms = new DMS(test.Guid, dMSConfiguration, m_fontManager.DefaultFont());
+                // Its status is set from its own new status record, as a loaded sign's is from the
+                // stored one, so it gets the same blank custom message.
+                dms.InitializeStatusFromDb(dms.GetDbStatus(), false);
                 Persistence.Models.Dms obj = dms.GetDbDms();
                 DmsStatus obj2 = dms.GetDbStatus();
                 // The database ids are stored back on the models returned by the sign.
