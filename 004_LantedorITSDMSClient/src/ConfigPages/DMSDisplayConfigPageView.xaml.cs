@@ -1,11 +1,9 @@
 using System;
-using System.Drawing.Imaging;
-using System.IO;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media.Imaging;
 using Lantedor.ITS.DMS.Client.Composition;
 using Lantedor.ITS.DMS.Client.Contracts;
+using Lantedor.ITS.DMS.Client.Converters;
 using Lantedor.ITS.DMS.Common;
 using Lantedor.Sdk.Diagnostics.Logging.Core;
 
@@ -36,23 +34,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
         /// <param name="pageImage"> Image to show </param>
         private void PreviewPage(DMSComms.Graphics.PageImage pageImage)
         {
-            var bitmapImage = new BitmapImage();
-            using (var memory = new MemoryStream())
-            {
-                // The page is saved as a BMP into memory, because the WPF Image needs an
-                // ImageSource, not the drawing-library bitmap.
-                pageImage.Image.Save(memory, ImageFormat.Bmp);
-                memory.Position = 0;
-                bitmapImage.BeginInit();
-                // OnLoad reads the whole stream during EndInit, so the image stays valid after the
-                // using block disposes the stream.
-                bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
-                bitmapImage.StreamSource = memory;
-                bitmapImage.EndInit();
-                // Freezing makes the bitmap read-only, so it can be shared across threads.
-                bitmapImage.Freeze();
-            }
-            preview.Source = bitmapImage;
+            preview.Source = PageImageToImageSourceConverter.ToImageSource(pageImage);
         }
 
         public void UpdatePreview()

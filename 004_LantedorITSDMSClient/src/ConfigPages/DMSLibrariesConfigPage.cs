@@ -144,10 +144,5 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
             return MessageEditor.EditLibraryMessage(Workspace, title, m_dms, msg, true,
                 FontHelper.CreateFontProvider(m_dms, m_service), FontHelper.GetAvailableFonts(m_dms, m_service));
         }
-
-        private UserInfo GetUserInfo()
-        {
-            return new UserInfo { Guid = Workspace.Sdk.LoggedUser.Guid, Name = Workspace.Sdk.LoggedUser.Name };
-        }
     }
 }

@@ -68,6 +68,14 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
             IsDirty = false;
         }
 
+        /// <summary>
+        /// The logged-in user, as the sign's requests name who sent them.
+        /// </summary>
+        protected UserInfo GetUserInfo()
+        {
+            return new UserInfo { Guid = Workspace.Sdk.LoggedUser.Guid, Name = Workspace.Sdk.LoggedUser.Name };
+        }
+
         private static DMSConfiguration Deserialize(CustomEntity entity)
         {
             return string.IsNullOrEmpty(entity.Xml) ? new DMSConfiguration() : SerializationHelper.Deserialize<DMSConfiguration>(entity.Xml);

@@ -1,15 +1,13 @@
 using System;
 using System.CodeDom.Compiler;
-using System.Drawing.Imaging;
-using System.IO;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media.Imaging;
 using DMSComms;
 using DMSComms.Graphics;
 using DMSComms.MULTI;
 using Lantedor.ITS.DMS.Client.Contracts;
 using Lantedor.ITS.DMS.Client.Composition;
+using Lantedor.ITS.DMS.Client.Converters;
 using Lantedor.ITS.DMS.Client.Properties;
 using Lantedor.Plugins.CommonEx.WPF;
 using Lantedor.Sdk.Diagnostics.Logging.Core;
@@ -154,22 +152,7 @@ public partial class DmsSignFontConfigPageView
 
     private void PreviewPage(PageImage pageImage)
     {
-        var bmp = new BitmapImage();
-
-        using (var stream = new MemoryStream())
-        {
-            pageImage.Image.Save(stream, ImageFormat.Bmp);
-            // The stream is rewound so the decoder reads the bitmap from its start.
-            stream.Position = 0;
-            bmp.BeginInit();
-            // OnLoad decodes the whole bitmap during EndInit, so the stream can be disposed when
-            // the using block ends. Freeze makes the image read-only and usable across threads.
-            bmp.CacheOption = BitmapCacheOption.OnLoad;
-            bmp.StreamSource = stream;
-            bmp.EndInit();
-            bmp.Freeze();
-        }
-        Preview.Source = bmp;
+        Preview.Source = PageImageToImageSourceConverter.ToImageSource(pageImage);
     }
 
     private void FontSelectionChanged(object sender, SelectionChangedEventArgs e)

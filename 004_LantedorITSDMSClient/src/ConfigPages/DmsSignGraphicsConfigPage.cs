@@ -102,10 +102,5 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
                 });
             });
         }
-
-        private UserInfo GetUserInfo()
-        {
-            return new UserInfo { Guid = Workspace.Sdk.LoggedUser.Guid, Name = Workspace.Sdk.LoggedUser.Name };
-        }
     }
 }

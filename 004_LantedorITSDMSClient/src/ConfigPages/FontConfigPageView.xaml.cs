@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Windows.Controls;
-using System.Windows.Media.Imaging;
 using DMSComms;
 using DMSComms.Graphics;
 using DMSComms.MULTI;
 using Lantedor.ITS.DMS.Client.Composition;
 using Lantedor.ITS.DMS.Client.Contracts;
+using Lantedor.ITS.DMS.Client.Converters;
 using Lantedor.ITS.DMS.Common;
 using Lantedor.ITS.DMS.Common.Dms;
 using Lantedor.Sdk.Diagnostics.Logging.Core;
@@ -83,25 +82,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
 
         private void PreviewPage(PageImage pageImage)
         {
-            var bitmapImage = new BitmapImage();
-
-            // OnLoad caching copies the pixels during EndInit, so the stream can be disposed here;
-            // Freeze makes the image usable across threads.
-            using (MemoryStream stream = new MemoryStream())
-            {
-                pageImage.Image.Save(stream, System.Drawing.Imaging.ImageFormat.Bmp);
-                // Rewind after writing, otherwise the decoder starts reading at the end of the
-                // stream.
-                stream.Position = 0;
-
-                bitmapImage.BeginInit();
-                bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
-                bitmapImage.StreamSource = stream;
-                bitmapImage.EndInit();
-                bitmapImage.Freeze();
-            }
-
-            preview.Source = bitmapImage;
+            preview.Source = PageImageToImageSourceConverter.ToImageSource(pageImage);
         }
 
         private void ShowBrowseDialog(object sender, System.Windows.RoutedEventArgs e)
