@@ -84,6 +84,16 @@ namespace DMSComms.Tests
         }
 
         [Fact]
+        public void CentredTextAfterLeftTextOnTheSameLineIsCentredInTheSpaceLeft()
+        {
+            var listener = Render("[jl2]A[jl3]B", 7, 21);
+
+            // 'A' (.###.) leaves X at 6; 'B' (####.) goes to 6 + (21 - 6 - 5) / 2 = 11.
+            Assert.False(listener.Failed);
+            Assert.Equal(new[] { 0, 9, 9, 9, 0, 0, 0, 0, 0, 0, 0, 9, 9, 9, 9, 0, 0, 0, 0, 0, 0 }, listener.GetGraphicMessage().Pages[0].Pixmap[0]);
+        }
+
+        [Fact]
         public void MessageTooWideForTheSignRaisesDMSCommsException()
         {
             var listener = new ImageCreatingMultiParseListener(7, 12, SampleFont, new MultiParams(), false, false);

@@ -376,7 +376,7 @@ namespace DMSComms.MULTI
             {
                 // Centring splits the space left after _CurrX. Example: width 96, _CurrX 0 and
                 // text 40 gives 28.
-                var justifiedX = (_WidthPixels - _CurrX - width) / 2;
+                var justifiedX = _CurrX + (_WidthPixels - _CurrX - width) / 2;
                 if (justifiedX < _CurrX)
                 {
                     Failed = true;
@@ -526,10 +526,9 @@ namespace DMSComms.MULTI
             }
 
             _CurrPageMulti += "]";
-            // The last page in the list is used, not _CurrPage; on a reused message these can
-            // differ.
-            var msgCount = _GraphicMsg.Pages.Count;
-            var ptr = _GraphicMsg.Pages.ElementAt(msgCount - 1) as GraphicPage;
+            // The page being parsed (_CurrPage) is used, not the last page in the list; on a
+            // reused message these can differ.
+            var ptr = _GraphicMsg.Pages.ElementAt(_CurrPage) as GraphicPage;
             ptr.PageOnTime = PageOnTime;
             ptr.PageOffTime = PageOffTime;
         }
