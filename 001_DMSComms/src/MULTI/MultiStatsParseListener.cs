@@ -118,12 +118,12 @@ namespace DMSComms.MULTI
         }
 
         /// <summary>
-        /// font.Info is read before the null test below, so a null font throws here. Example:
+        /// A null font contributes no font height. Example:
         /// height 7, skip -1 and font spacing 2 adds 9 pixels.
         /// </summary>
         private void VerticalPixelCalc(int pixelSkip, Font font)
         {
-            var currFontInfoFontHeight = font.Info.FontHeight;
+            var currFontInfoFontHeight = font != null ? font.Info.FontHeight : 0;
             if (pixelSkip == -1)
             {
                 var fontVertSkip = (font != null && m_useFontVerticalPixelSkip) ? font.Info.FontLineSpacing : m_defaultVerticalPixelSkip;
@@ -150,7 +150,7 @@ namespace DMSComms.MULTI
         {
             // Width is the sum of glyph widths plus one gap between each pair, e.g. 3 chars of
             // width 5 with spacing 1 gives 15 + 2 = 17.
-            int charPixelWidth = this.m_currentLine.ToCharArray().Sum(x => currentFont.GetChar(x).Width);
+            int charPixelWidth = this.m_currentLine.ToCharArray().Sum(x => currentFont != null ? currentFont.GetChar(x).Width : 0);
             charPixelWidth += (this.m_currentLine.Length - 1) * (m_useFontHorizontalPixelSkip && currentFont != null ? currentFont.Info.FontCharSpacing : m_defaultHorizontalPixelSkip);
             if (charPixelWidth > this.m_maxHorizontalPixels)
             {
