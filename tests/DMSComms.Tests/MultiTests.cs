@@ -130,6 +130,12 @@ namespace DMSComms.Tests
         }
 
         [Fact]
+        public void UpperCaseHiddenCharTagIsReplacedWithoutItsBrackets()
+        {
+            Assert.Equal("ABC", MultiUtils.ReplaceHiddenChars("A[HC42]C"));
+        }
+
+        [Fact]
         public void FontXmlRoundTrips()
         {
             var copy = Font.ReadFromString(SampleFont.GetXmlString());

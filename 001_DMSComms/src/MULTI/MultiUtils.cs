@@ -66,8 +66,8 @@ namespace DMSComms.MULTI
                     {
                         InTag = true;
                         // Drops a bracket that belongs to a hidden-char tag so only the decoded
-                        // character remains; the check is on the raw, case-sensitive element.
-                        if ((Ls.Length > i) && !Ls[i + 1].StartsWith(MultiConstants.TAG_HIDDEN_CHAR))
+                        // character remains; the check is on the lowercased element.
+                        if ((Ls.Length > i) && !Ls[i + 1].ToLowerInvariant().StartsWith(MultiConstants.TAG_HIDDEN_CHAR))
                         {
                             ret += s;
                         }
@@ -76,7 +76,7 @@ namespace DMSComms.MULTI
                     {
                         InTag = false;
                         // Same rule for the closing bracket, judged by the element before it.
-                        if ((i > 0) && !Ls[i - 1].StartsWith(MultiConstants.TAG_HIDDEN_CHAR))
+                        if ((i > 0) && !Ls[i - 1].ToLowerInvariant().StartsWith(MultiConstants.TAG_HIDDEN_CHAR))
                         {
                             ret += s;
                         }
