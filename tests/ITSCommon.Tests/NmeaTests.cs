@@ -76,5 +76,12 @@ namespace ITSCommon.Tests
             Assert.Equal("Year does not match the current year.",
                 parser.Parse($"$GPRMC,161146,A,3723.2476,N,12158.3418,W,0.92,26.09,{lastYear},,,A*62"));
         }
+
+        [Fact]
+        public void NonNumericGgaSatelliteCountRaisesNmeaError()
+        {
+            Assert.Equal("Invalid fix quality or satellite count in GGA sentence.",
+                new Parser().Parse("$GPGGA,161229,3723.2475,N,12158.3416,W,1,0?,1.0,9.0,M,,,,0000*18"));
+        }
     }
 }

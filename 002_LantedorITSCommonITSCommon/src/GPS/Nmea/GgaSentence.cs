@@ -46,10 +46,14 @@ namespace Lantedor.ITS.Common.ITSCommon.GPS.Nmea
             if (tokens.Length < 14)
                 throw new InvalidNmeaSentenceException(string.Format("Invalid number of tokens ({0}) for a GGA sentence.", tokens.Length));
 
-            // Empty fields count as 0, which reads as "no fix". Non-numeric text makes int.Parse
-            // throw FormatException, which is not an InvalidNmeaSentenceException.
-            FixType = string.IsNullOrWhiteSpace(tokens[6]) ? 0 : int.Parse(tokens[6]);
-            NumSatellites = string.IsNullOrWhiteSpace(tokens[7]) ? 0 : int.Parse(tokens[7]);
+            // Empty fields count as 0, which reads as "no fix". Non-numeric text is rejected
+            // as an invalid GGA sentence.
+            int fixType = 0, numSats = 0;
+            if ((!string.IsNullOrWhiteSpace(tokens[6]) && !int.TryParse(tokens[6], out fixType)) ||
+                (!string.IsNullOrWhiteSpace(tokens[7]) && !int.TryParse(tokens[7], out numSats)))
+                throw new InvalidNmeaSentenceException("Invalid fix quality or satellite count in GGA sentence.");
+            FixType = fixType;
+            NumSatellites = numSats;
 
             if (FixType == 0 || NumSatellites < minSats)
             {
