@@ -254,16 +254,16 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
         public void PerformDiscovery()
         {
             m_logger.Debug($"Perform discovery called: {m_url}");
+            // The timers can start a new callback while the previous one is still running.
+            // This flag makes overlapping ticks return instead of fetching twice. The finally
+            // block clears it when the running discovery ends.
+            if (m_discoveryInProgress)
+            {
+                m_logger.Debug("Skipping inventory update, update already in progress.");
+                return;
+            }
             try
             {
-                // The timers can start a new callback while the previous one is still running.
-                // This flag makes overlapping ticks return instead of fetching twice. The finally
-                // block always clears it.
-                if (m_discoveryInProgress)
-                {
-                    m_logger.Debug("Skipping inventory update, update already in progress.");
-                    return;
-                }
                 m_logger.Debug("Starting inventory update.");
                 m_discoveryInProgress = true;
                 long updateInterval = (long)TimeSpan.FromMinutes(m_inventoryUpdateMinutes).TotalMilliseconds;
@@ -668,8 +668,8 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
 
                         // new table, with old values preserved
                         Dictionary<Guid, Link> newLinks = new Dictionary<Guid, Link>();
-                        // An existing link object is kept and only its inventory fields are
-                        // overwritten. Its Status, and any references to it held by routes, stay
+                        // An existing link object is kept and only its inventory fields and node
+                        // references are overwritten. Its Status, and any references to it held by routes, stay
                         // valid across discoveries.
                         foreach (Link link in links)
                         {
@@ -681,6 +681,8 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
                                 oldLink.LinkEndNodeId = link.LinkEndNodeId;
                                 oldLink.LinkName = link.LinkName;
                                 oldLink.LinkType = link.LinkType;
+                                oldLink.SetStartNode(GetNode(CreateGuid(link.LinkBeginNodeId)));
+                                oldLink.SetEndNode(GetNode(CreateGuid(link.LinkEndNodeId)));
                                 newLinks.Add(oldLink.GetId(), oldLink);
                             }
                             else
@@ -802,6 +804,7 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
                                 oldRoute.OrganizationInformation = route.OrganizationInformation;
                                 oldRoute.RouteName = route.RouteName;
                                 oldRoute.RouteType = route.RouteType;
+                                oldRoute.SetLinks(route.Links.ToList());
                                 newRoutes.Add(oldRoute.GetId(), oldRoute);
                             }
                             else
@@ -830,13 +833,13 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
         public void UpdateStatus()
         {
             m_logger.Debug($"Update Status called: {m_url}");
+            if (m_statusUpdateInProgress)
+            {
+                m_logger.Debug("Skipping status update, update already in progress.");
+                return;
+            }
             try
             {
-                if (m_statusUpdateInProgress)
-                {
-                    m_logger.Debug("Skipping status update, update already in progress.");
-                    return;
-                }
                 m_statusUpdateInProgress = true;
                 m_logger.Debug("Starting status update.");
                 // The status interval in milliseconds; for example, 1 minute gives 60000.
@@ -904,6 +907,7 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
 
         public void UpdateRouteStatus(long now)
         {
+            WebResponse response = null;
             try
             {
                 //Call web service
@@ -919,7 +923,7 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
                     m_logger.Debug($"Utilizing proxy: {proxy.Address.ToString()}");
                     request.Proxy = proxy;
                 }
-                WebResponse response = request.GetResponse();
+                response = request.GetResponse();
                 m_logger.Debug(((HttpWebResponse)response).StatusDescription);
                 Stream dataStream = response.GetResponseStream();
                 if (dataStream == null)
@@ -990,10 +994,15 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
             {
                 m_logger.Error("Error updating route status from remote host: " + e);
             }
+            finally
+            {
+                response?.Close();
+            }
         }
 
         public void UpdateLinkStatus(long now)
         {
+            WebResponse response = null;
             try
             {
                 //Call web service
@@ -1009,7 +1018,7 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
                     m_logger.Debug($"Utilizing proxy: {proxy.Address.ToString()}");
                     request.Proxy = proxy;
                 }
-                WebResponse response = request.GetResponse();
+                response = request.GetResponse();
                 m_logger.Debug(((HttpWebResponse)response).StatusDescription);
                 Stream dataStream = response.GetResponseStream();
                 if (dataStream != null)
@@ -1105,10 +1114,15 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
             {
                 m_logger.Error($"Error updating link status from remote host: " + e);
             }
+            finally
+            {
+                response?.Close();
+            }
         }
 
         public void UpdateExtStatus(long now)
         {
+            WebResponse response = null;
             try
             {
                 //Call web service
@@ -1124,7 +1138,7 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
                     m_logger.Debug($"Utilizing proxy: {proxy.Address.ToString()}");
                     request.Proxy = proxy;
                 }
-                WebResponse response = request.GetResponse();
+                response = request.GetResponse();
                 m_logger.Debug(((HttpWebResponse)response).StatusDescription);
                 Stream dataStream = response.GetResponseStream();
                 if (dataStream == null)
@@ -1218,6 +1232,10 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
             catch (Exception e)
             {
                 m_logger.Error($"Error updating ext status from remote host: " + e);
+            }
+            finally
+            {
+                response?.Close();
             }
         }
 

@@ -158,6 +158,42 @@ namespace TravelTimeEngine.Tests
         }
 
         [Fact]
+        public void StatusUpdate_TicksSkippedWhileAHandlerRuns_StartNoSecondUpdate()
+        {
+            var engine = StartEngine();
+            var testThread = Thread.CurrentThread;
+            var statusUpdates = 0;
+            engine.StatusUpdated += (s, e) =>
+            {
+                // Two ticks arrive while the first update's handler still runs.
+                if (Thread.CurrentThread == testThread && ++statusUpdates == 1)
+                {
+                    engine.UpdateStatus();
+                    engine.UpdateStatus();
+                }
+            };
+
+            engine.UpdateStatus();
+
+            Assert.Equal(1, statusUpdates);
+        }
+
+        [Fact]
+        public void Rediscovery_GivesKnownRoutesTheirNewLinks_AndKnownLinksTheNewNodes()
+        {
+            var engine = StartEngine();
+            // Known nodes are replaced only once they have a status to carry over.
+            engine.UpdateStatus();
+            Edit("exportRouteInventoryJSON", data => Entity(data, "route", "routeId", "R1")["routeLinkIdList"]["link"] = new JArray("L1"));
+
+            engine.PerformDiscovery();
+            WaitForDiscovery();
+
+            Assert.Equal(new[] { engine.GetLink("L1") }, engine.GetRoute("R1").Links);
+            Assert.Same(engine.GetNode("N1"), engine.GetLink("L1").StartNode);
+        }
+
+        [Fact]
         public void PrivateExternalIdentifier_DropsItsEntity()
         {
             Edit("exportNodeInventoryJSON", data => MarkPrivate(Entity(data, "node", "nodeId", "N3")));
