@@ -810,7 +810,7 @@ namespace Lantedor.ITS.DMS.Client.Components
         {
             var val = GetEnumInt(MultiConstants.TAG_LINE_JUSTIFY, msgMulti);
             // -1 means no tag or a non-numeric value. Any other integer is cast as it is, and
-            // GetJustificationRadioButton throws for a value it does not list.
+            // GetJustificationRadioButton returns null for a value it does not list.
             if (val != -1)
             {
                 return (MultiJustification)val;
@@ -1223,7 +1223,8 @@ namespace Lantedor.ITS.DMS.Client.Components
                 case MultiJustification.Right:
                     return RightJustificationRadio;
             }
-            throw new ArgumentOutOfRangeException(nameof(justification));
+            // A valid value with no radio button, such as full justification, checks none.
+            return null;
         }
 
         /// <summary>
@@ -1250,7 +1251,11 @@ namespace Lantedor.ITS.DMS.Client.Components
         /// </summary>
         private void SetupRadioButtons()
         {
-            GetJustificationRadioButton(MultiHorizontalAlignment).IsChecked = true;
+            var justificationRadio = GetJustificationRadioButton(MultiHorizontalAlignment);
+            if (justificationRadio != null)
+            {
+                justificationRadio.IsChecked = true;
+            }
             GetAlignmentRadioButton(MultiVerticalAlignment).IsChecked = true;
         }
 
@@ -1810,6 +1815,12 @@ namespace Lantedor.ITS.DMS.Client.Components
             {
                 m_timer.Tick -= UpdatePreview;
                 m_timer.Stop();
+            }
+
+            if (m_keyTimer != null)
+            {
+                m_keyTimer.Tick -= CheckKeyUpdate;
+                m_keyTimer.Stop();
             }
         }
 
