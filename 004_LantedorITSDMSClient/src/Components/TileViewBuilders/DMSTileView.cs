@@ -104,7 +104,7 @@ namespace Lantedor.ITS.DMS.Client.Components.TileViewBuilders
             {
                 foreach (EntityUpdateInfo entity in e.Entities)
                 {
-                    if (entity.EntityGuid != m_content.SignId)
+                    if (m_content == null || entity.EntityGuid != m_content.SignId)
                     {
                         continue;
                     }
