@@ -43,9 +43,12 @@ namespace Lantedor.ITS.DMS.Client.Composition
             // The workspace instances are registered before the application services, so
             // singletons built later can receive them.
             RegisterLantedorDependencies(workspace);
-            RegisterAppDependencies();
-            // Calling this after a lookup has already triggered the lazy initialization registers
-            // the application services a second time.
+            if (!_isInitialized)
+            {
+                RegisterAppDependencies();
+            }
+            // If a lookup has already triggered the lazy initialization, the application services
+            // are not registered again.
             _isInitialized = true;
         }
 
@@ -59,6 +62,7 @@ namespace Lantedor.ITS.DMS.Client.Composition
         private static void Initialize()
         {
             RegisterAppDependencies();
+            _isInitialized = true;
         }
 
         private static void RegisterAppDependencies()
