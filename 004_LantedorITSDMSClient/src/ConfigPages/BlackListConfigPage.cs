@@ -267,10 +267,9 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
         private IEnumerable<Phrase> m_masterPhraseList = new List<Phrase>();
 
         /// <summary>
-        /// This starts as a new phrase rather than null, so edit and delete are enabled before the
-        /// user selects anything.
+        /// This starts as null, so edit and delete stay disabled until the user selects a phrase.
         /// </summary>
-        private Phrase m_selectedPhrase = new Phrase();
+        private Phrase m_selectedPhrase;
 
         private Guid m_pluginGuid;
 
