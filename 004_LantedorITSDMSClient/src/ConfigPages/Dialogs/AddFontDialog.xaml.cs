@@ -46,7 +46,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages.Dialogs
 			SelectedFontIndex = availableIndexes.FirstOrDefault();
 			this.DataContext = this;
 			this.InitializeComponent();
-			InitializeFontListAsync();
+			InitializeFontListAsync().ContinueWith(t => this.Dispatcher.Invoke(() => this.ErrorMessage = t.Exception.GetBaseException().Message), TaskContinuationOptions.OnlyOnFaulted);
 		}
 
 		/// <summary>
@@ -185,7 +185,11 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages.Dialogs
 					if (result.Success)
 						this.DialogResult = true;
 				});
-			});
+			}).ContinueWith(t => this.Dispatcher.Invoke(() =>
+			{
+				this.IsInProgress = false;
+				this.ErrorMessage = t.Exception.GetBaseException().Message;
+			}), TaskContinuationOptions.OnlyOnFaulted);
 		}
 	}
 }
