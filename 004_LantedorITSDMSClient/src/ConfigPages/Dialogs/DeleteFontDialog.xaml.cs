@@ -99,21 +99,33 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages.Dialogs
 			// DialogResult is set to true only on success, and that is the value Show returns.
 			Task.Run(() =>
 			{
-				var result = service.DeleteFontFromSign(_signId, _user, _fontIndex);
-
-				this.Dispatcher.Invoke(() =>
+				try
 				{
-					this._inProgress = false;
-					if (!result.Success)
+					var result = service.DeleteFontFromSign(_signId, _user, _fontIndex);
+
+					this.Dispatcher.Invoke(() =>
 					{
-						this.ErrorMessage = result.ErrorMessage;
-					}
+						this._inProgress = false;
+						if (!result.Success)
+						{
+							this.ErrorMessage = result.ErrorMessage;
+						}
 
-					OnPropertyChanged(String.Empty);
+						OnPropertyChanged(String.Empty);
 
-					if (result.Success)
-						this.DialogResult = true;
-				});
+						if (result.Success)
+							this.DialogResult = true;
+					});
+				}
+				catch (Exception ex)
+				{
+					this.Dispatcher.Invoke(() =>
+					{
+						this._inProgress = false;
+						this.ErrorMessage = ex.Message;
+						OnPropertyChanged(String.Empty);
+					});
+				}
 			});
 		}
 	}
