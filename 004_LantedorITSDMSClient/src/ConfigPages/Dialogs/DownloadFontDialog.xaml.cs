@@ -84,14 +84,18 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages.Dialogs
         private static void ExecuteDownloadFontFile(Guid signId, IDMSControlService service, int fontIndex, Logger logger)
         {
             var fbd = new FolderBrowserDialog { Description = Properties.Resources.STE_MESSAGE_SELECT_FOLDER_WHERE_TO_SAVE_FONT };
-            // Stays empty when the folder browser is cancelled, and the service is still called
-            // with it.
+            // Stays empty until a folder is chosen; cancelling the folder browser skips the
+            // download.
             var folder = string.Empty;
             using (fbd)
             {
                 if (fbd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     folder = fbd.SelectedPath;
+                }
+                else
+                {
+                    return;
                 }
             }
 
