@@ -189,11 +189,20 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages.Dialogs
             {
                 var fonts = GetFontsFromSign(service);
                 if (_canceled || !fonts.Any())
+                {
+                    ResetInProgress();
                     return;
+                }
                 if(!InitializeFontLoading(service))
+                {
+                    ResetInProgress();
                     return;
+                }
                 if (_canceled)
+                {
+                    ResetInProgress();
                     return;
+                }
                 var fontsLoaded= LoadFonts(service, fonts);
 
                 // DialogResult and the bound state may only be touched on the UI thread.
@@ -207,6 +216,19 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages.Dialogs
                         DialogResult = true;
                     }
                 });
+            }).ContinueWith(t =>
+            {
+                UpdateErrorMessage(t.Exception.GetBaseException().Message);
+                ResetInProgress();
+            }, System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
+        }
+
+        private void ResetInProgress()
+        {
+            Dispatcher.Invoke(() =>
+            {
+                _inProgress = false;
+                OnPropertyChanged(string.Empty);
             });
         }
 
