@@ -131,10 +131,9 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages {
 			var payload = SerializationHelper.Deserialize<DmsPixelTestsCompletedEventPayload>(customEvent.Message);
 			if (payload != null) {
 				foreach (var info in payload.RecentlyCompletedTests) {
-					// Single requires that each completed test is already in the list exactly
-					// once.
-					var existing = m_pixelTests.Single(x => x.Guid == info.Guid);
-					existing.Update(info);
+					// Completed tests that are not in the local list are skipped.
+					var existing = m_pixelTests.FirstOrDefault(x => x.Guid == info.Guid);
+					existing?.Update(info);
 				}
 				// The view is refreshed because updating an item in place does not re-sort the
 				// list.
@@ -413,11 +412,20 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages {
 					);
 				};
 				bw.RunWorkerCompleted += (object obj, RunWorkerCompletedEventArgs args) => {
+					if (args.Error != null) {
+						m_logger.TraceError(args.Error, "Couldn't build the pixel test image.");
+						return;
+					}
+					if (args.Result == null)
+						return;
 					var result = (Tuple<BitmapImage, Dictionary<int, Dictionary<int, PixelFailure>>>)args.Result;
+					var isCurrent = results != null || m_selectedTest == null || m_selectedResults == null;
 					// The swap runs in the completed handler, on the UI thread, so tooltip lookups
 					// never see a half-built map.
-					m_failureGrid.Clear();
-					m_failureGrid = result.Item2;
+					if (isCurrent) {
+						m_failureGrid.Clear();
+						m_failureGrid = result.Item2;
+					}
 					m_view.ZoomBorder.Reset();
 					// A null result means no test is selected. The hover grid is then sized to one
 					// star row and column per sign pixel, matching the FindRow and FindCol
@@ -454,7 +462,8 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages {
 						PixelTestResultsRows = m_dmsConfig.HeightPixels;
 						PixelTestResultsColumns = m_dmsConfig.WidthPixels;
 					}
-					PixelTestResultsImg = result.Item1;
+					if (isCurrent)
+						PixelTestResultsImg = result.Item1;
 					OnPropertyChanged(string.Empty);
 				};
 				bw.RunWorkerAsync();
@@ -597,6 +606,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages {
 		}
 
 		private PixelTestInfo m_selectedTest;
+		private PixelTestResults m_selectedResults;
 		public PixelTestInfo SelectedPixelTest {
 			get {
 				return m_selectedTest;
@@ -609,6 +619,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages {
 				m_selectedTest = value;
 				if (m_selectedTest != null) {
 					var results = m_service.GetPixelTestResults(m_dmsGuid, m_selectedTest.Guid, out var thingyMsg);
+					m_selectedResults = results;
 					if (!string.IsNullOrEmpty(thingyMsg)) {
 						m_logger.TraceWarning($"Error getting pixel test results: {thingyMsg}");
 					}
