@@ -388,6 +388,7 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
 
         public void ExecuteAddFontCommand()
         {
+            if (RefreshFontListInProgress || FontListCollection == null) return;
             //find an available index
             var availableIndex = GetAvailableIndexes();
             // When all 255 indexes are taken, the add dialog is never opened.
@@ -450,19 +451,19 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
         }
 
         /// <summary>
-        /// Runs on a worker thread from RefreshFontList, so only FontList is filled here; the
-        /// observable collections and view sources the view binds to are created inside the
-        /// Dispatcher call below, on the UI thread.
+        /// Runs on a worker thread from RefreshFontList, so the fonts are only fetched here;
+        /// FontList, the observable collections and view sources the view binds to are filled
+        /// inside the Dispatcher call below, on the UI thread.
         /// </summary>
         private void RefreshFontListSync()
         {
             string errorMsg;
             var worker = IoC.GetInstance<IDMSControlService>();
 
-            FontList.Clear();
+            var fonts = new List<FontEntry>();
 
             //request the font list synchronously
-            worker.GetAllFontsForSign(DmsEntityGuid, false, out errorMsg, _fontQueryTimeoutSeconds * 1000).ForEach(y => FontList.Add(y));
+            worker.GetAllFontsForSign(DmsEntityGuid, false, out errorMsg, _fontQueryTimeoutSeconds * 1000).ForEach(y => fonts.Add(y));
 
             // Invoke blocks this worker until the UI thread has built the new collections and
             // shown any error. The collections are replaced rather than refilled, so the view
@@ -475,6 +476,8 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
                     // Clearing the in-progress flag here re-enables refreshing from the view
                     // through RefreshFontListNotInProgress and CanRefreshFontList.
                     RefreshFontListInProgress = false;
+                    FontList.Clear();
+                    fonts.ForEach(y => FontList.Add(y));
                     FontListCollection = new ObservableCollection<FontEntry>(FontList);
                     FontListCollectionViewSource = new CollectionViewSource
                     {
