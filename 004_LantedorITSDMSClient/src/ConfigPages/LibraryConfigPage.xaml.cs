@@ -252,6 +252,11 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
                 set
                 {
                     m_model = value;
+                    Tags.Clear();
+                    foreach (var tag in m_model.Tags)
+                    {
+                        Tags.Add(new TagViewModel(tag));
+                    }
                     // An empty property name tells WPF that every property changed, so all
                     // bindings re-read from the new model, IsEnabled included.
                     OnPropertyChanged(String.Empty);
