@@ -671,11 +671,19 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages
             string version = string.Empty;
             // The service call runs off the UI thread so the page stays responsive while the
             // server answers.
-            await Task.Run(() =>
+            try
             {
-                return version =  IoC.GetInstance<
-                    IDMSControlService>().GetPluginVersion(_pluginGuid);
-            });
+                await Task.Run(() =>
+                {
+                    return version =  IoC.GetInstance<
+                        IDMSControlService>().GetPluginVersion(_pluginGuid);
+                });
+            }
+            catch (Exception e)
+            {
+                _logger.TraceError(e, "Error getting server version");
+                version = string.Empty;
+            }
 
             // Marshals back to the dispatcher before raising property change notifications for the
             // bound view.
