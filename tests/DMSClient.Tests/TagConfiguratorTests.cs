@@ -184,6 +184,16 @@ namespace DMSClient.Tests
         }
 
         [Fact]
+        public void A_travel_time_range_tag_with_the_default_empty_description_keeps_its_range()
+        {
+            var configurator = m_platform.Configurator(typeof(TravelTimeRangeFullJustifyTag));
+            var configuration = configurator.GetConfiguration();
+            Select(configuration, "North");
+
+            Assert.Equal("[jl2][jl4]15-20", ClientPlatform.Replace(configurator.GenerateTag(configuration)));
+        }
+
+        [Fact]
         public void Availability_options_colour_the_count_or_replace_it_when_full_or_empty()
         {
             var configurator = m_platform.Configurator(typeof(ParkingZoneAvailabilityUnformattedTag));

@@ -83,13 +83,17 @@ namespace Lantedor.ITS.DMS.Client.Multi.Configurators
 				{
 					tag += ":" + description.Value;
 				}
+				else
+				{
+					tag += ":";
+				}
 			}
 
 			if (tagConfiguration.Properties.TryGetValue(RouteRange, out TagProperty rangeProperty) &&
 			    rangeProperty is IntegerTagProperty range)
 			{
 				// The range is always appended when present, so 5 minutes with no description
-				// yields "[<tag>:<guid>:5]".
+				// yields "[<tag>:<guid>::5]".
 				tag += $":{range.Value}";
 			}
 
