@@ -26,9 +26,9 @@ namespace Lantedor.ITS.DMS.Client.Reports
             {
                 if (value == m_msgSearch) return;
                 m_msgSearch = value;
-                // Initialize or the FilterData setter must have run first; a null FilterData
-                // throws here.
-                FilterData.Search = value;
+                // Initialize or the FilterData setter may not have run yet; a null FilterData
+                // is skipped here.
+                if (FilterData != null) FilterData.Search = value;
                 OnPropertyChanged();
             }
         }
@@ -74,8 +74,8 @@ namespace Lantedor.ITS.DMS.Client.Reports
         [NotifyPropertyChangedInvocator]
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
-            // Initialize must run first, or the logger is null here.
-            m_logger.TraceDebug("PropertyChanged");
+            // The logger stays null until Initialize runs.
+            m_logger?.TraceDebug("PropertyChanged");
 
             PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         }
