@@ -162,15 +162,28 @@ namespace Lantedor.ITS.DMS.Client.TileWidgets
 
             IDmsControlServiceResult result;
 
-            if (_isSharedLibrary)
-               result = _service.AddMessageToSharedLibrary(_dmsId, newMessage, _user);
-            else
+            try
             {
-               result = _service.AddMessageToSignLibrary(_dmsId, newMessage, _user);
+               if (_isSharedLibrary)
+                  result = _service.AddMessageToSharedLibrary(_dmsId, newMessage, _user);
+               else
+               {
+                  result = _service.AddMessageToSignLibrary(_dmsId, newMessage, _user);
 
-               // Remove category filters temporarily as no client method
-               // is in place to provide control over them at presence.
-               _service.UpdateCategoryFilters(_dmsId,  new List<CategoryFilter>());
+                  // Remove category filters temporarily as no client method
+                  // is in place to provide control over them at presence.
+                  _service.UpdateCategoryFilters(_dmsId,  new List<CategoryFilter>());
+               }
+            }
+            catch (Exception ex)
+            {
+               Dispatcher.Invoke(() =>
+               {
+                  _inProgress = false;
+                  OnPropertyChanged(string.Empty);
+                  ErrorMessage = ex.Message;
+               });
+               return;
             }
 
             // Setting DialogResult and raising change notifications must happen on the UI thread,
