@@ -41,6 +41,8 @@ namespace Lantedor.ITS.DMS.Common.Managers
         private readonly Timer m_updateTimer;
         private readonly int m_updateIntervalMinutes = 30;
         private DateTime m_lastUpdateTime = DateTime.MinValue;
+        private int m_fetching;
+        private int m_fetchPending;
 
         public InstrumentedAreaManager(IEngine engine)
         {
@@ -85,12 +87,26 @@ namespace Lantedor.ITS.DMS.Common.Managers
 
             // The staging dictionary is refilled from page 1, so the live cache is only replaced
             // once the last page has been read.
+            if (Interlocked.CompareExchange(ref m_fetching, 1, 0) != 0)
+            {
+                Interlocked.Exchange(ref m_fetchPending, 1);
+                return;
+            }
             m_loadingInstrumentedAreas.Clear();
-            query.BeginQuery(OnFetchInstrumentedAreasQueryReceived, query);
+            try
+            {
+                query.BeginQuery(OnFetchInstrumentedAreasQueryReceived, query);
+            }
+            catch
+            {
+                Interlocked.Exchange(ref m_fetching, 0);
+                throw;
+            }
         }
 
         private void OnFetchInstrumentedAreasQueryReceived(IAsyncResult ar)
         {
+            var pageRequested = false;
             try
             {
                 var query = ar.AsyncState as EntityConfigurationQuery;
@@ -196,11 +212,20 @@ namespace Lantedor.ITS.DMS.Common.Managers
                     query.Page++;
                     m_logger.TraceDebug($"Querying page [{query.Page}]");
                     query.BeginQuery(OnFetchInstrumentedAreasQueryReceived, query);
+                    pageRequested = true;
                 }
             }
             catch (Exception exp)
             {
                 m_logger.TraceError(exp);
+            }
+            finally
+            {
+                if (!pageRequested)
+                {
+                    Interlocked.Exchange(ref m_fetching, 0);
+                    if (Interlocked.Exchange(ref m_fetchPending, 0) == 1) FetchInstrumentedAreas();
+                }
             }
         }
 
@@ -220,7 +245,7 @@ namespace Lantedor.ITS.DMS.Common.Managers
                 .Subscribe(OnInstrumentedAreasAdded));
             m_disposables.Add(Observable
                 .FromEventPattern<EntitiesRemovedEventArgs>(evt => m_engine.EntitiesRemoved += evt, evt => m_engine.EntitiesRemoved -= evt)
-                .Select(x => x.EventArgs.Entities.Where(IsInstrumentedAreaEntity))
+                .Select(x => x.EventArgs.Entities.Where(e => m_instrumentedAreas.ContainsKey(e.EntityGuid)))
                 .Subscribe(OnInstrumentedAreasRemoved));
         }
 
