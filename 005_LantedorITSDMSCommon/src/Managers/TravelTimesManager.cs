@@ -39,12 +39,19 @@ namespace Lantedor.ITS.DMS.Common.Managers
 
 		public IEnumerable<Route> GetRoutes()
 		{
-			return m_routes.Values.OrderBy((Route route) => route.RouteName);
+			lock (m_routes)
+			{
+				return m_routes.Values.OrderBy((Route route) => route.RouteName).ToList();
+			}
 		}
 
 		public Route GetRoute(Guid routeId)
 		{
-			m_routes.TryGetValue(routeId, out var value);
+			Route value;
+			lock (m_routes)
+			{
+				m_routes.TryGetValue(routeId, out value);
+			}
 			return value;
 		}
 
@@ -62,7 +69,11 @@ namespace Lantedor.ITS.DMS.Common.Managers
 					result = new Guid(inputBytes);
 				}
 			}
-			m_routes.TryGetValue(result, out var value);
+			Route value;
+			lock (m_routes)
+			{
+				m_routes.TryGetValue(result, out value);
+			}
 			return value;
 		}
 
@@ -122,11 +133,16 @@ namespace Lantedor.ITS.DMS.Common.Managers
 								// An unsuccessful response leaves the existing routes untouched.
 								if (response.Success)
 								{
-									foreach (Route route in response.Routes)
+									int count;
+									lock (m_routes)
 									{
-										m_routes[route.GetId()] = route;
+										foreach (Route route in response.Routes)
+										{
+											m_routes[route.GetId()] = route;
+										}
+										count = m_routes.Count;
 									}
-									Logger.Info("Route count is now: " + m_routes.Count);
+									Logger.Info("Route count is now: " + count);
 								}
 							}
 							catch (Exception ex3)
