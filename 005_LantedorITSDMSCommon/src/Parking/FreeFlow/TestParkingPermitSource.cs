@@ -29,7 +29,7 @@ namespace Lantedor.ITS.DMS.Common.Parking.FreeFlow
                 var lotId = CreateGuidForInt("lot-", lotSuffix);
                 for (int permitSuffix = 0; permitSuffix < MAX_PERMITS; permitSuffix++)
                 {
-                    var pp = new ParkingPermitModel(CreateGuidForInt("permit-", permitSuffix), lotId,
+                    var pp = new ParkingPermitModel(CreateGuidForInt("permit-", lotSuffix * MAX_PERMITS + permitSuffix), lotId,
                             string.Format("Lot {0:D4} Permit {1:D4}", lotSuffix, permitSuffix), 100, 0);
                     m_models.Add(pp.PermitId, pp);
                 }
@@ -58,8 +58,8 @@ namespace Lantedor.ITS.DMS.Common.Parking.FreeFlow
             {
                 var seed = string.Format("{0}{1:D4}", prefix, input);
                 // Hashing the prefix plus four-digit index makes each fake id repeatable across
-                // runs, so "lot-0001" always maps to the same Guid. Permit ids repeat across lots,
-                // so MAX_LOTS above 1 makes the Add in the constructor throw on a duplicate key.
+                // runs, so "lot-0001" always maps to the same Guid. Permit indexes are numbered
+                // across all lots, so each permit id stays unique.
                 return new Guid(check.ComputeHash(Encoding.Default.GetBytes(seed)));
             }
         }
