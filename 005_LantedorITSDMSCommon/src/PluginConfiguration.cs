@@ -129,9 +129,9 @@ namespace Lantedor.ITS.DMS.Common
         {
             lock (m_lock)
             {
-                // OrderBy is lazy, so the ordering runs when the caller enumerates, after the lock
-                // is released, and it reads the live dictionary.
-                return Placeholders.Values.OrderBy(simpleTextPlaceholder => simpleTextPlaceholder.Name);
+                // The ordered list is built while the lock is held, so the caller gets a snapshot
+                // rather than a view of the live dictionary.
+                return Placeholders.Values.OrderBy(simpleTextPlaceholder => simpleTextPlaceholder.Name).ToList();
             }
         }
 
