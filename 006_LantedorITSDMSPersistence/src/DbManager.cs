@@ -297,12 +297,12 @@ namespace Lantedor.ITS.DMS.Persistence
         /// </summary>
         public IEnumerable<DmsPhrase> GetBlackListPhrases()
         {
-            return GetDmsPhrases().Where(x => x.IsBlackList);
+            return (GetDmsPhrases() ?? Enumerable.Empty<DmsPhrase>()).Where(x => x.IsBlackList);
         }
 
         public IEnumerable<DmsPhrase> GetWhiteListPhrases()
         {
-            return GetDmsPhrases().Where(x => !x.IsBlackList);
+            return (GetDmsPhrases() ?? Enumerable.Empty<DmsPhrase>()).Where(x => !x.IsBlackList);
         }
 
         public bool DeleteDmsPhrase(DmsPhrase phrase)
@@ -444,7 +444,7 @@ namespace Lantedor.ITS.DMS.Persistence
         {
             // DbId carries the database row id back to the caller, so an update can match the
             // existing rows.
-            return GetListFromDb<DmsCategoryFilterHandler, DmsCategoryFilter>(m_dmsCategoryHandler, dmsGuid).Select(f => new CategoryFilter
+            return (GetListFromDb<DmsCategoryFilterHandler, DmsCategoryFilter>(m_dmsCategoryHandler, dmsGuid) ?? Enumerable.Empty<DmsCategoryFilter>()).Select(f => new CategoryFilter
             {
                 Category = f.Category,
                 DmsGuid = f.DmsEntityGuid,

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Data;
 using System.Linq;
 using System.Reflection;
 using DMSComms;
 using ITSCommon.Serialization;
+using Lantedor.ITS.Common.ITSCommon.Persistence.Contracts;
 using Lantedor.ITS.Common.ITSCommon.Util;
 using Lantedor.ITS.DMS.Common.Dms;
 using Lantedor.ITS.DMS.Common.Reports;
@@ -110,6 +112,25 @@ namespace DMSPersistence.Tests
             Assert.StartsWith("INSERT INTO [DmsSignLibraryMsg] (", insert.CommandText);
             Assert.DoesNotContain("[Tags]", insert.CommandText);
             Assert.Equal(msg.DmsGuid, Parameter(insert, "DmsGuid"));
+        }
+    }
+
+    public class FailedReadTests
+    {
+        /// <summary>
+        /// A database that cannot be reached.
+        /// </summary>
+        private sealed class UnreachableDatabase : IDbConnectionFactory
+        {
+            public IDbConnection GetConnection() => throw new InvalidOperationException("The database cannot be reached.");
+
+            public string GetConnectionString() => string.Empty;
+        }
+
+        [Fact]
+        public void A_failed_read_of_a_signs_category_filters_gives_none()
+        {
+            Assert.Empty(new DbManager(new UnreachableDatabase()).GetDmsCategoryFilters(Guid.NewGuid()));
         }
     }
 
