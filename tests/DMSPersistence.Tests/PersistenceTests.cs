@@ -64,6 +64,20 @@ namespace DMSPersistence.Tests
             Assert.Contains($"WHERE (l.DmsGuid = '{SignA}' ) AND (l.Timestamp >= @StartDateTime) AND (l.Timestamp <= @EndDateTime) ORDER BY", sql);
             Assert.Contains("OFFSET 0 * 500 ROWS FETCH NEXT 500 ROWS ONLY", sql);
         }
+
+        [Fact]
+        public void A_search_on_no_signs_finds_no_logs_and_queries_nothing()
+        {
+            var connection = new RecordingConnection();
+            var filter = new MsgHistReportFilter(null)
+            {
+                EntityGuids = new Collection<Guid>(),
+                TimeRange = new TimeRange(new DateTime(2026, 1, 1), TimeSpan.FromDays(1))
+            };
+
+            Assert.Empty(new DbManager(connection).GetMsgHistReportResults(filter));
+            Assert.Empty(connection.Commands);
+        }
     }
 
     public class LibraryMessageTests

@@ -171,7 +171,7 @@ namespace DMSServer.Tests
         [Fact]
         public void The_message_history_report_completes_with_a_failure_when_the_database_cannot_be_reached()
         {
-            var query = new CustomQuery(Constants.DmsMessageHistoryReportType) { TimeRange = new DateTimeRange(DateTime.Today, TimeSpan.FromDays(1)) };
+            var query = new CustomQuery(Constants.DmsMessageHistoryReportType) { TimeRange = new DateTimeRange(DateTime.Today, TimeSpan.FromDays(1)), QueryEntities = { Guid.NewGuid() } };
 
             var answer = m_platform.Host.Query(query);
 

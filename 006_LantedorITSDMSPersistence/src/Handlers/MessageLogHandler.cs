@@ -87,6 +87,11 @@ namespace Lantedor.ITS.DMS.Persistence.Handlers
                 throw new ArgumentNullException(nameof(dataFilter));
             }
 
+            if (dataFilter.EntityGuids.Count == 0)
+            {
+                return new List<MessageLog>();
+            }
+
             string sqlCommand = BuildGetListSqlString(dataFilter);
 
             using (IDbConnection connection = GetNewConnection())
