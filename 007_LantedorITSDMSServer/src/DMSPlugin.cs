@@ -1589,6 +1589,7 @@ namespace Lantedor.ITS.DMS.Server
 			if (!m_dbManager.UpdateSharedLibrary(lib))
 			{
 				Logger.TraceError("Updating RoleLibrary Messages failed.");
+				return UpdateSharedLibraryResponse.CreateError("Updating RoleLibrary Messages failed.");
 			}
 			m_entityManager.UpdateConfiguration(m_pluginConfiguration);
 			return UpdateSharedLibraryResponse.CreateSuccess();

@@ -110,6 +110,18 @@ namespace DMSServer.Tests
         }
 
         [Fact]
+        public void Saving_the_shared_library_that_the_database_refuses_answers_a_failure()
+        {
+            var library = new SharedLibraryMsgs();
+            library.AddOrUpdateMsg(new DMSLibraryMsg(Guid.NewGuid(), "Fog") { Msg = new DMSMessage("FOG", false, Operator.Name) });
+
+            var response = Send<UpdateSharedLibraryRequest, UpdateSharedLibraryResponse>(UpdateSharedLibraryRequest.Create(new UpdateSharedLibraryRequestData { Library = library }));
+
+            Assert.False(response.Success);
+            Assert.Equal("Updating RoleLibrary Messages failed.", response.ErrorDetails);
+        }
+
+        [Fact]
         public void The_rest_inventory_lists_the_signs_open_to_external_control_as_json()
         {
             var sign = m_platform.CreateSign("Inventory Rd", DmsModel.Ntcip, 16991);
