@@ -69,13 +69,13 @@ namespace Lantedor.ITS.DMS.Server.Managers
             // platform's active alarms.
             m_disposables.Add(Observable
                 .FromEventPattern<EventReceivedEventArgs>(x => m_engine.EventReceived += x, x => m_engine.EventReceived -= x)
-                .Where(x => x.EventArgs.SourceGuid == m_pluginConfiguration.DmsBlackListedAlarmGuid && (x.EventArgs.EventType == EventType.AlarmAcknowledged || x.EventArgs.EventType == EventType.AlarmResetStateEvent || x.EventArgs.EventType == (EventType)2385))
+                .Where(x => m_pluginConfiguration != null && x.EventArgs.SourceGuid == m_pluginConfiguration.DmsBlackListedAlarmGuid && (x.EventArgs.EventType == EventType.AlarmAcknowledged || x.EventArgs.EventType == EventType.AlarmResetStateEvent || x.EventArgs.EventType == (EventType)2385))
                 .ObserveOn(m_scheduler)
                 .Subscribe(x => AlarmAcknowledged(x.Sender, x.EventArgs)));
 
             m_disposables.Add(Observable
                 .FromEventPattern<EventReceivedEventArgs>(x => m_engine.EventReceived += x, x => m_engine.EventReceived -= x)
-                .Where(x => x.EventArgs.SourceGuid == m_pluginConfiguration.DmsBlackListedAlarmGuid && x.EventArgs.EventType == EventType.AlarmTriggered)
+                .Where(x => m_pluginConfiguration != null && x.EventArgs.SourceGuid == m_pluginConfiguration.DmsBlackListedAlarmGuid && x.EventArgs.EventType == EventType.AlarmTriggered)
                 .ObserveOn(m_scheduler)
                 .Subscribe(x => UpdateAlarmInstanceId(x.Sender, x.EventArgs)));
         }
@@ -192,7 +192,7 @@ namespace Lantedor.ITS.DMS.Server.Managers
             // For example, a Multi of "ABC" gives "ABC is blacklisted.". This text is compared
             // with the stored Context.
             String alarmText = msg.Multi + " is blacklisted.";
-            if (m_blackListedDictionary.TryGetValue(entityGuid, out raisedAlarm))
+            if (BlackListedDictionary.TryGetValue(entityGuid, out raisedAlarm))
             {
                 // Different text means the sign shows a new forbidden message, so the old instance
                 // is acknowledged and a new one triggered.
