@@ -10,7 +10,10 @@ using ITSCommon.Serialization;
 using Lantedor.ITS.DMS.Common;
 using Lantedor.ITS.DMS.Common.Communication;
 using Lantedor.ITS.DMS.Common.Dms;
+using Lantedor.ITS.DMS.Persistence.Contracts;
 using Lantedor.ITS.DMS.Server;
+using Lantedor.ITS.DMS.Server.Composition;
+using Lantedor.ITS.DMS.Server.Managers;
 using Lantedor.Sdk;
 using Lantedor.Sdk.Queries;
 using Newtonsoft.Json.Linq;
@@ -107,6 +110,15 @@ namespace DMSServer.Tests
             var phrases = Send<GetDmsPhrasesRequest, GetDmsPhrasesResponse>(GetDmsPhrasesRequest.Create(new GetDmsPhrasesRequestData { Type = DmsPhraseType.BLACK_LIST }));
             Assert.True(phrases.Success, phrases.ErrorDetails);
             Assert.Equal(new[] { PlatformFixture.BlacklistedPhrase }, phrases.Data.Phrases.Select(p => p.Expression.ToString()));
+        }
+
+        [Fact]
+        public void A_message_checked_before_the_phrases_are_loaded_is_not_blacklisted()
+        {
+            using (var phrases = new PhraseManager(IoC.GetInstance<IDbManager>()))
+            {
+                Assert.False(phrases.CheckBlackList(new DMSMessage("ROAD[nl]OPEN", false, Operator.Name)));
+            }
         }
 
         [Fact]

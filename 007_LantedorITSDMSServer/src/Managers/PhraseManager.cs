@@ -95,8 +95,8 @@ namespace Lantedor.ITS.DMS.Server.Managers
             m_scheduler = new EventLoopScheduler();
 
             // Wraps the scheduler so an exception thrown inside a scheduled action is logged and
-            // swallowed; returning true marks it handled, so a failed sync is never rethrown to
-            // the caller.
+            // swallowed; returning true marks it handled. The async sync loop catches its own
+            // exceptions, as they would bypass this wrapper.
             m_scheduler = m_scheduler.Catch<Exception>(e =>
             {
                 m_logger.Error("Exception caught in PhraseManagers' scheduler.", e);
@@ -204,54 +204,59 @@ namespace Lantedor.ITS.DMS.Server.Managers
             // has finished.
             m_scheduler.Schedule(async () =>
             {
-                // Reset first so that calling this again forces a fresh reload instead of skipping
-                // the loop.
-                IsSyncedWithDb = false;
-                /// If its not synced with the Db it must keep trying to fetch from the Db.
-                /// We wont proceed in that state and we will continue to be blocked on this task.
-                while (!IsSyncedWithDb)
+                try
                 {
-                    //clear the dictionaries...
-                    m_fullDictionary.Clear();
-                    // Clearing happens outside the lock, so a concurrent edit can see partly
-                    // emptied working dictionaries. Readers only see the published copies, which
-                    // are untouched until SetAllDictionaries runs.
-                    m_whiteList.Clear();
-                    m_blackList.Clear();
-
-                    //fetch the Db for new values.
-                    var results = m_dbManager.GetDmsPhrases();
-
-                    // A null result means the fetch failed, so the loop retries. An empty result
-                    // is a valid load and leaves all lists empty.
-                    if (results != null)
+                    // Reset first so that calling this again forces a fresh reload instead of skipping
+                    // the loop.
+                    IsSyncedWithDb = false;
+                    /// If its not synced with the Db it must keep trying to fetch from the Db.
+                    /// We wont proceed in that state and we will continue to be blocked on this task.
+                    while (!IsSyncedWithDb)
                     {
-                        //lest prevent the strange possibility that the dictionary could be accessed while 
-                        //they are being modified for whatever reason.
-                        lock (m_lock)
+                        //fetch the Db for new values.
+                        var results = m_dbManager.GetDmsPhrases();
+
+                        // A null result means the fetch failed, so the loop retries. An empty result
+                        // is a valid load and leaves all lists empty.
+                        if (results != null)
                         {
-                            foreach (var phrase in results)
+                            //lest prevent the strange possibility that the dictionary could be accessed while 
+                            //they are being modified for whatever reason.
+                            lock (m_lock)
                             {
-                                ProcessPhrase(phrase);
+                                //clear the dictionaries...
+                                m_fullDictionary.Clear();
+                                // Clearing happens inside the lock, so a concurrent edit never sees partly
+                                // emptied working dictionaries. Readers only see the published copies, which
+                                // are untouched until SetAllDictionaries runs.
+                                m_whiteList.Clear();
+                                m_blackList.Clear();
+
+                                foreach (var phrase in results)
+                                {
+                                    ProcessPhrase(phrase);
+                                }
+
+                                //Set the local dictionaries
+                                SetAllDictionaries();
                             }
+
+                            //Signal that we have synchronized our phrases to the Db and Ready to accept requests.
+                            IsSyncedWithDb = true;
                         }
-
-                        //Set the local dictionaries
-                        SetAllDictionaries();
-
-                        //Signal that we have synchronized our phrases to the Db and Ready to accept requests.
-                        IsSyncedWithDb = true;
-                    }
-                    else
-                    {
-                        // Retries without limit every two seconds until the database answers.
-                        m_logger.Warn("Could not get Phrases from the Db. Will try again in 2 seconds.");
-                        // Sleeping through the scheduler waits without holding the lock and with
-                        // the working dictionaries already cleared.
-                        await m_scheduler.Sleep(TimeSpan.FromSeconds(2));
+                        else
+                        {
+                            // Retries without limit every two seconds until the database answers.
+                            m_logger.Warn("Could not get Phrases from the Db. Will try again in 2 seconds.");
+                            // Sleeping through the scheduler waits without holding the lock.
+                            await m_scheduler.Sleep(TimeSpan.FromSeconds(2));
+                        }
                     }
                 }
-
+                catch (Exception e)
+                {
+                    m_logger.Error("Exception caught while initializing phrases from database.", e);
+                }
             });
         }
 
@@ -268,7 +273,7 @@ namespace Lantedor.ITS.DMS.Server.Managers
             {
                 // Uses the published copy, which is swapped out rather than changed in place, so
                 // the scan sees one consistent blacklist.
-                result = CheckBlackList(currMessage, BlackList);
+                result = BlackList != null && CheckBlackList(currMessage, BlackList);
             }
             return result;
         }
