@@ -112,8 +112,8 @@ namespace Lantedor.Plugins.Pbp.NorreLin
             InvokeLogMessage(new LogMessageArgs(@"GetFullPlateInfoForZone() - Started - Zone: " + zone.Id, TraceSeverity.Trace));
 
             IList<PlateInfo> plates = new List<PlateInfo>();
-            // Errors are logged, not thrown, so a failed fetch returns this empty list to the
-            // caller.
+            // Errors are logged and then rethrown, so a failed fetch never returns an empty list
+            // to the caller.
             try
             {
                 var parkingInfo = m_apiService.GetParkingTransactions(zone);
@@ -124,10 +124,11 @@ namespace Lantedor.Plugins.Pbp.NorreLin
             catch (Exception ex)
             {
                 InvokeLogMessage(new LogMessageArgs($"Error in {nameof(GetFullPlateInfoForZone)}()", TraceSeverity.Error, ex));
+                throw;
             }
 
-            // The token is always the current UTC tick count and is set even when the fetch
-            // failed.
+            // The token is always the current UTC tick count and is set only when the fetch
+            // succeeded.
             continuationToken = DateTime.UtcNow.Ticks.ToString();
             return plates;
         }

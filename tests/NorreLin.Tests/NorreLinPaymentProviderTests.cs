@@ -116,13 +116,13 @@ namespace NorreLin.Tests
         }
 
         [Fact]
-        public void AWrongPasswordIsLoggedAsAnErrorAndGivesNoPlates()
+        public void AWrongPasswordIsLoggedAsAnErrorAndFailsTheFetch()
         {
-            var plates = StartEngine(password: "wrong").GetFullPlateInfoForZone(North, out _);
+            var engine = StartEngine(password: "wrong");
 
-            Assert.Empty(plates);
+            var thrown = Assert.Throws<HttpRequestException>(() => engine.GetFullPlateInfoForZone(North, out _));
             var error = Assert.Single(_log, e => e.Severity == TraceSeverity.Error);
-            Assert.IsType<HttpRequestException>(error.Exception);
+            Assert.Same(thrown, error.Exception);
         }
 
         [Fact]
