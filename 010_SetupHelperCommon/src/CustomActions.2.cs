@@ -324,7 +324,7 @@ namespace SetupHelperCommon
 
                 //Set the process start info.
                 processStartInfo.FileName = processToInvoke;
-                processStartInfo.Arguments = GetProperty(pObject, "SERVERADMIN_PASSWORD");
+                processStartInfo.Arguments = $"-p \"{EscapeProcessArgument(GetProperty(pObject, "SERVERADMIN_PASSWORD"))}\"";
                 processStartInfo.CreateNoWindow = false;
                 processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
@@ -792,10 +792,9 @@ namespace SetupHelperCommon
                         foreach (ProductInstallation prod in relatedProducts)
                         {
                             session.Log($"SetSdkEnvVariableNew: DEBUG-> version {prod.ProductVersion} found.");
-                            // GSC_SDK is set if this version is newer than any related product.
-                            // One older installed version is enough, even if a newer one also
-                            // exists.
-                            if (currentVersion > prod.ProductVersion)
+                            // GSC_SDK is set if this version is newer than this related product
+                            // and no related product is newer than this version.
+                            if (currentVersion > prod.ProductVersion && !relatedProducts.Any(p => p.ProductVersion > currentVersion))
                             {
                                 Environment.SetEnvironmentVariable("GSC_SDK", installdir, EnvironmentVariableTarget.Machine);
                                 session.Log($"SetSdkEnvVariableNew: DEBUG->Updated GSC_SDK environment variable to: {installdir}.");
@@ -936,7 +935,7 @@ namespace SetupHelperCommon
                             session.Log("DEBUG-> version " + prod.ProductVersion.ToString() + " found");
                             // Same rule as SetSdkEnvVariableNew, but if no related products are
                             // found the existing GSC_SDK is kept.
-                            if (currentVersion > prod.ProductVersion)
+                            if (currentVersion > prod.ProductVersion && !relatedProducts.Any(p => p.ProductVersion > currentVersion))
                             {
                                 Environment.SetEnvironmentVariable("GSC_SDK", installdir, EnvironmentVariableTarget.Machine);
                                 session.Log("DEBUG->Updated GSC_SDK environment variable to " + installdir);

@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using SetupHelperCommon;
@@ -123,6 +125,29 @@ namespace SetupHelperCommon.Tests
             new CustomActions().GetLastDatabaseBackupDays(never);
             Assert.Equal("Unknown", never.get_Property("LAST_DATABASE_BACKUP_UKNOWN_OR_NEVER"));
             Assert.Equal("", never.get_Property("DAYS_SINCE_LAST_BACKUP"));
+        }
+
+        /// <summary>
+        /// The helper is a script that writes the arguments it gets, one a line. The action is called by
+        /// name, as it answers a Windows Installer type that the tests do not reference.
+        /// </summary>
+        [Fact]
+        public void SendRequestToGusCA_PassesTheAdminPasswordAfterItsFlag()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "gus-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(folder + "SendRequestToGUS.exe", "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"$(dirname \"$0\")/args.txt\"\n");
+            Process.Start("chmod", "+x " + folder + "SendRequestToGUS.exe").WaitForExit();
+            try
+            {
+                typeof(CustomActions).GetMethod("SendRequestToGusCA").Invoke(null, new object[] { Suite("SETUPSUPPORTDIR", folder, "SERVERADMIN_PASSWORD", "Str0ng!Pass") });
+
+                Assert.Equal(new[] { "-p", "Str0ng!Pass" }, File.ReadAllLines(folder + "args.txt"));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
 
         /// <summary>ValidatePortIsAvailable runs on a Windows Installer Session only, so its port check is called directly.</summary>
