@@ -901,7 +901,7 @@ namespace SetupHelperCommon
 				RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
 				if (key != null)
 				{
-					key.DeleteSubKey(svControlPanelRegKey);
+					key.DeleteSubKey(svControlPanelRegKey, false);
 					session.Log(string.Format("Deleted SVControlPanelRegKey (32bit) {0}", svControlPanelRegKey));
 				}
 
