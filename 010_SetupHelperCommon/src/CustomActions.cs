@@ -204,6 +204,13 @@ namespace SetupHelperCommon
                                 port = firstPart;
                                 exceptionName = string.Format(CultureInfo.InvariantCulture, "Port {0} - {1}", firstPart, protocol);
                             }
+                            else
+                            {
+                                exceptionName = string.Format(CultureInfo.InvariantCulture, "{0} ({1})", Path.GetFileName(firstPart), direction);
+                                appPath = firstPart;
+
+                                session.Log($"DEBUG->exceptionItem is: {appPath}");
+                            }
                         }
                         else
                         {
