@@ -5,14 +5,16 @@ using System.Runtime.InteropServices;
 namespace NetFwTypeLib
 {
     /// <summary>
-    /// Only the members this code uses are declared; TypeIdentifier lets the type be matched
-    /// against the firewall COM type by its GUID.
+    /// Only the members this code uses, and those before them in the vtable, are declared;
+    /// TypeIdentifier lets the type be matched against the firewall COM type by its GUID.
     /// </summary>
     [ComImport]
     [Guid("174A0DDA-E9F9-449D-993B-21AB667CA456")]
     [TypeIdentifier]
     public interface INetFwProfile
     {
+        [DispId(1)]
+        int Type { get; }
         [DispId(2)]
         bool FirewallEnabled { get; set; }
         [DispId(3)]
