@@ -339,11 +339,11 @@ namespace Lantedor.ITS.DMS.Server.Managers
                 // wins.
                 if (!((Guid)dataRow[1] != m_dmsHsStatusAlarmGuid))
                 {
-                    int num = (int)dataRow[0];
+                    int instanceId = (int)dataRow[0];
                     Guid key = (Guid)dataRow[2];
                     if (!dictionary.ContainsKey(key))
                     {
-                        dictionary.Add(key, num);
+                        dictionary.Add(key, instanceId);
                     }
                 }
             }
@@ -382,12 +382,12 @@ namespace Lantedor.ITS.DMS.Server.Managers
                     ent = m_engine.CreateCustomEntity(name, Constants.DmsEntityTypeIdentifier);
                     // Fonts and graphics are both supported by every model except Desktop and
                     // Mechanical.
-                    bool flag = model != DmsModel.Desktop && model != DmsModel.Mechanical;
+                    bool fontSupport = model != DmsModel.Desktop && model != DmsModel.Mechanical;
                     bool graphicsSupport = model != DmsModel.Desktop && model != DmsModel.Mechanical;
                     string text = new DMSConfiguration
                     {
                         Model = model,
-                        SupportsFont = flag,
+                        SupportsFont = fontSupport,
                         SupportsGraphics = graphicsSupport,
                         ControlMode = controlMode
                     }.Serialize();
@@ -665,8 +665,8 @@ namespace Lantedor.ITS.DMS.Server.Managers
                 if (m_entityDictionary.TryGetValue(dmsStatus.DmsEntityGuid, out DMS dms))
                 {
                     // True for a direct-mode sign when direct control is disallowed.
-                    bool movedTo = dms.Configuration.ControlMode == ControlMode.Direct && !m_isDirectControlAllowed;
-                    dms.InitializeStatusFromDb(dmsStatus, movedTo);
+                    bool toOffline = dms.Configuration.ControlMode == ControlMode.Direct && !m_isDirectControlAllowed;
+                    dms.InitializeStatusFromDb(dmsStatus, toOffline);
                     UpdateDmsRunningState(dms);
                 }
                 else
@@ -804,34 +804,34 @@ namespace Lantedor.ITS.DMS.Server.Managers
             }
         }
 
-        private void InitializeDms(Persistence.Models.Dms dmsModel, CustomEntity dms)
+        private void InitializeDms(Persistence.Models.Dms dmsModel, CustomEntity entity)
         {
-            DMSConfiguration config = dms.Xml.Deserialize<DMSConfiguration>();
+            DMSConfiguration config = entity.Xml.Deserialize<DMSConfiguration>();
             // Restamped with this plugin's guid, as in UpdateDmsConfiguration.
             if (config.PluginGuid != m_pluginGuid)
             {
                 config.PluginGuid = m_pluginGuid;
                 m_engine.QueueUpdateAndWait(delegate
                 {
-                    dms.Xml = config.Serialize();
+                    entity.Xml = config.Serialize();
                 });
             }
 
-            DMS obj = new DMS(dmsModel.DmsEntityGuid, config, m_fontManager.GetFont(dmsModel.DmsFontGuid));
-            obj.InitializeConfigFromDb(dmsModel);
-            obj.InitializeGraphicsFromDb();
+            DMS dms = new DMS(dmsModel.DmsEntityGuid, config, m_fontManager.GetFont(dmsModel.DmsFontGuid));
+            dms.InitializeConfigFromDb(dmsModel);
+            dms.InitializeGraphicsFromDb();
             // Reads all active alarms on each call, once per sign loaded.
-            if (GetActiveDmsAlarms().TryGetValue(obj.Id, out int value))
+            if (GetActiveDmsAlarms().TryGetValue(dms.Id, out int value))
             {
-                obj.AlarmInstanceId = value;
+                dms.AlarmInstanceId = value;
             }
 
-            DmsUpdateSignLibraryEventPayload payload = m_dbManager.GetDmsSignLibraryPayload(obj.Id);
-            obj.UpdateLibrary(payload.Library, true);
-            obj.UpdateFilters(m_dbManager.GetDmsCategoryFilters(obj.Id));
+            DmsUpdateSignLibraryEventPayload payload = m_dbManager.GetDmsSignLibraryPayload(dms.Id);
+            dms.UpdateLibrary(payload.Library, true);
+            dms.UpdateFilters(m_dbManager.GetDmsCategoryFilters(dms.Id));
             // Add throws on a guid already present. Nothing catches it in this loop, so it stops
             // the rest of that load pass.
-            m_entityDictionary.Add(dmsModel.DmsEntityGuid, obj);
+            m_entityDictionary.Add(dmsModel.DmsEntityGuid, dms);
         }
 
         private void RunCustomEntityQuery()
@@ -850,17 +850,17 @@ namespace Lantedor.ITS.DMS.Server.Managers
             }
         }
 
-        private void AddEntity(CustomEntity test)
+        private void AddEntity(CustomEntity entity)
         {
             string serializedConfig;
             try
             {
                 DMSConfiguration dMSConfiguration = new DMSConfiguration();
                 // A null Xml leaves the default configuration in place.
-                if (test.Xml != null && (test.Xml != null || test.Xml.Trim().Length > 0))
+                if (entity.Xml != null && (entity.Xml != null || entity.Xml.Trim().Length > 0))
                 {
                     m_logger.Debug("We don't have a null xml");
-                    dMSConfiguration = test.Xml.Deserialize<DMSConfiguration>();
+                    dMSConfiguration = entity.Xml.Deserialize<DMSConfiguration>();
                 }
                 if (dMSConfiguration.PluginGuid != m_pluginGuid)
                 {
@@ -868,18 +868,18 @@ namespace Lantedor.ITS.DMS.Server.Managers
                 }
                 serializedConfig = dMSConfiguration.Serialize();
                 // Queued without waiting. The sign below is built from the local configuration.
-                m_engine.QueueUpdate(() => test.Xml = serializedConfig);
+                m_engine.QueueUpdate(() => entity.Xml = serializedConfig);
                 // New signs start with the font manager's default font.
-                DMS dms = new DMS(test.Guid, dMSConfiguration, m_fontManager.DefaultFont());
+                DMS dms = new DMS(entity.Guid, dMSConfiguration, m_fontManager.DefaultFont());
                 // Its status is set from its own new status record, as a loaded sign's is from the
                 // stored one, so it gets the same blank custom message.
                 dms.InitializeStatusFromDb(dms.GetDbStatus(), false);
-                Persistence.Models.Dms obj = dms.GetDbDms();
-                DmsStatus obj2 = dms.GetDbStatus();
+                Persistence.Models.Dms dbDms = dms.GetDbDms();
+                DmsStatus dbStatus = dms.GetDbStatus();
                 // The database ids are stored back on the models returned by the sign.
-                obj.Id = m_dbManager.AddDms(obj);
-                obj2.Id = m_dbManager.AddDmsStatus(obj2);
-                m_entityDictionary.Add(test.Guid, dms);
+                dbDms.Id = m_dbManager.AddDms(dbDms);
+                dbStatus.Id = m_dbManager.AddDmsStatus(dbStatus);
+                m_entityDictionary.Add(entity.Guid, dms);
                 UpdateDmsWithSharedMessages(dms);
                 m_logger.Info($"DMS entity added: {dms}");
             }
@@ -904,11 +904,11 @@ namespace Lantedor.ITS.DMS.Server.Managers
                 {
                     // Example: a stored 1.3 gives 1 and is replaced by 1.4. A stored 1.4 gives 0
                     // and a stored 1.5 gives -1, and both are kept.
-                    int num = DmsEntityVersion.CompareTo(customEntityTypeDescriptor.Version);
-                    if (num <= 0)
+                    int versionComparison = DmsEntityVersion.CompareTo(customEntityTypeDescriptor.Version);
+                    if (versionComparison <= 0)
                     {
                         m_logger.Debug("DMS entity type already exist on the directory");
-                        if (num < 0)
+                        if (versionComparison < 0)
                         {
                             m_logger.Debug("Did we downgrade the DMS entity type?");
                         }
@@ -917,14 +917,14 @@ namespace Lantedor.ITS.DMS.Server.Managers
                     }
                 }
                 m_logger.Info("Custom entity type for DMS does not exist. Creating it now.");
-                CustomEntityTypeDescriptor obj = new CustomEntityTypeDescriptor(Constants.DmsEntityTypeIdentifier, "DMS", CustomEntityTypeCapabilities.CanGenerateEvents | CustomEntityTypeCapabilities.CanLinkToZones | CustomEntityTypeCapabilities.IsHierarchical, DmsEntityVersion)
+                CustomEntityTypeDescriptor dmsTypeDescriptor = new CustomEntityTypeDescriptor(Constants.DmsEntityTypeIdentifier, "DMS", CustomEntityTypeCapabilities.CanGenerateEvents | CustomEntityTypeCapabilities.CanLinkToZones | CustomEntityTypeCapabilities.IsHierarchical, DmsEntityVersion)
                 {
                     LargeIcon = new PresentationCore.BitmapImage(new Uri("pack://application:,,,/Lantedor.ITS.DMS.Server;Component/Resources/dms-large.png", UriKind.RelativeOrAbsolute))
                 };
                 // Viewing and changing signs use the area privileges.
-                obj.ViewPrivilege = new SdkPrivilege(SdkPrivilege.ViewAreas);
-                obj.ModifyPrivilege = new SdkPrivilege(SdkPrivilege.ModifyAreas);
-                systemConfiguration.AddOrUpdateCustomEntityType(obj);
+                dmsTypeDescriptor.ViewPrivilege = new SdkPrivilege(SdkPrivilege.ViewAreas);
+                dmsTypeDescriptor.ModifyPrivilege = new SdkPrivilege(SdkPrivilege.ModifyAreas);
+                systemConfiguration.AddOrUpdateCustomEntityType(dmsTypeDescriptor);
             });
         }
 
