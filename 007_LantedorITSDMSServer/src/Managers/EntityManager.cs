@@ -607,10 +607,10 @@ namespace Lantedor.ITS.DMS.Server.Managers
                 {
                     continue;
                 }
-                DMSConfiguration dMSConfiguration = entity.Xml.Deserialize<DMSConfiguration>();
-                if (dMSConfiguration != null)
+                DMSConfiguration dmsConfiguration = entity.Xml.Deserialize<DMSConfiguration>();
+                if (dmsConfiguration != null)
                 {
-                    configToCopy.PluginGuid = dMSConfiguration.PluginGuid;
+                    configToCopy.PluginGuid = dmsConfiguration.PluginGuid;
                     string configStr = configToCopy.Serialize();
                     m_engine.QueueUpdateAndWait(() => entity.Xml = configStr);
                     // Applied to the in-memory sign now, since the invalidation raised by this
@@ -631,11 +631,11 @@ namespace Lantedor.ITS.DMS.Server.Managers
             string text = entity.Xml;
             if (!dms.Configuration.Serialize().Equals(text))
             {
-                DMSConfiguration dMSConfiguration = text.Deserialize<DMSConfiguration>();
-                if (dMSConfiguration != null)
+                DMSConfiguration dmsConfiguration = text.Deserialize<DMSConfiguration>();
+                if (dmsConfiguration != null)
                 {
                     m_logger.Debug("Updating config of DMS " + entity.Name);
-                    dms.UpdateConfiguration(dMSConfiguration);
+                    dms.UpdateConfiguration(dmsConfiguration);
                 }
             }
             return dms;
@@ -855,22 +855,22 @@ namespace Lantedor.ITS.DMS.Server.Managers
             string serializedConfig;
             try
             {
-                DMSConfiguration dMSConfiguration = new DMSConfiguration();
+                DMSConfiguration dmsConfiguration = new DMSConfiguration();
                 // A null Xml leaves the default configuration in place.
                 if (entity.Xml != null && (entity.Xml != null || entity.Xml.Trim().Length > 0))
                 {
                     m_logger.Debug("We don't have a null xml");
-                    dMSConfiguration = entity.Xml.Deserialize<DMSConfiguration>();
+                    dmsConfiguration = entity.Xml.Deserialize<DMSConfiguration>();
                 }
-                if (dMSConfiguration.PluginGuid != m_pluginGuid)
+                if (dmsConfiguration.PluginGuid != m_pluginGuid)
                 {
-                    dMSConfiguration.PluginGuid = m_pluginGuid;
+                    dmsConfiguration.PluginGuid = m_pluginGuid;
                 }
-                serializedConfig = dMSConfiguration.Serialize();
+                serializedConfig = dmsConfiguration.Serialize();
                 // Queued without waiting. The sign below is built from the local configuration.
                 m_engine.QueueUpdate(() => entity.Xml = serializedConfig);
                 // New signs start with the font manager's default font.
-                DMS dms = new DMS(entity.Guid, dMSConfiguration, m_fontManager.DefaultFont());
+                DMS dms = new DMS(entity.Guid, dmsConfiguration, m_fontManager.DefaultFont());
                 // Its status is set from its own new status record, as a loaded sign's is from the
                 // stored one, so it gets the same blank custom message.
                 dms.InitializeStatusFromDb(dms.GetDbStatus(), false);
