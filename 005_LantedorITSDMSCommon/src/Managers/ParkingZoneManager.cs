@@ -125,7 +125,7 @@ namespace Lantedor.ITS.DMS.Common.Managers
 				}
 				ReportQuery reportQuery = entityConfigurationQuery;
 				QueryCompletedEventArgs queryCompletedEventArgs = reportQuery.EndQuery(ar);
-				bool flag = false;
+				bool isLastPage = false;
 				if (queryCompletedEventArgs != null)
 				{
 					// Truncated and NoRecordIn2WayComm results are still read. Any other failure
@@ -138,20 +138,20 @@ namespace Lantedor.ITS.DMS.Common.Managers
 					lock (m_lock)
 					{
 						int count = queryCompletedEventArgs.Data.Rows.Count;
-						int num;
+						int rowsToRead;
 						// A page with more rows than PageSize means another page follows, and only
 						// PageSize rows are read. With PageSize 500, 501 rows means read 500 and
 						// query page 2, while 120 rows means this is the last page.
 						if (count > entityConfigurationQuery.PageSize)
 						{
-							num = entityConfigurationQuery.PageSize;
+							rowsToRead = entityConfigurationQuery.PageSize;
 						}
 						else
 						{
-							num = count;
-							flag = true;
+							rowsToRead = count;
+							isLastPage = true;
 						}
-						for (int i = 0; i < num; i++)
+						for (int i = 0; i < rowsToRead; i++)
 						{
 							Guid guid = (Guid)queryCompletedEventArgs.Data.Rows[i]["Guid"];
 							// Rows whose entity cannot be loaded as a ParkingZone are skipped.
@@ -169,7 +169,7 @@ namespace Lantedor.ITS.DMS.Common.Managers
 						}
 					}
 				}
-				if (flag)
+				if (isLastPage)
 				{
 					m_logger.TraceDebug($"Page [{entityConfigurationQuery.Page}] was the last.");
 					return;
@@ -190,7 +190,7 @@ namespace Lantedor.ITS.DMS.Common.Managers
 		/// </summary>
 		private void OnParkingZonesAdded(IEnumerable<EntityUpdateInfo> entities)
 		{
-			int num = 0;
+			int addedCount = 0;
 			foreach (EntityUpdateInfo entity in entities)
 			{
 				try
@@ -207,7 +207,7 @@ namespace Lantedor.ITS.DMS.Common.Managers
 							m_logger.TraceWarning($"Unable to add ParkingZone with guid [{entity.EntityGuid}] to cache. An entity with the same guid already exists");
 							continue;
 						}
-						num++;
+						addedCount++;
 						m_parkingZones.Add(parkingZone.Guid, new ParkingZoneModel(parkingZone.Guid, parkingZone.Name, Convert.ToInt32(parkingZone.Capacity), parkingZone.Occupancy.Vehicles));
 					}
 				}
@@ -216,7 +216,7 @@ namespace Lantedor.ITS.DMS.Common.Managers
 					m_logger.TraceError("Error handling ParkingZoneAdded event: " + ex.Message, ex);
 				}
 			}
-			if (num > 0)
+			if (addedCount > 0)
 			{
 				FetchParkingZonesAndPermits();
 			}
