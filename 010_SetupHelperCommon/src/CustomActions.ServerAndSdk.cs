@@ -162,10 +162,10 @@ namespace SetupHelperCommon
                             pObject.LogInfo($"DEBUG-> The service {serviceSplitted} cannot be stopped.");
                             pObject.set_Property("ONUPGRADE_SERVICES_STOPPED", "0");
 
-                            string text2 = pObject.ResolveString("IDS_CANT_STOP_SERVICES_UPGRADE");
-                            pObject.LogInfo(text2);
+                            string errorMessage = pObject.ResolveString("IDS_CANT_STOP_SERVICES_UPGRADE");
+                            pObject.LogInfo(errorMessage);
 
-                            pObject.set_Property("ERROR_MESSAGE_9", text2);
+                            pObject.set_Property("ERROR_MESSAGE_9", errorMessage);
                             if (bPassiveProperties || bSilentProperties)
                             {
                                 // This returns at once, so the remaining services in the list are
@@ -185,9 +185,9 @@ namespace SetupHelperCommon
                 pObject.LogInfo($"DEBUG->An error has occurred while trying to stop the service: {ex2.Message}");
                 pObject.set_Property("ONUPGRADE_SERVICES_STOPPED", "0");
 
-                string text2 = pObject.ResolveString("IDS_CANT_STOP_SERVICES_UPGRADE");
-                pObject.LogInfo(text2);
-                pObject.set_Property("ERROR_MESSAGE_9", text2);
+                string errorMessage = pObject.ResolveString("IDS_CANT_STOP_SERVICES_UPGRADE");
+                pObject.LogInfo(errorMessage);
+                pObject.set_Property("ERROR_MESSAGE_9", errorMessage);
                 if (bPassiveProperties || bSilentProperties)
                 {
                     return 1603u;
