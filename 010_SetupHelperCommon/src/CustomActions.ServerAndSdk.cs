@@ -170,7 +170,7 @@ namespace SetupHelperCommon
                             {
                                 // This returns at once, so the remaining services in the list are
                                 // left running.
-                                return 1603u;
+                                return ErrorInstallFailure;
                             }
                         }
                     }
@@ -190,7 +190,7 @@ namespace SetupHelperCommon
                 pObject.set_Property("ERROR_MESSAGE_9", errorMessage);
                 if (bPassiveProperties || bSilentProperties)
                 {
-                    return 1603u;
+                    return ErrorInstallFailure;
                 }
             }
             return 0u;
