@@ -1726,7 +1726,7 @@ namespace Lantedor.ITS.DMS.Client.Services
                 new CopyDmsConfigurationRequestData { Source = sourceDms, Destinations = destList });
 
             var response = m_requestHelper.SendRequestSync<CopyDmsConfigurationRequest, CopyDmsConfigurationResponse>(pluginGuid,
-                request, 30000);
+                request, defaultTimeOutMilliSeconds);
 
             if (response.Success)
             {
