@@ -225,7 +225,7 @@ namespace Lantedor.ITS.DMS.Server
 			if (e.EventType == EventType.CustomEvent)
 			{
 				var eventData = (CustomEventReceivedEventArgs)e;
-				if (eventData.CustomEventId == 734001030) // Simple Text Message Received
+				if (eventData.CustomEventId == Constants.DMSSimpleTextCustomEventId) // Simple Text Message Received
 				{
 					Logger.TraceDebug("Caught custom event: " + eventData.CustomEventId + ": " + eventData.Message);
 					var payload = Lantedor.Sdk.Entities.Utilities.SerializationHelper.DeserializeFromString<DmsSimpleTextEventPayload>(eventData.Message);
