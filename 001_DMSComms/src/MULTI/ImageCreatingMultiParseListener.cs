@@ -289,8 +289,7 @@ namespace DMSComms.MULTI
             // before the pixmap is copied into the page.
             RenderCurrentLineText();
             // add the pixmap to the messages pages vector
-            int pageIndex = (int)_CurrPage;
-            var ptr = _GraphicMsg.Pages.ElementAt((int)pageIndex);
+            var ptr = _GraphicMsg.Pages.ElementAt(_CurrPage);
             ptr.BackgroundColor = (DMSColor)this._CurrBGColor;
             ptr.CopyIn(0, 0, _Pixmap);
             ptr.PageMulti = _CurrPageMulti;
@@ -594,7 +593,7 @@ namespace DMSComms.MULTI
             }
             RenderCurrentLineText();
             // Finishes the current page and stores it before the state is reset for the next page.
-            var ptr = _GraphicMsg.Pages.ElementAt((int)_CurrPage);
+            var ptr = _GraphicMsg.Pages.ElementAt(_CurrPage);
             ptr.BackgroundColor = (DMSColor)this._CurrBGColor;
             ptr.CopyIn(0, 0, _Pixmap);
             ptr.PageMulti = _CurrPageMulti;
@@ -630,8 +629,8 @@ namespace DMSComms.MULTI
             }  
             else
             {
-                this._GraphicMsg.Pages[(int)_CurrPage].Used = true;
-                this._GraphicMsg.Pages[(int)_CurrPage].BackgroundColor = (DMSColor)this._CurrBGColor;
+                this._GraphicMsg.Pages[_CurrPage].Used = true;
+                this._GraphicMsg.Pages[_CurrPage].BackgroundColor = (DMSColor)this._CurrBGColor;
           
             }
         }
