@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Lantedor.Sdk;
-using System.Data.SqlTypes;
 using Geom = Microsoft.SqlServer.Types.SqlGeometry;
 
 namespace Lantedor.ITS.Common.TravelTimeEngine
@@ -76,11 +75,11 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
                             var lastPoint = envelope.STPointN(3); //upper right
 
                             //store center and bounds
-                            m_location = new GeoCoordinate((double)(SqlDouble)center.STY, (double)(SqlDouble)center.STX);
+                            m_location = new GeoCoordinate((double)center.STY, (double)center.STX);
                             // Location is the lower-left corner, not the centre. Bounds run from
                             // lower-left to upper-right, stored as latitude/longitude from Y/X.
                             m_bounds = new GeoBounds(m_location,
-                                                        new GeoCoordinate((double)(SqlDouble)lastPoint.STY, (double)(SqlDouble)lastPoint.STX));
+                                                        new GeoCoordinate((double)lastPoint.STY, (double)lastPoint.STX));
                         }
                         else
                         {
