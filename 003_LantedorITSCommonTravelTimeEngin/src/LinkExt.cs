@@ -71,11 +71,11 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
                             // The envelope of a non-point geometry is a rectangle whose point 1 is
                             // (minX, minY) and point 3 is (maxX, maxY).
                             var envelope = m_geom.STEnvelope(); //envelope of all points
-                            var center = envelope.STPointN(1); //lower left
+                            var lowerLeft = envelope.STPointN(1); //lower left
                             var lastPoint = envelope.STPointN(3); //upper right
 
                             //store center and bounds
-                            m_location = new GeoCoordinate((double)center.STY, (double)center.STX);
+                            m_location = new GeoCoordinate((double)lowerLeft.STY, (double)lowerLeft.STX);
                             // Location is the lower-left corner, not the centre. Bounds run from
                             // lower-left to upper-right, stored as latitude/longitude from Y/X.
                             m_bounds = new GeoBounds(m_location,
