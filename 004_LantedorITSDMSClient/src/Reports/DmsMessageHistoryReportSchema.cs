@@ -112,7 +112,7 @@ namespace Lantedor.ITS.DMS.Client.Reports
         protected override List<EntityType> EntityTypes
         {
             // Restricts the entity picker to the DMS info entity type.
-            get { return new List<EntityType> { (EntityType)Constants.DmsInfoEntityType }; }
+            get { return new List<EntityType> { Constants.DmsInfoEntityType }; }
         }
 
         protected override void Deserialize(byte[] data)
