@@ -329,7 +329,7 @@ namespace SetupHelperCommon
 
                         if(useFolders)
                         {
-                            regFolder.SetValue("AddFoldersToAssemblyProbe", (System.Int32)1, RegistryValueKind.DWord);
+                            regFolder.SetValue("AddFoldersToAssemblyProbe", 1, RegistryValueKind.DWord);
                             session.Log("DEBUG->set registry setting AddFoldersToAssemblyProbe to 1");
                         }
                     }
