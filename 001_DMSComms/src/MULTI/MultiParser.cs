@@ -551,20 +551,17 @@ namespace DMSComms.MULTI
                     string[] tokens = tag.Substring(1).Split(',');
                     if (tokens.Length > 0)
                     {
-                        int tempVar = Convert.ToInt32(tokens[0]);
-                        gNum = tempVar;
+                        gNum = Convert.ToInt32(tokens[0]);
                     }
 
                     if (tokens.Length > 1)
                     {
-                        int tempVar2 = Convert.ToInt32(tokens[1]);
-                        graphicPosRow = tempVar2;
+                        graphicPosRow = Convert.ToInt32(tokens[1]);
                     }
 
                     if (tokens.Length > 2)
                     {
-                        int tempVar3 = Convert.ToInt32(tokens[2]);
-                        graphicPosCol = tempVar3;
+                        graphicPosCol = Convert.ToInt32(tokens[2]);
                     }
                 }
                 else
