@@ -618,10 +618,10 @@ namespace Lantedor.ITS.DMS.Client.ConfigPages {
 				}
 				m_selectedTest = value;
 				if (m_selectedTest != null) {
-					var results = m_service.GetPixelTestResults(m_dmsGuid, m_selectedTest.Guid, out var thingyMsg);
+					var results = m_service.GetPixelTestResults(m_dmsGuid, m_selectedTest.Guid, out var errMsg);
 					m_selectedResults = results;
-					if (!string.IsNullOrEmpty(thingyMsg)) {
-						m_logger.TraceWarning($"Error getting pixel test results: {thingyMsg}");
+					if (!string.IsNullOrEmpty(errMsg)) {
+						m_logger.TraceWarning($"Error getting pixel test results: {errMsg}");
 					}
 					SetupImg(results);
 				}
