@@ -774,10 +774,10 @@ namespace DMSComms.NTCIP
                     }
 
                     var transparentColor = DMSColor.Magenta;
-                    var gtatus = (DmsGraphicStatus)status;
+                    var graphicStatus = (DmsGraphicStatus)status;
                     // Entries that are not used, being modified or calculating an ID give a null
                     // result rather than an error.
-                    if (gtatus != DmsGraphicStatus.notUsed && gtatus != DmsGraphicStatus.modifying && gtatus != DmsGraphicStatus.calculatingID)
+                    if (graphicStatus != DmsGraphicStatus.notUsed && graphicStatus != DmsGraphicStatus.modifying && graphicStatus != DmsGraphicStatus.calculatingID)
                     {
                         //read id
                         if (!vars.TryGetValue(idOID, out val))
