@@ -222,7 +222,7 @@ namespace Lantedor.ITS.DMS.Server.Managers
             {
                 m_logger.Info("Event received: " + args.EventType.GetName());
                 // Only this tag-trigger custom event id is acted on. Other events are only logged.
-                if (args is CustomEventReceivedEventArgs ed && ed.CustomEventId == 734_001_005)
+                if (args is CustomEventReceivedEventArgs ed && ed.CustomEventId == (int)Lantedor.ITS.Common.ITSCommon.CustomEvents.DMSTagTrigger)
                 {
                     m_logger.Info($"EM.ReceivedEvent: 'TriggerTag' custom event with message {ed.Message}");
                     DmsTagTriggerEventPayload eventPayload = Lantedor.Sdk.Entities.Utilities.SerializationHelper.DeserializeFromString<DmsTagTriggerEventPayload>(ed.Message);
