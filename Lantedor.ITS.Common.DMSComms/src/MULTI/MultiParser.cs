@@ -544,7 +544,7 @@ namespace DMSComms.MULTI
                 int gNum = -1;
 
                 
-                // Number, row and column are read in that order; missing parts keep row and column
+                // Number, column and row are read in that order; missing parts keep row and column
                 // at 1. A bad number throws, and the catch drops the whole tag silently.
                 if (tag.Contains(","))
                 {
@@ -556,12 +556,12 @@ namespace DMSComms.MULTI
 
                     if (tokens.Length > 1)
                     {
-                        graphicPosRow = Convert.ToInt32(tokens[1]);
+                        graphicPosCol = Convert.ToInt32(tokens[1]);
                     }
 
                     if (tokens.Length > 2)
                     {
-                        graphicPosCol = Convert.ToInt32(tokens[2]);
+                        graphicPosRow = Convert.ToInt32(tokens[2]);
                     }
                 }
                 else
@@ -579,7 +579,7 @@ namespace DMSComms.MULTI
                 {
                     try
                     {
-                        m.Graphic(gNum, "[" + tag + "]", graphicPosCol, graphicPosRow);
+                        m.Graphic(gNum, "[" + tag + "]", graphicPosRow, graphicPosCol);
                     }
                     catch (Exception)
                     { }
