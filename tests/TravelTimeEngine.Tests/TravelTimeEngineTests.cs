@@ -90,6 +90,23 @@ namespace TravelTimeEngine.Tests
             Assert.True(_inventoryUpdated.Wait(TimeSpan.FromSeconds(60)), "No InventoryUpdated.");
         }
 
+        /// <summary>
+        /// Runs a discovery and waits for it. The engine skips a call that comes while the last
+        /// discovery is still finishing after its InventoryUpdated, so the call is repeated.
+        /// </summary>
+        private void Rediscover(Lantedor.ITS.Common.TravelTimeEngine.TravelTimeEngine engine)
+        {
+            for (var attempt = 0; attempt < 12; attempt++)
+            {
+                engine.PerformDiscovery();
+                if (_inventoryUpdated.Wait(TimeSpan.FromSeconds(5)))
+                {
+                    return;
+                }
+            }
+            Assert.Fail("No InventoryUpdated.");
+        }
+
         private void Edit(string dataFile, Action<JObject> change)
         {
             var path = Path.Combine(_folder, dataFile + ".json");
@@ -145,8 +162,7 @@ namespace TravelTimeEngine.Tests
             Assert.Equal(12.6f, engine.GetNode("N1").GetStatus().LastBatteryLevel);
 
             Edit("exportRouteInventoryJSON", data => Entity(data, "route", "routeId", "R1")["routeName"] = "Main St East");
-            engine.PerformDiscovery();
-            WaitForDiscovery();
+            Rediscover(engine);
 
             var eastbound = engine.GetRoute("R1");
             Assert.Equal("Main St East", eastbound.RouteName);
@@ -186,8 +202,7 @@ namespace TravelTimeEngine.Tests
             engine.UpdateStatus();
             Edit("exportRouteInventoryJSON", data => Entity(data, "route", "routeId", "R1")["routeLinkIdList"]["link"] = new JArray("L1"));
 
-            engine.PerformDiscovery();
-            WaitForDiscovery();
+            Rediscover(engine);
 
             Assert.Equal(new[] { engine.GetLink("L1") }, engine.GetRoute("R1").Links);
             Assert.Same(engine.GetNode("N1"), engine.GetLink("L1").StartNode);
@@ -231,8 +246,7 @@ namespace TravelTimeEngine.Tests
                 engine.UpdateConfig(Config(ServiceUrl, "wrong", AuthenticationMethod.Token));
                 Assert.Empty(engine.GetRoutes());
 
-                engine.PerformDiscovery();
-                WaitForDiscovery();
+                Rediscover(engine);
                 engine.UpdateStatus();
             }
             finally
