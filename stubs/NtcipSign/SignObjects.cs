@@ -1,8 +1,9 @@
 // Stand-in for an NTCIP 1203 sign controller (see README "Stand-ins"): its objects. What is SET is stored
 // under its OID and GETs answer from that store, preloaded from the data file. Table rows within the sign's
 // sizes answer their columns' defaults until set. Only the state changes the driver waits for are made:
-// message rows (modifyReq -> modifying, validateReq -> valid), activation into the current buffer, font
-// and graphic rows (modifyReq, readyForUseReq, notUsedReq), reset, manual brightness and the pixel test.
+// message rows (modifyReq -> modifying, validateReq -> valid), activation of a row whose CRC matches into the
+// current buffer, font and graphic rows (modifyReq, readyForUseReq, notUsedReq), reset, manual brightness and
+// the pixel test.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -39,7 +40,7 @@ namespace NtcipSign
         private const int MessageNotUsed = 1, MessageModifying = 2, MessageValid = 4, MessageModifyReq = 6, MessageValidateReq = 7, MessageNotUsedReq = 8;
         private const int RowNotUsed = 1, RowModifying = 2, RowReadyForUse = 4, RowModifyReq = 7, RowReadyForUseReq = 8, RowNotUsedReq = 9;
         private const int BlankMemory = 7, CurrentBuffer = 5;
-        private const int ActivateNone = 2, ActivateMessageStatus = 4, ActivateMessageNumber = 6;
+        private const int ActivateNone = 2, ActivateMessageStatus = 4, ActivateMessageNumber = 6, ActivateMessageCrc = 7;
 
         private readonly Dictionary<string, ISnmpData> _values = new Dictionary<string, ISnmpData>();
         private readonly List<int[]> _pixelFailures = new List<int[]>();
@@ -298,6 +299,11 @@ namespace NtcipSign
             else if (((Integer32)Get(_messages.Oid(9, row))).ToInt32() != MessageValid)
             {
                 error = ActivateMessageStatus;
+            }
+            else if ((code[7] << 8 | code[6]) != ((Integer32)Get(_messages.Oid(5, row))).ToInt32())
+            {
+                // The driver puts the CRC low byte first.
+                error = ActivateMessageCrc;
             }
             else
             {

@@ -61,6 +61,16 @@ namespace DMSComms.Tests
         }
 
         [Fact]
+        public void UnicodeMessageIsActivatedAndReadBack()
+        {
+            var sign = new NtcipDmsComms("127.0.0.1", _agent.Port, "public", 1, true) { CommTimeoutMillis = 2000, MaxRetries = 2 };
+            sign.SetLogger(new QuietLogger());
+            sign.SetMessage(new DMSMessage("[jl3]HELLO", false, "tests"));
+
+            Assert.Equal("[jl3]HELLO", sign.GetCurrentMessage().Multi);
+        }
+
+        [Fact]
         public void V3MessageIsSetAndReadBackWithShaAndAes()
         {
             var sign = SignV3();

@@ -2450,11 +2450,11 @@ namespace DMSComms.NTCIP
 
                     //prepare to issue message activation
                     //multi with <bp10> <nl> no crc
-                    var multiBytes = Encoding.ASCII.GetBytes(msg.Multi);
+                    var multiBytes = Encoding.ASCII.GetBytes(multi);
                     // The activation CRC covers the MULTI bytes followed by two trailer bytes: the
                     // beacon flag (1 or 0) and a zero. For "ABC" with beacons on, the checksummed
-                    // bytes are 41 42 43 01 00. Only msg.Multi is hashed here, never the Unicode
-                    // form sent to the sign when _unicode is set.
+                    // bytes are 41 42 43 01 00. The MULTI hashed is the one stored on the sign, in
+                    // its Unicode form when _unicode is set.
                     Array.Resize<byte>(ref multiBytes, multiBytes.Length + 2);
                     multiBytes[multiBytes.Length - 2] = (byte)(msg.BeaconsActive ? 1 : 0);
                     multiBytes[multiBytes.Length - 1] = 0;
