@@ -539,22 +539,22 @@ namespace Lantedor.ITS.DMS.Server.Managers
                         IEnumerable<DmsStatus> dmsStatusList = m_dbManager.GetDmsStatusList();
                         if (dmsList != null && dmsStatusList != null && m_fontManager.IsSyncedWithDb)
                         {
-                            // The shared library is read before any sign is built, so a failed read
-                            // is retried like the lists; an empty library would take the shared
-                            // messages off every sign.
+                            // The shared library and each sign's library are read before the signs
+                            // are put together, so a failed read is retried like the lists; an empty
+                            // library would take the messages off the signs and be saved.
                             try
                             {
                                 m_sharedLibraryMessages = m_dbManager.GetSharedLibrary().GetMessages();
+                                // Entities must be loaded before statuses, since statuses are
+                                // matched to signs already in the dictionary.
+                                InitializeDmsEntities(dmsList);
                             }
                             catch (Exception ex)
                             {
-                                m_logger.Error("Could not get the shared library from the database. Will try again in 2 seconds.", ex);
+                                m_logger.Error("Could not get the shared library or a sign's library from the database. Will try again in 2 seconds.", ex);
                                 await m_scheduler.Sleep(TimeSpan.FromSeconds(2));
                                 continue;
                             }
-                            // Entities must be loaded before statuses, since statuses are matched
-                            // to signs already in the dictionary.
-                            InitializeDmsEntities(dmsList);
                             InitializeDmsStatuses(dmsStatusList);
                             EntityDictionary = new Dictionary<Guid, DMS>(m_entityDictionary);
                             UpdateDmsWithSharedMessages();
