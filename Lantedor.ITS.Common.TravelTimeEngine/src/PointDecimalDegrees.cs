@@ -6,9 +6,9 @@ namespace Lantedor.ITS.Common.TravelTimeEngine
     public class PointDecimalDegrees
     {
         /// <summary>
-        /// Whole-number values; Node.GetBounds passes them through unchanged as coordinates.
+        /// Decimal degrees; Node.GetBounds passes them through unchanged as coordinates.
         /// </summary>
-        public int Longitude { get; set; }
-        public int Latitude { get; set; }
+        public double Longitude { get; set; }
+        public double Latitude { get; set; }
     }
 }

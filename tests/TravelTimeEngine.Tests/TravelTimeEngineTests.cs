@@ -137,6 +137,7 @@ namespace TravelTimeEngine.Tests
             Assert.Same(engine.GetNode("N1"), eastbound.Links[0].StartNode);
             Assert.Same(engine.GetNode("N2"), eastbound.Links[0].EndNode);
             Assert.Same(engine.GetNode("N3"), eastbound.Links[1].EndNode);
+            Assert.Equal(45.501, engine.GetNode("N1").GetBounds().Northwest.Latitude);
             Assert.Equal(4, engine.GetPrimaryRoutePathLinks().Count);
             Assert.Equal("Downtown", engine.GetNetworks().Single().Name);
             Assert.Equal("Metro Traffic", engine.GetOrganizations().Single().OrganizationName);
