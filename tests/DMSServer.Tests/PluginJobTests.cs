@@ -122,6 +122,20 @@ namespace DMSServer.Tests
         }
 
         [Fact]
+        public void A_phrase_edit_that_fails_answers_false()
+        {
+            using (var phrases = new PhraseManager(IoC.GetInstance<IDbManager>()))
+            {
+                // A phrase with no expression cannot be saved.
+                Assert.False(phrases.UpdatePhrases(new UpdateDmsPhrasesRequestData
+                {
+                    Type = DmsPhraseType.BLACK_LIST,
+                    Phrases = new[] { new Phrase { Expression = null } }.ToList()
+                }));
+            }
+        }
+
+        [Fact]
         public void Saving_the_shared_library_that_the_database_refuses_answers_a_failure()
         {
             var library = new SharedLibraryMsgs();

@@ -148,9 +148,8 @@ namespace Lantedor.ITS.DMS.Server.Managers
         /// <param name="reqData">What type of phrase is this blocking Black List or White List.</param>
         public bool UpdatePhrases(UpdateDmsPhrasesRequestData reqData)
         {
-            // True means the edit handler ran to completion, not that it succeeded. A handler that
-            // caught a failure still sets ModifyComplete, so this returns true with Status set to
-            // EndedFail.
+            // True means the edit handler ran and succeeded. A handler that caught a failure sets
+            // Status to EndedFail, and this returns false.
             var result = false;
             lock (m_lock)
             {
@@ -348,7 +347,7 @@ namespace Lantedor.ITS.DMS.Server.Managers
                 m_logger.Debug("Event completed the modification....");
                 var ret = evtArgs.Status == EventArgs.Status.EndedSuccess;
                 m_logger.Info(string.Format("Event ended in a Success: {0} && {1}", ret, evtArgs.Status));
-                return true;
+                return ret;
             }
 
             return false;
