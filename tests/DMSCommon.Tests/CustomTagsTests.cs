@@ -86,6 +86,13 @@ namespace DMSCommon.Tests
                 WaitUntil(() => parking.GetParkingZone(zone.Guid) != null, 10);
 
                 Assert.Equal("FREE [cf3]5[cf9]", Replace($"FREE [pau<P>{zone.Guid}<P>&10&3<P>&30&2]", new ParkingZoneAvailabilityUnformattedTag(parking)));
+
+                // The zones listed are those of the moment they were asked for.
+                var zones = parking.GetParkingZones();
+                var other = new ParkingZone("Lot B") { Capacity = 20, Occupancy = new ParkingZoneOccupancy(20, 5) };
+                m_engine.AddEntity(other);
+                WaitUntil(() => parking.GetParkingZone(other.Guid) != null, 10);
+                Assert.DoesNotContain(zones, z => z.Guid == other.Guid);
             }
         }
 

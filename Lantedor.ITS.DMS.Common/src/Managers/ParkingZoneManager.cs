@@ -295,15 +295,22 @@ namespace Lantedor.ITS.DMS.Common.Managers
 
 		public ParkingPermitModel GetParkingPermit(Guid parkingPermit)
 		{
-			// Returns null when the permit is not cached.
-			m_permits.TryGetValue(parkingPermit, out var value);
-			return value;
+			lock (m_lock)
+			{
+				// Returns null when the permit is not cached.
+				m_permits.TryGetValue(parkingPermit, out var value);
+				return value;
+			}
 		}
 
 		public IEnumerable<ParkingPermitModel> GetParkingPermits()
 		{
-			// Copies the values before sorting by permit name, so callers enumerate a snapshot.
-			return m_permits.Values.ToList().OrderBy((ParkingPermitModel parkingPermit) => parkingPermit.PermitName);
+			lock (m_lock)
+			{
+				// Copies the values under the lock before sorting by permit name, so callers
+				// enumerate a snapshot.
+				return m_permits.Values.ToList().OrderBy((ParkingPermitModel parkingPermit) => parkingPermit.PermitName);
+			}
 		}
 
 		public ParkingZoneModel GetParkingZone(Guid parkingZone)
@@ -323,7 +330,8 @@ namespace Lantedor.ITS.DMS.Common.Managers
 		{
 			lock (m_lock)
 			{
-				return m_parkingZones.Values.OrderBy((ParkingZoneModel parkingZone) => parkingZone.Name);
+				// Sorted into a list under the lock, so callers enumerate a snapshot.
+				return m_parkingZones.Values.OrderBy((ParkingZoneModel parkingZone) => parkingZone.Name).ToList();
 			}
 		}
 
