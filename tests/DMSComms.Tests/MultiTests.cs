@@ -64,6 +64,12 @@ namespace DMSComms.Tests
         }
 
         [Fact]
+        public void PageBackgroundTagWithNoValueIsTheDefaultBlack()
+        {
+            Assert.Equal(new[] { "start", "pb Black", "text A", "end" }, Parse("[pb]A"));
+        }
+
+        [Fact]
         public void UnknownTagReachesUnknownTag()
         {
             Assert.Equal(new[] { "start", "unknown [xy1]", "text A", "end" }, Parse("[xy1]A"));

@@ -491,9 +491,13 @@ namespace DMSComms.MULTI
 
             }
         }
+        /// <summary>
+        /// A tag with no value or an incomplete RGB reports the default background, black, as
+        /// MultiParams has it.
+        /// </summary>
         private void HandleTagPageColorBackground(string tag)
         {
-            DMSColor dmsColor = DMSColor.Yellow;
+            DMSColor dmsColor = DMSColor.Black;
 
             try
             {
@@ -513,7 +517,7 @@ namespace DMSComms.MULTI
                 {
                     //simple
                     var c = tag.Substring(2);
-                    dmsColor = DMSColorUtils.FromSimpleColor(ParseInt(c, -1), DMSColor.Yellow);
+                    dmsColor = DMSColorUtils.FromSimpleColor(ParseInt(c, -1), DMSColor.Black);
                 }
                 foreach (MultiParseListener m in this.Listeners)
                 {
