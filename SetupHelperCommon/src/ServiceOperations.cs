@@ -174,9 +174,14 @@ namespace SetupHelperCommon
         {
             try
             {
-                if (!IsServiceRunning(pObject, serviceName))
+                // A service left stopping by a failed stop is the one to kill, so only a stopped
+                // service is left alone.
+                using (ServiceController sc = new ServiceController(serviceName))
                 {
-                    return;
+                    if (sc.Status == ServiceControllerStatus.Stopped)
+                    {
+                        return;
+                    }
                 }
 
                 try
