@@ -317,6 +317,8 @@ namespace Lantedor.ITS.DMS.Client.Components.Dialogs
             }
 
             _currentPage = CurrentPage.Sources;
+            // Next reflects the source still selected, not the cleared targets.
+            SetNextButtonEnabled();
 
             _destinationsList.Clear();
             // DestinationsList is never null here, because the destinations page is reached only
