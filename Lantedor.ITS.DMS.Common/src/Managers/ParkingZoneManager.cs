@@ -385,9 +385,9 @@ namespace Lantedor.ITS.DMS.Common.Managers
 				DateTime utcNow = DateTime.UtcNow;
 				if (utcNow - m_lastCleanupTimeUtc > TimeSpan.FromMinutes(1.0))
 				{
-					// ToList copies the zones first, because removing from the dictionary while
-					// enumerating its values would throw.
-					foreach (ParkingZoneModel item in GetParkingZones().ToList())
+					// GetParkingZones already snapshots with ToList, so removing from
+					// m_parkingZones here is allowed.
+					foreach (ParkingZoneModel item in GetParkingZones())
 					{
 						if (DateTime.UtcNow - item.LastUpdateTimeUtc > STALE_DATA_TIME_SPAN)
 						{
