@@ -25,9 +25,9 @@ namespace DMSComms.Tests
             _agent.Dispose();
         }
 
-        private NtcipDmsComms Sign(int snmpVersion = 1)
+        private NtcipDmsComms Sign(int snmpVersion = 1, bool unicode = false)
         {
-            var sign = new NtcipDmsComms("127.0.0.1", _agent.Port, "public", snmpVersion) { CommTimeoutMillis = 2000, MaxRetries = 2 };
+            var sign = new NtcipDmsComms("127.0.0.1", _agent.Port, "public", snmpVersion, unicode) { CommTimeoutMillis = 2000, MaxRetries = 2 };
             sign.SetLogger(new QuietLogger());
             return sign;
         }
@@ -63,8 +63,7 @@ namespace DMSComms.Tests
         [Fact]
         public void UnicodeMessageIsActivatedAndReadBack()
         {
-            var sign = new NtcipDmsComms("127.0.0.1", _agent.Port, "public", 1, true) { CommTimeoutMillis = 2000, MaxRetries = 2 };
-            sign.SetLogger(new QuietLogger());
+            var sign = Sign(unicode: true);
             sign.SetMessage(new DMSMessage("[jl3]HELLO", false, "tests"));
 
             Assert.Equal("[jl3]HELLO", sign.GetCurrentMessage().Multi);
